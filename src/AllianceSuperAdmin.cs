@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no members of its own; everything comes from BasicSingleton.
+/// </summary>
+public class AllianceSuperAdmin : BasicSingleton<AllianceSuperAdmin>
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Building state with no extra settings beyond StateFX.
+/// </summary>
+[System.Serializable]
+[AddComponentMenu("CW/States/Building/EvalBuildingState")]
+public class EvalBuildingState : BuildingState
+{
+}

@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+using Amazon.DynamoDBv2.DataModel;
+
+/// <summary>
+/// Common base type for the DynamoDB data classes.
+/// </summary>
+public class IAmazonFunctions
+{
+}

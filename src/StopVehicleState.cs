@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Marker vehicle state with no logic beyond StateFX.
+/// </summary>
+[AddComponentMenu("CW/States/Vehicle/StopVehicleState")]
+[Serializable]
+public class StopVehicleState : VehicleState {
+}

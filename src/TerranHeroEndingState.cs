@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Marker state component with no logic beyond StateFX.
+/// </summary>
+[AddComponentMenu("CW/States/Hero/TerranHeroEndingState")]
+[Serializable]
+public class TerranHeroEndingState : UnitState {
+
+}

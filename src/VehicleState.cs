@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Represents an state fx of a vehicle.
+/// </summary>
+[Serializable]
+public class VehicleState : StateFX {
+}
