@@ -199,7 +199,7 @@ public class AchievementData : AchievementDataBase
     /// </summary>
     public void SetProgress(int value)
     {
-        if (Singleton<GameController>.instance.m_playMode != PlayMode.NONE)
+        if (Singleton<GameController>.instance.m_playMode != GameCommandProcessor.Mode.Normal)
             return;
         
         if (Singleton<StoryController>.instance.isInTutorialMode())

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using ExitGames.Client.Photon;
 using System;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
 using I2.Loc;
-using Eclo.UnityCommunityExtension.Meta;
 
 public class DailyTasksScreen : CWScreen, IOnCWScreenEnable, IOnCWScreenDisable
 {

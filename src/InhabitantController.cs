@@ -84,7 +84,7 @@ public class InhabitantController : MonoBehaviour
 		
 		float to_target = 0.0f;
 		float yawed = 0.0f;
-		MathUtil.Vector3ToEuler((target_pos - transform.position).normalized, out to_target, out yawed);
+		MathUtil.Vector3ToEuler((target_pos - transform.position).normalized, ref to_target, ref yawed);
 		yawed *=  Mathf.Rad2Deg;
 		
 		

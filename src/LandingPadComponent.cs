@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using GameDataEditor;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 

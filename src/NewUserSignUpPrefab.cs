@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Amazon.DynamoDBv2.Model;
 using Amazon.Runtime;
-using TDTK;
 
 [Prefab("managers/CWNewUser", true, "Controllers")]
 [System.Serializable]

@@ -204,7 +204,7 @@ public class PlanetOverlay : MonoBehaviour
         // Planet Type Icon
         if(m_planetTypeIcon != null) {
 			// Add resource type marker
-			if(m_planet.resourceType != ResourceType.None) {
+			if(m_planet.resourceType != eResourceType.None) {
 				// Builds names like "map_enemy_<resource>" from the lowercased enum name; a
 				// matching sprite must exist.
 				planetTypeIconSpriteName += "_" + m_planet.resourceType.ToString().ToLower();

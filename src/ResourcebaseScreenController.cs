@@ -1,5 +1,4 @@
 using UnityEngine;
-using Game.Events;
 public class ResourcebaseScreenController : CWScreen
 {
 	//Static instance for easy access

@@ -1,5 +1,4 @@
 using System.Linq;
-using ArabicSupport;
 using DarkTonic.MasterAudio;
 using I2.Loc;
 using UnityEngine;

@@ -3,7 +3,6 @@
 //
 
 using UnityEngine;
-using Crusader;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using I2.Loc;

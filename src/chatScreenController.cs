@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using com.ootii.Messages;
 
-using SimpleJSON;
 
 public class ChatScreenController : CWScreen, IOnCWScreenDisable, IOnCWScreenEnable
 {

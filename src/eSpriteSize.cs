@@ -1,0 +1,9 @@
+/// <summary>
+/// Sprite size sets; the names are the line prefixes of the sprite catalog list.
+/// </summary>
+public enum eSpriteSize
+{
+    Small,
+    Big,
+    Huge,
+}
