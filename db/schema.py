@@ -51,6 +51,15 @@ def main():
     db.put_item(TableName="NextPlayerID", Item={
         "NextID": {"S": "Version"}, "ID": {"N": GAME_VERSION},
         "AltVersions": {"S": setting("app.version")}, "ServerStatus": {"N": "0"}})
+    # One open alliance to join: nothing in the game founds one; its first member leads it.
+    try:
+        db.put_item(TableName="alliance", Item={
+            "allid": {"N": "1"}, "name": {"S": "Pioneers"}, "info": {"S": ""}, "logo": {"S": "M11"},
+            "jointype": {"N": "0"}, "faction": {"N": "2"}, "minmedals": {"N": "0"}, "maxmembercount": {"N": "50"},
+            "mems": {"L": []}, "requests": {"L": []}, "invites": {"L": []}, "bans": {"L": []}},
+            ConditionExpression="attribute_not_exists(allid)")
+    except db.exceptions.ConditionalCheckFailedException:
+        pass
     db.update_item(TableName="NextPlayerID", Key={"NextID": {"S": "NextID"}},
                    UpdateExpression="SET ID = if_not_exists(ID, :zero)",
                    ExpressionAttributeValues={":zero": {"N": "0"}})

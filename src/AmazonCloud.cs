@@ -167,9 +167,19 @@ public class AmazonCloud : Singleton<AmazonCloud>
 
     public void updateItem(UpdateItemRequest request, Action<AmazonServiceResult<UpdateItemRequest, UpdateItemResponse>> callback)
     {
-        call(() => client.UpdateItemAsync(request), (response, e) =>
+        AmazonDynamoDBClient c = client;
+        call(() => c.UpdateItemAsync(request), (response, e) =>
         {
             if (callback != null) callback(new AmazonServiceResult<UpdateItemRequest, UpdateItemResponse>(request, response, e, null));
+        });
+    }
+
+    public void scan(ScanRequest request, Action<AmazonServiceResult<ScanRequest, ScanResponse>> callback)
+    {
+        AmazonDynamoDBClient c = client;
+        call(() => c.ScanAsync(request), (response, e) =>
+        {
+            if (callback != null) callback(new AmazonServiceResult<ScanRequest, ScanResponse>(request, response, e, null));
         });
     }
 
@@ -178,7 +188,8 @@ public class AmazonCloud : Singleton<AmazonCloud>
     /// </summary>
     public void loadAsync<T, TKey>(TKey key, Action<AmazonDynamoDBResult<T>, TKey> callback)
     {
-        call(() => context.LoadAsync<T>((object)key), (row, e) =>
+        DynamoDBContext ctx = context;
+        call(() => ctx.LoadAsync<T>((object)key), (row, e) =>
         {
             postLoad(row);
             callback(new AmazonDynamoDBResult<T>(row, e, key), key);
@@ -187,7 +198,8 @@ public class AmazonCloud : Singleton<AmazonCloud>
 
     public void loadAsync<T, TKey, TRange>(TKey hash, TRange range, Action<AmazonDynamoDBResult<T>, TKey, TRange> callback)
     {
-        call(() => context.LoadAsync<T>((object)hash, (object)range), (row, e) =>
+        DynamoDBContext ctx = context;
+        call(() => ctx.LoadAsync<T>((object)hash, (object)range), (row, e) =>
         {
             postLoad(row);
             callback(new AmazonDynamoDBResult<T>(row, e, hash), hash, range);
@@ -201,7 +213,8 @@ public class AmazonCloud : Singleton<AmazonCloud>
     {
         var preSave = typeof(T).GetMethod("PreSave", Type.EmptyTypes);
         if (preSave != null) preSave.Invoke(row, null);
-        call(async () => { await context.SaveAsync<T>(row); return true; }, (done, e) =>
+        DynamoDBContext ctx = context;
+        call(async () => { await ctx.SaveAsync<T>(row); return true; }, (done, e) =>
         {
             if (callback != null) callback(new AmazonDynamoDBResult(e, row));
         });

@@ -186,7 +186,7 @@ public class BuildingUpgradeDialog : CWScreen, IOnCWScreenDisable
 			// Populate upgrade
 			m_instantQuantaText.text = m_upgradeEconomy.m_instantQuanta.ToString();
 
-			PlayerProfile playerProfile = PrefabSingleton<CWPlayer>.instance.m_playerProfile;
+			PlayerProfileData playerProfile = PrefabSingleton<CWPlayer>.instance.m_playerProfile;
 			// Quanta only needs enough for the instant price; the timed resources are checked one
 			// by one below.
 			m_requiredQuantaEnableDisabler.changeGraphic(playerProfile.quanta >= m_upgradeEconomy.m_instantQuanta);
@@ -213,7 +213,7 @@ public class BuildingUpgradeDialog : CWScreen, IOnCWScreenDisable
 		else if (m_requirementsText && m_currentBuilding != null)
 		{
 			// The fail reason refers to the next level, m_level + 1.
-			m_requirementsText.text = CWUtil.removeLineBreaks(EconomyController.instance.getEconomyFailReason(m_typeName, m_level+1, m_upgradeEconomy, BuildScreen.buildScreenMode.Upgrade));
+			m_requirementsText.text = CWUtil.removeLineBreaks(EconomyController.instance.getEconomyFailReason(m_typeName, m_level+1, m_upgradeEconomy, BuildScreen.buildScreenMode.Upgrade, -1));
 
 		}
 	}

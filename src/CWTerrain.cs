@@ -76,6 +76,12 @@ public class CWTerrain : BasicSingleton<CWTerrain>
 		newFaune.start();
 	}
 
+	// On a restart the terrain goes with its spawned fauna (parented to it), like the other singletons.
+	public static void clear()
+	{
+		destroy();
+	}
+
 	public void onFaunaFinished(CWTerrainFaune f)
 	{
 		// Frees a slot and picks a replacement, keeping the count of running groups steady.

@@ -398,7 +398,7 @@ public class EconomyData
 	/// Same rules as isFulfilled, but checked against a given state, for example one built with
 	/// getPlayerEconomy.
 	/// </summary>
-	public bool canFulfillIf( EconomyData theoreticalState, int amount )
+	public bool canFulfillIf( EconomyData theoreticalState, int amount = 1 )
 	{
 		if ( theoreticalState == null )
 		{

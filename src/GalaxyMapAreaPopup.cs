@@ -8,6 +8,7 @@ public class GalaxyMapAreaPopup : ScreenGuiPopup {
 		Unlocked,
 		Show,
 		Hide,
+		Happy,
 	}
 
 	public UnityEngine.UI.Text m_discoverCostOnOverlay;

@@ -828,7 +828,7 @@ public class GalaxyMapController : BasicSingleton<GalaxyMapController>
 
     void generatePlanetOverlays()
     {
-        List<Planet> planets = Singleton<PlanetController>.instance.Planets;
+        List<Planet> planets = Singleton<PlanetController>.instance.Planets.ToList();
 
         for (int i = 0; i < planets.Count; ++i)
         {

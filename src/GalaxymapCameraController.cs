@@ -343,7 +343,7 @@ public class GalaxymapCameraController : BasicSingleton<GalaxymapCameraControlle
 				var planetId = int.Parse(get);
 				var planet = Singleton<PlanetController>.instance.getPlanet((short)planetId);
 				if(IsPlanetOnScreenPercent(planet)) {
-					if(planet.GetPlanetOwnerType() != OWNER_TYPE.NONE) {
+					if(planet.GetPlanetOwnerType() != ePlanetOwnerType.None) {
 						// The set de-duplicates repeated ids so one planet queues a single
 						// ColonyLost effect per pass.
 						if( !planetsIdOnScreen.Contains(get) ) {

@@ -116,7 +116,7 @@ public class GameCommandProcessor
 		Unit.unitcounter = 0;
 	}
 
-	public void endProcessing(MemoryStream replaystream, uint timestamp)
+	public void endProcessing(MemoryStream replaystream = null, uint timestamp = 0)
 	{
 		Debug.Log ("Random counter:" + CWRandom.counter + "   Seed:" + CWRandom.seed);
 		m_commandProcessingStarted = false;

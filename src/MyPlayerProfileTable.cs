@@ -58,4 +58,9 @@ public class MyPlayerProfileTable : PlayerProfileTable
 	/// </summary>
 	[DynamoDBProperty]
 	public MemoryStream compEvOpps { get; set; }
+	/// <summary>
+	/// Unit levels with their research start times, and each landing pad's troop, written by CWPlayer.
+	/// </summary>
+	[DynamoDBProperty]
+	public MemoryStream playerState { get; set; }
 }

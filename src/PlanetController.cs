@@ -43,7 +43,7 @@ public class PlanetController : Singleton<PlanetController> {
 				opp.cached_oppResbaseLevel = pd.planetLevel;
 				Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, MethodInfo.GetCurrentMethod().Name);
 			} else if(planet.isResourceBase()) {
-				if(planet.GetPlanetOwnerType() == eOwnerType.Neutral) {
+				if(planet.GetPlanetOwnerType() == ePlanetOwnerType.Me) {
 					PrefabSingleton<CWPlayer>.instance.galaxyData.addLevelCache(new GalaxyData.LevelCache() { level=pd.planetLevel, planetId=planetId });
 					Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, MethodInfo.GetCurrentMethod().Name);
 				}

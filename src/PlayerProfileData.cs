@@ -22,7 +22,7 @@ public class PlayerProfileData
 
 	public string name { get { return m_table.name; } set { m_table.name = value; } }
 	public byte race { get { return m_table.race; } set { m_table.race = value; } }
-	public int xp { get { return m_table.xp; } set { m_table.xp = value; } }
+	public uint xp { get { return m_table.xp; } set { m_table.xp = value; } }
 	public int medals { get { return m_table.medals; } set { m_table.medals = value; } }
 	public byte currentRank { get { return m_table.currentRank; } set { m_table.currentRank = value; } }
 	public byte highestRank { get { return m_table.highestRank; } set { m_table.highestRank = value; } }

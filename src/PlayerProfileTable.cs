@@ -30,7 +30,7 @@ public class PlayerProfileTable : IAmazonFunctions
 	[DynamoDBProperty]
 	public byte race { get; set; }
 	[DynamoDBProperty]
-	public int xp { get; set; }
+	public uint xp { get; set; }
 	[DynamoDBProperty]
 	public int medals { get; set; }
 	[DynamoDBProperty]

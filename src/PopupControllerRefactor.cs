@@ -15,7 +15,7 @@ public class PopupButtonVisible : System.Attribute
 {
     public readonly PopupController.BaseType[] m_visibleTypes;
 
-    public PopupButtonVisible(PopupController.BaseType[] visibleTypes)
+    public PopupButtonVisible(params PopupController.BaseType[] visibleTypes)
     {
         m_visibleTypes = visibleTypes;
     }
@@ -104,7 +104,7 @@ public class PopupController : MonoBehaviour
     private void Awake()
     {
         //Find all elements with attribute.
-        var mapped = gameObject.GetComponents<MonoBehaviour>().SelectMany(b => (b as object).GetType().GetFields(), (b, fls) => new { b, fls }).Where(a => (a.fls as MemberInfo).GetCustomAttributes(typeof(PopupButtonVisible), false).Count(atr =>  atr.GetType() == typeof(PopupButtonVisible)) > 0).Select(a=>new ExposedProp(a.b as object,a.fls as System.Reflection.FieldInfo));
+        var mapped = gameObject.GetComponents<MonoBehaviour>().SelectMany(b => (b as object).GetType().GetFields(), (b, fls) => new { b, fls }).Where(a => (a.fls as MemberInfo).GetCustomAttributes(typeof(PopupButtonVisible), false).Count(atr =>  atr.GetType() == typeof(PopupButtonVisible)) > 0).Select(a=>new ExposedProp(a.b,a.fls as System.Reflection.FieldInfo));
         List<ExposedProp> fieldsOfInterest = new List<ExposedProp>();
         fieldsOfInterest = mapped.ToList();
         foreach (var f in fieldsOfInterest)

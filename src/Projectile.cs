@@ -34,6 +34,11 @@ public class Projectile : CWGameObject
 		Freeze,
 		
 		LAST,
+
+		// the names UnitController indexes its impact states by
+		FIRE = Flame,
+		ELECTRO_SHOCK = Electric,
+		FREEZE = Freeze,
 	}
 	
 	public enum Type
@@ -45,6 +50,9 @@ public class Projectile : CWGameObject
 		Wave,
 	
 		LAST,
+
+		// the name WeaponController uses
+		trace = Trace,
 	}
 	
 	[HideInInspector]

@@ -115,7 +115,7 @@ public class RankUpScreen : CWScreen
 				CollectResourceSpawner.spawnCollectResource(eResourceType.Quanta, m_quantaFlyupSource, rewardQuantaAmount);
 				FlyerCargoAmountDisplay.create(m_quantaFlyupSource.transform,
 					eResourceType.Quanta,
-					rewardQuantaAmount);
+					rewardQuantaAmount, false, true);
 			}
 
 			showGameObjects(m_showOnFirstPromotionOnly, false);

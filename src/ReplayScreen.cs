@@ -114,7 +114,7 @@ public class ReplayScreen : CWScreen
         if (m_returnScreen == ScreenType.homebase)
             GameController.instance.goToHomeBase();
         else
-            GameController.instance.goToGalaxyMap();
+            GameController.instance.goToGalaxyMap(false);
     }
 
     public void onSpeedButton()

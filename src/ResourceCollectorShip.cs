@@ -59,7 +59,7 @@ public class ResourceCollectorShip : MonoBehaviour {
         if (collectedAmount != 0)
         {
             CollectResourceSpawner.spawnCollectResource(m_resourceType, m_popupParent.gameObject, collectedAmount);
-            FlyerCargoAmountDisplay.create(m_popupParent.transform, m_resourceType, collectedAmount);
+            FlyerCargoAmountDisplay.create(m_popupParent.transform, m_resourceType, collectedAmount, false, true);
         }
 
         if (currentLoad == 0)

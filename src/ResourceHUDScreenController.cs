@@ -119,7 +119,7 @@ public class ResourceHUDScreenController : CWScreen, IOnCWScreenEnable
 	}
 	//----------- END Interface to IOnCWScreenEnable -----------
 
-	public void setRefresh(bool instant, bool notifyListeners = true)
+	public void setRefresh(bool instant = false, bool notifyListeners = true)
 	{
 		_refresh = true;
 		_instant = instant;

@@ -5,6 +5,8 @@ public enum ScreenType
 {
 	// keeping INVALID as a special case value
 	INVALID = 0,
+	// the same "no screen" value under the name UIElementModifier tests for
+	None = INVALID,
 
 	/// <summary>
 	/// Unity stores serialized enums as integers, so inserting or reordering entries here renumbers

@@ -33,7 +33,9 @@ public class UnitInfoDialog : MonoBehaviour
         low,
         medium,
         high,
-        very_high
+        very_high,
+        // the weapons' default, like INVALID: no range category
+        None = INVALID
     }
 
     public Text m_titleText;

@@ -209,7 +209,7 @@ public class Vehicle : PathfinderAgent
         VehicleState newState = m_states[m_currentState];
         if (newState != null)
         {
-            newState.playFX(transform);
+            newState.playFX(transform, false);
             newState.playAnim(m_animCtrl);
 
             switch (m_currentState)

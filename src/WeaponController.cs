@@ -191,7 +191,7 @@ public class WeaponController : KillableController
 			if (m_targetingWS != null) {
 				// The targeting animation works in a frame offset by 90 degrees from localRot,
 				// which matches the 90 set as the start value in CWOnFirstFrame.
-				m_targetingWS.set(m_animCtrl, m_weapon.localRot - 90.0f, vertRot:m_weapon.localVertRot);
+				m_targetingWS.set(m_animCtrl, m_weapon.localRot - 90.0f, vertAngle:m_weapon.localVertRot);
 				m_weapon.m_rotation.Set(m_weapon.localRot - 90.0f, m_weapon.localVertRot);
 			} else {
 				// Without a targeting state, the whole transform is yawed instead of an animated

@@ -618,7 +618,7 @@ public class WeeklyEventGuiController : CWScreen, IOnCWScreenEnable
         m_params.FixRewards[id].Claimed = true;
 
         CollectResourceSpawner.spawnCollectResource(eResourceType.Quanta, m_fixRewardClaimed[id], m_params.FixRewards[id].Prize, true, false);
-        FlyerCargoAmountDisplay.create(m_fixRewardClaimed[id].transform, eResourceType.Quanta, m_params.FixRewards[id].Prize);
+        FlyerCargoAmountDisplay.create(m_fixRewardClaimed[id].transform, eResourceType.Quanta, m_params.FixRewards[id].Prize, true, true);
         Debug.Log("Adding " + m_params.FixRewards[id].Prize + " quanta");
         PrefabSingleton<CWPlayer>.instance.AddResource(new TransactionParams {quantaAmount = m_params.FixRewards[id].Prize},
             CWPlayer.Resource_Origination.Unknown);
@@ -780,7 +780,7 @@ public class WeeklyEventGuiController : CWScreen, IOnCWScreenEnable
 
         CollectResourceSpawner.spawnCollectResource(eResourceType.Quanta, m_weeklyEventsSpawnPoint.gameObject,
             claimAllTheseAtTheEnd, true, true);
-        FlyerCargoAmountDisplay.create(m_weeklyEventsSpawnPoint, eResourceType.Quanta, claimAllTheseAtTheEnd);
+        FlyerCargoAmountDisplay.create(m_weeklyEventsSpawnPoint, eResourceType.Quanta, claimAllTheseAtTheEnd, true, true);
         Debug.Log("Adding " + claimAllTheseAtTheEnd + " quanta");
         Singleton<GameStats>.instance.WeeklyEvent_Event_PrizeWon(claimAllTheseAtTheEnd);
         PrefabSingleton<CWPlayer>.instance.AddResource(new TransactionParams {quantaAmount = claimAllTheseAtTheEnd},
@@ -1055,7 +1055,7 @@ public class WeeklyEventGuiController : CWScreen, IOnCWScreenEnable
                     m_weeklyEventsAllianceSpawnPoint.gameObject,
                     allianceClaimableQuantaAmount, true, true);
                 FlyerCargoAmountDisplay.create(m_weeklyEventsAllianceSpawnPoint, eResourceType.Quanta,
-                    allianceClaimableQuantaAmount);
+                    allianceClaimableQuantaAmount, true, true);
                 Debug.Log("Adding " + allianceClaimableQuantaAmount + " quanta");
 
                 // The stored alliance event id is cleared when the reward is paid.

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Application (and the SystemLanguage enum): headless player facts from HostSettings
-// (app.version, persistent.data.path); Quit asks EngineLoop to stop; OpenURL only logs; the log events relay Debug's messages.
+// (app.version, app.identifier, persistent.data.path); Quit asks EngineLoop to stop; OpenURL only logs; the log events relay Debug's messages.
 using System;
 using System.IO;
 
@@ -23,6 +23,7 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
 
         public static string version => HostSettings.Get("app.version", "1.0");
+        public static string identifier => HostSettings.Get("app.identifier", "com.company.game");
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;

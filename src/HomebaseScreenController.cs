@@ -1,0 +1,107 @@
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// The home base screen: the buttons leading from the base to the map and the other screens, and
+/// the bubble on the achievements button counting rewards waiting to be claimed.
+/// </summary>
+public class HomebaseScreenController : CWScreen, IOnCWScreenEnable
+{
+	//Static instance for easy access
+	public static HomebaseScreenController instance = null;
+
+	public ButtonNotification m_achievementsNotification;
+
+	private bool m_achievementsNotificationDirty = true;
+
+	void Awake()
+	{
+		instance = this;
+	}
+
+	void OnDestroy()
+	{
+		if (instance == this)
+		{
+			instance = null;
+		}
+	}
+
+	void OnEnable()
+	{
+		OnCWScreenEnable();
+	}
+
+	public void OnCWScreenEnable()
+	{
+		requestAchievementsNotificationUpdate();
+	}
+
+	/// <summary>
+	/// The count is worked out on the next update, so several requests in a frame cost one count.
+	/// </summary>
+	public void requestAchievementsNotificationUpdate()
+	{
+		m_achievementsNotificationDirty = true;
+	}
+
+	void Update()
+	{
+		if (m_achievementsNotificationDirty && isVisible())
+		{
+			m_achievementsNotificationDirty = false;
+			updateAchievementsNotification();
+		}
+	}
+
+	private void updateAchievementsNotification()
+	{
+		if (m_achievementsNotification == null || !AchievementController.isCreated())
+		{
+			return;
+		}
+		AchievementData[] achievements = PrefabSingleton<AchievementController>.instance.m_Achievements;
+		int available = (achievements == null) ? 0 : achievements.Count(x => x != null && x.HasRewardAvailable());
+		m_achievementsNotification.setValue(available);
+	}
+
+	/// <summary>
+	/// Starts the galaxy map only after the screen's hide finishes.
+	/// </summary>
+	public void onMapButton()
+	{
+		hideWithCallback(delegate() {
+			Singleton<GameController>.instance.goToGalaxyMap(true);
+		});
+	}
+
+	public void onBuildButton()
+	{
+		GUIController.instance.showScreen(ScreenType.economy);
+	}
+
+	public void onAchievementsButton()
+	{
+		GUIController.instance.showScreen(ScreenType.achievements);
+	}
+
+	public void onLeaderboardButton()
+	{
+		GUIController.instance.showScreen(ScreenType.leaderboard);
+	}
+
+	public void onSettingsButton()
+	{
+		GUIController.instance.showScreen(ScreenType.settings);
+	}
+
+	public void onChatButton()
+	{
+		GUIController.instance.showScreen(ScreenType.chat);
+	}
+
+	public void onDailyTasksButton()
+	{
+		GUIController.instance.showScreen(ScreenType.dailyTasks);
+	}
+}
