@@ -32,6 +32,7 @@ TABLES = {
     "replay2": [("ts", "N"), ("id", "N")],
     "profile": [("playerid", "N")],
     "planet": [("playerid", "N"), ("planetid", "N")],
+    "offers": [("playerid", "N")],
 }
 GAME_VERSION = "2"  # GameController.GameVersion
 
@@ -51,11 +52,12 @@ def main():
     db.put_item(TableName="NextPlayerID", Item={
         "NextID": {"S": "Version"}, "ID": {"N": GAME_VERSION},
         "AltVersions": {"S": setting("app.version")}, "ServerStatus": {"N": "0"}})
-    # One open alliance to join: nothing in the game founds one; its first member leads it.
+    # One alliance to join, as nothing in the game founds one. It takes join requests; its first member, who
+    # finds nobody there to answer a request, comes in directly and leads it.
     try:
         db.put_item(TableName="alliance", Item={
             "allid": {"N": "1"}, "name": {"S": "Pioneers"}, "info": {"S": ""}, "logo": {"S": "M11"},
-            "jointype": {"N": "0"}, "faction": {"N": "2"}, "minmedals": {"N": "0"}, "maxmembercount": {"N": "50"},
+            "jointype": {"N": "1"}, "faction": {"N": "2"}, "minmedals": {"N": "0"}, "maxmembercount": {"N": "50"},
             "mems": {"L": []}, "requests": {"L": []}, "invites": {"L": []}, "bans": {"L": []}},
             ConditionExpression="attribute_not_exists(allid)")
     except db.exceptions.ConditionalCheckFailedException:

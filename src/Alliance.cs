@@ -144,8 +144,8 @@ public static class Alliance
         {
             return eCanJoin.NotEnoughMedals;
         }
-        // An invite opens any alliance.
-        if (AllianceData.get_members(alliance.invites).Any(i => i.awsid == me))
+        // An invite opens any alliance, and so does an empty one: nobody there could answer a request.
+        if (alliance.mems.Count == 0 || AllianceData.get_members(alliance.invites).Any(i => i.awsid == me))
         {
             return eCanJoin.CanJoin;
         }

@@ -38,6 +38,14 @@ public class AmazonCloud : Singleton<AmazonCloud>
     private readonly Queue<Call> m_heldCalls = new Queue<Call>();
     private readonly Queue<Call> m_runningCalls = new Queue<Call>();
 
+    /// <summary>
+    /// A call is on its way to the server and not answered yet.
+    /// </summary>
+    public bool hasCallsInFlight
+    {
+        get { foreach (Call c in m_runningCalls) if (!c.task.IsCompleted) return true; return false; }
+    }
+
     private CognitoAWSCredentials m_credentials;
     private AmazonDynamoDBClient m_client;
     private AmazonDynamoDBClient m_publicClient;

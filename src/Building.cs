@@ -523,6 +523,7 @@ public class Building : Killable
         if (reward)
         {
             SystemMessages.showMessage("Build/_Common/Upgrade finished", null, new object[] { CWUtil.getDisplayName(typeName), newLevel });
+            PrefabSingleton<CWPlayer>.instance.countDailyTask(GameData.DailyTaskInfo.Type.Upgrade_Buildings, 1);
         }
 
         Building result = this;

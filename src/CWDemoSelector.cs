@@ -8,7 +8,7 @@ public class CWDemoSelector : MonoBehaviour {
 	void Start () {
         // The counter starts at -1, so the first selector gets id 0; the id sets the button's
         // horizontal slot.
-        m_id = m_count++;
+        m_id = ++m_count;
 
         Transform[] transforms = this.gameObject.GetComponentsInChildren<Transform>();
 

@@ -392,6 +392,7 @@ public class CWPlayFab : Singleton<CWPlayFab>
         PlayFabClientAPI.GetPhotonAuthenticationToken(request, token =>
             {
                 this.PhotonToken = token.PhotonCustomAuthenticationToken;
+                Singleton<ChatController>.instance.connect();
             }, err =>
             {
             }, null);

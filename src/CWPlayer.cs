@@ -503,6 +503,7 @@ public partial class CWPlayer : PrefabSingleton<CWPlayer>
                 // The drop in the training count moves to the finished count, so their sum stays
                 // the same.
                 m_unitCount += m_buildAmount - newBuildAmount;
+                PrefabSingleton<CWPlayer>.instance.countDailyTask(GameData.DailyTaskInfo.Type.Train_Units, m_buildAmount - newBuildAmount);
                 m_buildAmount = newBuildAmount;
 
                 applyHardLimits();

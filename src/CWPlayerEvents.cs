@@ -85,8 +85,9 @@ public partial class CWPlayer
     }
 
     /// <summary>
-    /// The individual event running now with its times; on the rest day the next one (its start
-    /// still ahead) when orNext, else 0.
+    /// The individual event running now with its times. On the rest day the week's event stays
+    /// the active one while the player has points in it and its prizes are not claimed; else the
+    /// next one (its start still ahead) when orNext, or 0.
     /// </summary>
     public ushort GetActiveEventId(out DateTime startTime, out DateTime endTime, bool orNext)
     {
@@ -94,6 +95,11 @@ public partial class CWPlayer
         int id = weekIndex(now);
         getEventTimes(id, out startTime, out endTime);
         if (now < endTime)
+        {
+            return (ushort)id;
+        }
+        PlayerProfileTable.CompetitiveEventInfo info = m_playerProfile != null ? m_playerProfile.GetPlayerProfileTable().GetCompEvList() : null;
+        if (info != null && !info.RankPrizeClaimed && info.EventList.Exists(x => x.eid == id && x.vp > 0))
         {
             return (ushort)id;
         }
@@ -219,12 +225,6 @@ public partial class CWPlayer
             cb(null, (int)ErrorCodes.REST_DAY);
             return;
         }
-        if (GetCalendarEventId() != eventId)
-        {
-            cb(null, (int)ErrorCodes.EVENTID_MISMATCH);
-            return;
-        }
-
         MyPlayerProfileTable myTable = m_playerProfile.GetPlayerProfileTable();
         CompetitiveEvent mine = myTable.GetCompEvList().EventList.Find(x => x.eid == eventId);
         if (mine == null)
@@ -266,6 +266,55 @@ public partial class CWPlayer
                 }
             });
         }
+    }
+
+    /// <summary>
+    /// Victory points won in a battle of the running event against opponentId (result: the
+    /// battle's outcome, 1 won, -1 lost). The first points of an event enter the player in it.
+    /// </summary>
+    public void addCompetitiveEventPoints(int points, uint opponentId, sbyte result)
+    {
+        ushort eventId = GetCalendarEventId();
+        if (m_playerProfile == null || eventId == 0 || getSpecialBuildingLevel(Building.eSpecialBuildingType.Radar) < c_eventRadarLevel)
+        {
+            return;
+        }
+        MyPlayerProfileTable table = m_playerProfile.GetPlayerProfileTable();
+        PlayerProfileTable.CompetitiveEventInfo info = table.GetCompEvList();
+        CompetitiveEvent mine = info.EventList.Find(x => x.eid == eventId);
+        if (mine == null)
+        {
+            mine = new CompetitiveEvent { eid = eventId };
+            info.EventList.Add(mine);
+            info.RankPrizeClaimed = false;
+        }
+        mine.vp = (ushort)Mathf.Clamp(mine.vp + points, 0, ushort.MaxValue);
+        table.SetCompEvList(info);
+
+        List<CompetitiveEventOpps> opps = getCompetitiveEventOpps();
+        CompetitiveEventOpps entry = opps.Find(x => x.eid == eventId && x.result == result);
+        if (entry == null)
+        {
+            entry = new CompetitiveEventOpps { eid = eventId, result = result };
+            opps.Add(entry);
+        }
+        if (opponentId != 0 && !entry.opps.Contains(opponentId))
+        {
+            entry.opps.Add(opponentId);
+        }
+        var ms = new MemoryStream();
+        var bw = new BinaryWriter(ms);
+        bw.Write((ushort)opps.Count);
+        foreach (CompetitiveEventOpps e in opps)
+        {
+            bw.Write(e.result);
+            bw.Write(e.eid);
+            bw.Write((ushort)e.opps.Count);
+            e.opps.ForEach(bw.Write);
+        }
+        bw.Flush();
+        table.compEvOpps = ms;
+        Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
     }
 
     /// <summary>
@@ -469,6 +518,31 @@ public partial class CWPlayer
     }
 
     /// <summary>
+    /// Counts what the player did toward the task of this type; a task whose target is reached
+    /// is completed (its counter COMPLETED) and waits to be claimed.
+    /// </summary>
+    public void countDailyTask(GameData.DailyTaskInfo.Type type, int amount)
+    {
+        if (m_playerProfile == null || amount <= 0)
+        {
+            return;
+        }
+        DailyTaskData task = m_playerProfile.GetPlayerProfileTable().dtask.Find(x => x != null && x.Type == type && x.Cntr != DailyTaskData.COMPLETED);
+        if (task == null)
+        {
+            return;
+        }
+        task.Cntr = (int)Mathf.Min((long)task.Cntr + amount, task.Tg);
+        if (task.Cntr >= task.Tg)
+        {
+            task.Cntr = DailyTaskData.COMPLETED;
+            SystemMessages.showMessageAt("Daily Tasks/Task completed", SystemMessages.Location.NonBattle_AnyPlanetOrMap, null,
+                string.Format(I2.Loc.LocalizationManager.GetTermTranslation("Daily Tasks/Description/" + type), task.Tg));
+        }
+        Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
+    }
+
+    /// <summary>
     /// The reward of the finished task of this type (its quanta, else its XP), 0 when there is
     /// none to claim; claiming takes the task off the list.
     /// </summary>
@@ -487,6 +561,7 @@ public partial class CWPlayer
         if (claim)
         {
             tasks.Remove(task);
+            PrefabSingleton<AchievementController>.instance.GetAchievement(eAchievements.DailyTask).Increment(1);
             Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
         }
         return task.QR != 0 ? task.QR : task.XR;

@@ -160,6 +160,7 @@ public partial class CWPlayer
         m_homeBaseKnown = false;
         refreshHomeBaseLevels();
         refreshDailyTasks();
+        loadAchievementProgress(table);
 
         LoadingState = ePlayerLoadingState.LOADED;
         PSLog.Game.N("Profile of player {0} loaded", m_playerid);
@@ -179,6 +180,7 @@ public partial class CWPlayer
 
         MyPlayerProfileTable table = m_playerProfile.GetPlayerProfileTable();
         writePlayerState(table);
+        writeAchievementProgress(table);
 
         if (Singleton<GameController>.isCreated() && !Singleton<GameController>.instance.m_useAmazonCloud)
         {
@@ -292,6 +294,11 @@ public partial class CWPlayer
                 parms.oCarbonAdded, parms.oIridiumAdded, parms.oUraniumAdded, parms.oQuantaAdded, getResourcesString());
         }
 
+        if (origination == Resource_Origination.CollectedOnHomebase || origination == Resource_Origination.CollectedFromResourcebase)
+        {
+            countDailyTask(GameData.DailyTaskInfo.Type.Collect_Resources, parms.oCarbonAdded + parms.oIridiumAdded + parms.oUraniumAdded);
+        }
+
         if (parms.showOverflowNotification && (parms.oCarbonRemained > 0 || parms.oIridiumRemained > 0 || parms.oUraniumRemained > 0))
         {
             SystemMessages.showMessage("Home Base/Storage full");
@@ -341,6 +348,7 @@ public partial class CWPlayer
         }
 
         updateXpLevel();
+        updateRank();
     }
 
     private void updateXpLevel()

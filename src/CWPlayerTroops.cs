@@ -356,8 +356,9 @@ public partial class CWPlayer
 
     /// <summary>
     /// Rebuilds the unit types and pad troops from the profile's playerState blob: a version byte,
-    /// the unit types (name, level, research start ticks) and the pads (type, unit count, pad
-    /// level, training start and end ticks; 0 ticks when idle).
+    /// the unit types (name, level, research start ticks), the pads (type, unit count, pad level,
+    /// training start and end ticks; 0 ticks when idle) and the running constructions (type, level,
+    /// place, start ticks, seconds, build team).
     /// </summary>
     private void ensureStateRestored()
     {
@@ -409,6 +410,25 @@ public partial class CWPlayer
                         }
                         m_troops.Add(troop);
                     }
+
+                    // The constructions and upgrades the build teams run come back as offline timers,
+                    // which the home base puts back on their buildings (or which end while away).
+                    int buildCount = br.BaseStream.Position < br.BaseStream.Length ? br.ReadByte() : 0;
+                    for (int i = 0; i < buildCount; i++)
+                    {
+                        var timer = new OfflineUpgradeTimer { m_type = Building.eUpgradeProcessType.SelfUpgrade };
+                        timer.m_typeName = br.ReadString();
+                        timer.m_level = br.ReadInt16();
+                        timer.m_position = new Vector2(br.ReadSingle(), br.ReadSingle());
+                        timer.m_startTime = new DateTime(br.ReadInt64(), DateTimeKind.Utc);
+                        timer.m_duration = br.ReadSingle();
+                        timer.m_teamIndex = br.ReadByte();
+                        timer.m_endTime = timer.m_startTime.AddSeconds(timer.m_duration);
+                        timer.m_economy = timer.m_level == 0 && Singleton<CWFactory>.instance.isMine(timer.m_typeName)
+                            ? Singleton<GameData>.instance.getBuildRequirement(timer.m_typeName, Mathf.Max(1, Singleton<EconomyController>.instance.getMineLevel(timer.m_typeName)))
+                            : Singleton<GameData>.instance.getUpgradeRequirement(timer.m_typeName, timer.m_level + 1);
+                        m_offlineUpgradeTimers.Add(timer);
+                    }
                 }
                 else
                 {
@@ -435,6 +455,7 @@ public partial class CWPlayer
     /// </summary>
     private void writePlayerState(MyPlayerProfileTable table)
     {
+        ensureStateRestored();
         if (!m_stateRestored)
         {
             return;
@@ -466,6 +487,25 @@ public partial class CWPlayer
             bw.Write((byte)(troop != null ? Mathf.Clamp(troop.m_landingPadLevel, 0, byte.MaxValue) : 0));
             bw.Write(loading ? troop.m_loadStartTimeUtc.Ticks : 0L);
             bw.Write(loading ? troop.m_loadingEnds.Ticks : 0L);
+        }
+        // While the home base is shown its buildings run the constructions; else the offline timers do.
+        List<OfflineUpgradeTimer> builds = m_offlineUpgradeTimers.Where(t => t != null && t.GetType() == typeof(OfflineUpgradeTimer) &&
+            t.m_type == Building.eUpgradeProcessType.SelfUpgrade && t.m_state == OfflineUpgradeTimer.State.Running).ToList();
+        if (Singleton<GameController>.isCreated() && Singleton<GameController>.instance.state == GameController.StateID.Planet &&
+            Singleton<GameController>.instance.isAtHomeBase() && Playfield.isCreated())
+        {
+            builds = Playfield.instance.getUpgradingBuildings().Select(OfflineUpgradeTimer.forBuilding).ToList();
+        }
+        bw.Write((byte)Mathf.Min(builds.Count, byte.MaxValue));
+        foreach (OfflineUpgradeTimer timer in builds.Take(byte.MaxValue))
+        {
+            bw.Write(timer.m_typeName);
+            bw.Write((short)timer.m_level);
+            bw.Write(timer.m_position.x);
+            bw.Write(timer.m_position.y);
+            bw.Write(timer.m_startTime.Ticks);
+            bw.Write(timer.m_duration);
+            bw.Write((byte)timer.m_teamIndex);
         }
         bw.Flush();
         table.playerState = ms;

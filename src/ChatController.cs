@@ -158,11 +158,13 @@ public class ChatController : Singleton<ChatController>, IChatClientListener
         return m_allianceMode ? getAllianceChannelName(myAllianceId) : getGlobalChannelName(m_language);
     }
 
-    // Signs in with the PlayFab account once its Photon token is there; after a failure or a drop it
-    // tries again every c_reconnectDelay seconds.
-    private void connect()
+    /// <summary>
+    /// Signs in with the PlayFab account once its Photon token is there and the player is known;
+    /// Update calls it until then, and after a failure or a drop every c_reconnectDelay seconds.
+    /// </summary>
+    public void connect()
     {
-        if (Time.realtimeSinceStartup < m_reconnectAt || !CWPlayFab.isCreated())
+        if (Time.realtimeSinceStartup < m_reconnectAt || !CWPlayFab.isCreated() || CWPlayer.m_playerid == 0 || !isState(eState.DISCONNECTED))
         {
             return;
         }

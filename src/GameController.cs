@@ -1056,6 +1056,8 @@ public class GameController : Singleton<GameController>
             {
                 PrefabSingleton<HomeBaseController>.instance.startManage();
             }
+            GUIController.instance.showScreen(ScreenType.homebase);
+            GUIController.instance.showScreen(ScreenType.resources);
         }
         else if (!activePlanet.isColony())
         {
@@ -1063,6 +1065,14 @@ public class GameController : Singleton<GameController>
             {
                 PrefabSingleton<ResourceBaseController>.instance.startManage();
             }
+        }
+        if (PlayfieldPlayerController.instance.mode == PlayfieldPlayerController.Mode.Scout)
+        {
+            GUIController.instance.showScreen(ScreenType.scout, screen => ((ScoutScreenController)screen).prepare());
+        }
+        else if (activePlanet != null && activePlanet.isResourceBase() && activePlanet.GetPlanetOwnerType() == ePlanetOwnerType.Me)
+        {
+            PrefabSingleton<ResourceBaseController>.instance.showScreen();
         }
             
         // The message location is set after a delay while the loading screen is still visible.
@@ -1779,11 +1789,12 @@ public class GameController : Singleton<GameController>
     	{
     		m_time = DateTime.UtcNow;
     	}
+    	// What the Add methods moved the clock by.
+    	private TimeSpan m_shift;
     	public DateTime GetTime()
     	{
-    		// Returns the real UTC time shifted by a fixed -5 hours. It ignores m_time, which only
-    		// Update and the Add methods change.
-    		return DateTime.UtcNow.AddHours(-5);
+    		// Returns the real UTC time shifted by -5 hours and by the Add methods.
+    		return DateTime.UtcNow.AddHours(-5) + m_shift;
     	}
     	public uint GetUnixTime()
     	{
@@ -1792,14 +1803,17 @@ public class GameController : Singleton<GameController>
     	public void AddDays(int a)
     	{
     		m_time=m_time.AddDays(a);
+    		m_shift+=TimeSpan.FromDays(a);
     	}
     	public void AddHours(int a)
     	{
     		m_time=m_time.AddHours(a);
+    		m_shift+=TimeSpan.FromHours(a);
     	}
     	public void AddMinutes(int a)
     	{
     		m_time=m_time.AddMinutes(a);
+    		m_shift+=TimeSpan.FromMinutes(a);
     	}
     }
 

@@ -178,6 +178,7 @@ public class GameData : Singleton<GameData>
         loadAllianceMisc(readNameValues(sheets.getSheet("Alliance")));
         m_allianceRewards = readIntRows(sheets.getSheet("AllianceRewards"));
         m_competitiveRewards = readIntRows(sheets.getSheet("CompetitiveRewards"));
+        loadAchievements(sheets.getSheet("Achievements"));
         m_obstacles = sheets.getSheet("Obstacles");
         m_loaded = true;
     }
@@ -377,6 +378,31 @@ public class GameData : Singleton<GameData>
             }
         }
         m_DailyTaskRewards = rewardRows.ToArray();
+    }
+
+    /// <summary>
+    /// One row per achievement: its goal and quanta reward per level, and its place in the list;
+    /// the achievements' progress starts anew from these settings.
+    /// </summary>
+    void loadAchievements(GoogleSheetsData.Sheet sheet)
+    {
+        AchievementController controller = PrefabSingleton<AchievementController>.instance;
+        for (int row = 0; sheet != null && row < sheet.rowCount; row++)
+        {
+            eAchievements achievement;
+            if (!Enum.TryParse(sheet.get(row, "Achievement"), out achievement) || achievement >= eAchievements.LAST)
+            {
+                Debug.LogWarning("GameData: unknown achievement " + sheet.get(row, "Achievement"));
+                continue;
+            }
+            AchievementLevel[] levels = new AchievementLevel[AchievementController.MAX_ACHIEVEMENT_LEVEL];
+            for (int i = 0; i < levels.Length; i++)
+            {
+                levels[i] = new AchievementLevel(sheet.getInt(row, "Goal" + (i + 1)), sheet.getInt(row, "Reward" + (i + 1)), null);
+            }
+            controller.m_Settings[(int)achievement] = new AchievementSettings(achievement, levels, sheet.getInt(row, "DisplayOrder"));
+        }
+        controller.postLoadFromSheet();
     }
 
     void loadLoot(GoogleSheetsData.Sheet levelInfos, GoogleSheetsData.Sheet npcLoot, GoogleSheetsData.Sheet maxLoot, GoogleSheetsData.Sheet percentages)

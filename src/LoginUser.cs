@@ -5,7 +5,7 @@ using PlayFab;
 /// <summary>
 /// Signs the player in while GameController is in Login: finds the player id (a new player is
 /// set up first, NewUserSetup), logs in to PlayFab, then hands the id to GameController.playerID,
-/// which loads the profile. The device keeps the account it plays as (UserProfile).
+/// which loads the profile. The device keeps the account it plays as (PlayerPrefs).
 /// </summary>
 public class LoginUser : PrefabSingleton<LoginUser>
 {
@@ -19,8 +19,16 @@ public class LoginUser : PrefabSingleton<LoginUser>
 		LoginUser created = instance;
 	}
 
+	/// <summary>
+	/// A device without an account waits for the login dialog when the scene has one (the login
+	/// scene, where the dialog picks the name, the race and the tutorial).
+	/// </summary>
 	private void Start()
 	{
+		if (FindObjectOfType<LoginUserDialog>() != null && string.IsNullOrEmpty(PlayerPrefs.GetString(PlayerIdKey, string.Empty)))
+		{
+			return;
+		}
 		ContinueWithDeviceIDProfile();
 	}
 
@@ -29,9 +37,9 @@ public class LoginUser : PrefabSingleton<LoginUser>
 	/// </summary>
 	public void ContinueWithDeviceIDProfile()
 	{
-		string username = UserProfile.GetString(UsernameKey, string.Empty);
+		string username = PlayerPrefs.GetString(UsernameKey, string.Empty);
 		uint playerId;
-		if (string.IsNullOrEmpty(username) || !uint.TryParse(UserProfile.GetString(PlayerIdKey, string.Empty), out playerId) || playerId == 0)
+		if (string.IsNullOrEmpty(username) || !uint.TryParse(PlayerPrefs.GetString(PlayerIdKey, string.Empty), out playerId) || playerId == 0)
 		{
 			createPlayer(CWUtil.GetDeviceUniqueIdentifier(), string.Empty, string.Empty, CWPlayer.eRaceType.Terran);
 			return;
@@ -70,6 +78,10 @@ public class LoginUser : PrefabSingleton<LoginUser>
 	/// </summary>
 	public void LoginUserNameAndPassword(string username, string password, string email, CWPlayer.eRaceType race, bool tutorial, bool intro, bool gameCenter, bool forceNew)
 	{
+		// A new account starts in the tutorial (on its own home base) when asked; the intro plays
+		// before the first planet.
+		Singleton<StoryController>.instance.InTutorialHack = tutorial ? StoryController.eTutorialStates.InTutorial : StoryController.eTutorialStates.NotInTutorial;
+		Singleton<GameController>.instance.m_showIntro = intro;
 		if (forceNew)
 		{
 			createPlayer(username, password, email, race);
@@ -137,9 +149,10 @@ public class LoginUser : PrefabSingleton<LoginUser>
 
 	private static void remember(string username, uint playerId)
 	{
-		UserProfile.SetString(UsernameKey, username);
-		UserProfile.SetString(PlayerIdKey, playerId.ToString());
-		UserProfile.Save();
+		// Device-wide: UserProfile's keys belong to a player, and the player isn't known yet at login.
+		PlayerPrefs.SetString(UsernameKey, username);
+		PlayerPrefs.SetString(PlayerIdKey, playerId.ToString());
+		PlayerPrefs.Save();
 	}
 
 	private void loginToPlayFab(string username, uint playerId, bool createAccount)

@@ -63,4 +63,9 @@ public class MyPlayerProfileTable : PlayerProfileTable
 	/// </summary>
 	[DynamoDBProperty]
 	public MemoryStream playerState { get; set; }
+	/// <summary>
+	/// The achievements' progress (AchievementController.WriteAchievementProgress).
+	/// </summary>
+	[DynamoDBProperty]
+	public MemoryStream achiev { get; set; }
 }

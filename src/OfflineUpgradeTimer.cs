@@ -140,6 +140,7 @@ public class OfflineUpgradeTimer
         }
 
         SystemMessages.showMessage("Build/_Common/Upgrade finished", null, new object[] { CWUtil.getDisplayName(m_typeName), newLevel });
+        player.countDailyTask(GameData.DailyTaskInfo.Type.Upgrade_Buildings, 1);
         player.onHomeBaseChanged();
         Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
     }

@@ -102,11 +102,20 @@ public class Planet : MonoBehaviour
     }
 
     /// <summary>
-    /// An empty colony of a discovered area waits for an opponent that findNewOpponent can bring.
+    /// An empty colony of a discovered area waits for an opponent that findNewOpponent can bring;
+    /// the opponent of a colony or of a resource base can be replaced once he has held it for the
+    /// days the economy sheet sets.
     /// </summary>
     public bool canFindNewOpponent()
     {
-        return isColony() && planetid > 0 && isAreaDiscovered() && GetOpponent() == null;
+        if (planetid <= 0 || isHomeBase() || !isAreaDiscovered())
+            return false;
+        GalaxyData.Opponent opp = GetOpponent();
+        if (opp == null)
+            return isColony();
+        EconomyController economy = Singleton<EconomyController>.instance;
+        float days = isColony() ? economy.m_daysBeforeNewOpponentButtonIsEnabledForColonies : economy.m_daysBeforeNewOpponentButtonIsEnabledForResourceBases;
+        return TimeUtil.UtcNowInUnix() >= opp.discoverTime + days * 86400.0;
     }
 
     /// <summary>
@@ -262,7 +271,7 @@ public class Planet : MonoBehaviour
 
         uint now = TimeUtil.UtcNowInUnix();
         List<BuildingData> buildings = new List<BuildingData>();
-        foreach (Building b in BasicSingleton<Playfield>.instance.buildings)
+        foreach (Building b in BasicSingleton<Playfield>.instance.getBuildings())
         {
             if (b == null)
                 continue;

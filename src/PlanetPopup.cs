@@ -155,6 +155,12 @@ public class PlanetPopup : MonoBehaviour
 		if (m_ownerLevelText)
 		{
 			int level = isMine ? PrefabSingleton<CWPlayer>.instance.m_xpLevel : (opponent != null ? opponent.cached_opponentXPLevel : 0);
+			GameData.LevelInfo layout;
+			if (!isMine && opponent != null && opponent.opponentId == 0 && Singleton<GameData>.instance.m_LevelInfos.TryGetValue(opponent.scavengerLayoutId, out layout))
+			{
+				// A scavenger's level is the rating of its layout, as on the planet's overlay.
+				level = layout.Rating;
+			}
 			m_ownerLevelText.gameObject.SetActive(level > 0);
 			m_ownerLevelText.text = level.ToString();
 		}

@@ -606,6 +606,19 @@ public class Playfield : BasicSingleton<Playfield>
             b.buildingId = m_nextBuildingId;
         }
         m_nextBuildingId = (short)Mathf.Max(m_nextBuildingId, b.buildingId + 1);
+        LandingPadComponent pad = b.m_landingPadComponent;
+        if (pad != null && pad.m_markerIndex < 0 && b.m_specialBuildingType != Building.eSpecialBuildingType.SpacePort)
+        {
+            // A landing pad stands on the first marker no other pad holds (layouts keep the pads in
+            // marker order, so a loaded pad gets its own again).
+            pad.m_markerIndex = Enumerable.Range(0, HeroMarker.staticIndex).FirstOrDefault(i =>
+                !m_buildings.Any(x => x != null && x.m_landingPadComponent != null && x.m_landingPadComponent.m_markerIndex == i));
+            LandingPadMarker marker = GetLandingPadMarker(pad.m_markerIndex);
+            if (marker != null)
+            {
+                b.transform.position = new Vector3(marker.transform.position.x, 0f, marker.transform.position.z);
+            }
+        }
         m_buildings.Add(b);
         if (b.m_playfieldObstacle != null)
         {
@@ -1257,6 +1270,7 @@ public class Playfield : BasicSingleton<Playfield>
         {
             return;
         }
+        player.getTroops();     // reads the player's stored state, with the constructions that ran on
         List<OfflineUpgradeTimer> timers = player.m_offlineUpgradeTimers.Where(t => t != null && t.GetType() == typeof(OfflineUpgradeTimer)).ToList();
         foreach (OfflineUpgradeTimer timer in m_startedTimers.Union(timers))
         {

@@ -120,6 +120,10 @@ public class PlayfieldPlayerController : BasicSingleton<PlayfieldPlayerControlle
         {
             Playfield.instance.setDropzonesVisible(false);
         }
+        if ((m_mode == Mode.Combat || m_mode == Mode.Replay) && !Singleton<GameController>.instance.isFreestyle())
+        {
+            PrefabSingleton<BattleController>.instance.startBattle();
+        }
     }
 
     #region selection

@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Looks after the resource base the player has come to. On arrival (startManage) it sends
@@ -19,5 +21,22 @@ public class ResourceBaseController : PrefabSingleton<ResourceBaseController>
         message.data = planet.planetid;
         MessageDispatcher.sendMessage(message);
         Message.release(message);
+    }
+
+    /// <summary>
+    /// Shows the screen of the player's own resource base (ScreenType.visit): the base in its player
+    /// panel, and in its "Production" text what the base makes an hour.
+    /// </summary>
+    public void showScreen()
+    {
+        Planet planet = Singleton<GameController>.instance.activePlanet;
+        GUIController.instance.showScreen(ScreenType.visit, screen =>
+        {
+            PlayerPanel panel = screen.GetComponentInChildren<PlayerPanel>(true);
+            if (panel != null)
+                panel.setPlanet(planet);
+            Text production = screen.GetComponentsInChildren<Text>(true).FirstOrDefault(x => x.name == "Production");
+            production.localizeTranslationFormat(Mathf.RoundToInt(planet.resourcePerHour), planet.resourceType);
+        });
     }
 }

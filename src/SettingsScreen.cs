@@ -55,15 +55,12 @@ public class SettingsScreen : CWScreen, IOnCWScreenDisable, IOnCWScreenEnable
 
         foreach (string language in LocalizationManager.GetAllLanguages())
         {
-            // Only languages whose name contains "nglis" are offered; each is labelled in its own
-            // language.
-            if (language.Contains("nglis"))
-            {
-                m_localizationLanguageOptions[ShowLanguageConfirm.getTermInSpecificLanguage("Settings/Language selector/Language name/" + language, language)] = language;
-            }
+            // Every language is offered, in the order of GetAllLanguages (onLanguageChanged relies on
+            // it), each labelled in its own language.
+            m_localizationLanguageOptions[ShowLanguageConfirm.getTermInSpecificLanguage("Settings/Language selector/Language name/" + language, language)] = language;
         }
 
-        m_languageDropdown.generateOptions(m_localizationLanguageOptions.Keys.ToList(), null, LocalizationManager.CurrentLanguage);
+        m_languageDropdown.generateOptions(m_localizationLanguageOptions.Keys.ToList(), null, m_localizationLanguageOptions.FirstOrDefault(x => x.Value == LocalizationManager.CurrentLanguage).Key);
 
         foreach (SystemLanguage sl in System.Enum.GetValues(typeof (SystemLanguage)))
         {
@@ -182,7 +179,8 @@ public class SettingsScreen : CWScreen, IOnCWScreenDisable, IOnCWScreenEnable
         int clickedLanguageSiblingIndex = element.transform.GetSiblingIndex();
         string newLanguage = LocalizationManager.GetAllLanguages()[clickedLanguageSiblingIndex];
 
-        LocalizationManager.SetLanguageAndCode(newLanguage, LocalizationManager.GetLanguageCode(newLanguage));
+        // The language confirm screen asks in the new language and switches to it.
+        GUIController.instance.getScreenByType(ScreenType.languageConfirm, screen => screen.GetComponent<ShowLanguageConfirm>().prepareScreenAndShow(newLanguage));
 
         // Chat language labels are translated, so a UI language change requires resorting them.
         sortTranslatedChatLanguages();

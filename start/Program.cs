@@ -1,8 +1,15 @@
 // The host program: plays the part of the engine's player on a phone. It loads the first scene,
 // runs frames, prints the log, and takes commands from standard input, one a line:
 //   frames N      run N frames            seconds S   run S seconds of game time
-//   tap PATH      tap the on-screen button or object at PATH (as GameObject.Find takes it)
-//   screen        print the active screens and their texts
+//   wait S        run frames for S seconds of real time (the game's timers, mines and offline processes go by the clock)
+//   tap PATH      tap the on-screen button or object at PATH (as GameObject.Find takes it), or the GUI button so labelled
+//   touch PATH    a finger tap on the playfield where the object at PATH (a building) is seen, or touch X Y (screen pixels)
+//   drag PATH X Z a finger from the object at PATH to the ground point (X, Z), in steps
+//   drag X1 Y1 X2 Y2   a finger from screen point (X1, Y1) to (X2, Y2) (pixels), in steps
+//   pinch X Y D1 D2    two fingers about screen point (X, Y), from D1 to D2 pixels apart, in steps
+//   screen        print the shown screens and their texts, the galaxy map's overlays, the GUI buttons, the buildings (level, place, their popup's
+//                 and timer's texts and buttons) and units; in a scene without screens the game's scripted objects
+//   back          the phone's back button
 //   quit          stop (as does the end of the input)
 using System;
 using System.Linq;
@@ -27,7 +34,12 @@ public static class Program
                 case "": break;
                 case "frames": RunFrames(int.Parse(arg)); break;
                 case "seconds": RunFrames((int)Math.Ceiling(float.Parse(arg) / Time.fixedDeltaTime)); break;
+                case "wait": Wait(float.Parse(arg)); break;
                 case "tap": Tap(arg); break;
+                case "touch": Touch(arg); break;
+                case "drag": Drag(arg); break;
+                case "pinch": Pinch(arg); break;
+                case "back": Back(); break;
                 case "screen": PrintScreen(); break;
                 case "quit": EngineLoop.Quit(); break;
                 default: Console.WriteLine("host: unknown command " + words[0]); break;
@@ -39,35 +51,194 @@ public static class Program
 
     static void RunFrames(int n)
     {
-        for (int i = 0; i < n && !EngineLoop.quitRequested; i++) EngineLoop.Frame();
+        for (int i = 0; i < n && !EngineLoop.quitRequested; i++) Frame();
     }
 
-    static void Tap(string path)
+    /// <summary>
+    /// One frame; then, as a phone's frame would take that long, up to a frame's time (frame.step) of
+    /// real time for the answers of the game's server calls that are on their way.
+    /// </summary>
+    public static void Frame()
     {
+        EngineLoop.Frame();
+        var wait = System.Diagnostics.Stopwatch.StartNew();
+        while (AmazonCloud.isCreated() && AmazonCloud.instance.hasCallsInFlight && wait.Elapsed.TotalSeconds < Time.fixedDeltaTime)
+        {
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    static void Wait(float seconds)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+        while (DateTime.UtcNow < end && !EngineLoop.quitRequested)
+        {
+            Frame();
+            System.Threading.Thread.Sleep((int)(Time.fixedDeltaTime * 1000));
+        }
+    }
+
+    /// <summary>
+    /// The phone's back button (Android's arrives as the Escape key, 27), pressed and let go in a frame.
+    /// </summary>
+    public static void Back()
+    {
+        Input.SimulateKey((KeyCode)27, true);
+        Input.SimulateKey((KeyCode)27, false);
+        Frame();
+    }
+
+    /// <summary>
+    /// Taps the GUI button so labelled or the object at path, then runs a frame; false (and says why)
+    /// when there is nothing there that takes a tap.
+    /// </summary>
+    public static bool Tap(string path)
+    {
+        if (GUI.Tap(path))
+        {
+            Frame();
+            return true;
+        }
         GameObject go = GameObject.Find(path);
         if (go == null)
         {
             Console.WriteLine("host: nothing to tap at " + path);
+            return false;
+        }
+        bool tapped = EventSystem.Tap(go) != null;
+        if (!tapped) Console.WriteLine("host: " + path + " takes no tap");
+        Frame();
+        return tapped;
+    }
+
+    // Where the player sees a point of the world: the main camera's screen pixels; null without a camera.
+    static Vector2? ScreenPoint(Vector3 world)
+    {
+        Camera cam = Camera.main;
+        if (cam == null) { Console.WriteLine("host: no camera"); return null; }
+        Vector3 p = cam.WorldToScreenPoint(world);
+        return new Vector2(p.x, p.y);
+    }
+
+    static Vector2? ScreenPointOf(string path)
+    {
+        string[] xy = path.Split(' ');
+        if (xy.Length == 2 && float.TryParse(xy[0], out float x) && float.TryParse(xy[1], out float y)) return new Vector2(x, y);
+        GameObject go = GameObject.Find(path);
+        if (go == null) { Console.WriteLine("host: nothing at " + path); return null; }
+        return ScreenPoint(go.transform.position);
+    }
+
+    // One finger on the screen for a frame each: down at the first point, then moved along, then up at the last.
+    static void Finger(params Vector2[] points)
+    {
+        for (int i = 0; i < points.Length; i++)
+        {
+            TouchPhase phase = i == 0 ? TouchPhase.Began : i == points.Length - 1 ? TouchPhase.Ended : TouchPhase.Moved;
+            Input.SetTouches(new[] { new Touch { fingerId = 0, position = points[i], phase = phase, tapCount = 1, deltaTime = Time.deltaTime } });
+            Frame();
+        }
+        Input.SetTouches(null);
+        Frame();
+    }
+
+    static void Touch(string arg)
+    {
+        Vector2? p = ScreenPointOf(arg);
+        if (p != null) Finger(p.Value, p.Value);
+    }
+
+    static void Drag(string arg)
+    {
+        string[] w = arg.Split(' ');
+        if (w.Length == 4)
+        {
+            float[] v = w.Select(float.Parse).ToArray();
+            Finger(Enumerable.Range(0, 11).Select(i => Vector2.Lerp(new Vector2(v[0], v[1]), new Vector2(v[2], v[3]), i / 10f)).Prepend(new Vector2(v[0], v[1])).ToArray());
             return;
         }
-        if (EventSystem.Tap(go) == null) Console.WriteLine("host: " + path + " takes no tap");
+        Vector2? from = w.Length == 3 ? ScreenPointOf(w[0]) : null;
+        Vector2? to = w.Length == 3 ? ScreenPoint(new Vector3(float.Parse(w[1]), 0f, float.Parse(w[2]))) : null;
+        if (from == null || to == null) { Console.WriteLine("host: drag PATH X Z"); return; }
+        Finger(Enumerable.Range(0, 11).Select(i => Vector2.Lerp(from.Value, to.Value, i / 10f)).Prepend(from.Value).ToArray());
+    }
+
+    // Two fingers (ids 0 and 1) for a frame each: down, moved apart or together about the centre, then up.
+    static void Pinch(string arg)
+    {
+        float[] v = arg.Split(' ').Select(float.Parse).ToArray();
+        for (int i = 0; i <= 11; i++)
+        {
+            float half = Mathf.Lerp(v[2], v[3], Mathf.Clamp01((i - 1) / 10f)) * 0.5f;
+            TouchPhase phase = i == 0 ? TouchPhase.Began : i == 11 ? TouchPhase.Ended : TouchPhase.Moved;
+            Input.SetTouches(new[] { -1, 1 }.Select((side, id) => new Touch { fingerId = id, position = new Vector2(v[0] + side * half, v[1]), phase = phase, deltaTime = Time.deltaTime }).ToArray());
+            EngineLoop.Frame();
+        }
+        Input.SetTouches(null);
         EngineLoop.Frame();
+    }
+
+    static void PrintContents(System.IO.TextWriter output, Transform root, string indent)
+    {
+        foreach (Text text in root.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
+        {
+            output.WriteLine(indent + PathOf(text.transform).Substring(PathOf(root).Length) + ": " + text.text);
+        }
+        foreach (Button button in root.GetComponentsInChildren<Button>())
+        {
+            output.WriteLine(indent + "button " + PathOf(button.transform) + (button.interactable ? "" : " (disabled)"));
+        }
     }
 
     static void PrintScreen()
     {
-        foreach (CWScreen screen in UnityEngine.Object.FindObjectsOfType<CWScreen>().Where(s => s.isActiveAndEnabled))
+        Console.Write(ScreenText());
+    }
+
+    /// <summary>
+    /// The active screens with their texts and buttons, the GUI buttons, and in a scene without screens
+    /// the game's scripted objects: what `screen` prints.
+    /// </summary>
+    public static string ScreenText()
+    {
+        var output = new System.IO.StringWriter();
+        CWScreen[] screens = UnityEngine.Object.FindObjectsOfType<CWScreen>().Where(s => s.isActiveAndEnabled && s.isVisible()).ToArray();
+        foreach (CWScreen screen in screens)
         {
-            Console.WriteLine("screen " + screen.m_sceenType + " (" + PathOf(screen.transform) + ")");
+            output.WriteLine("screen " + screen.m_sceenType + " (" + PathOf(screen.transform) + ")");
             foreach (Text text in screen.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
             {
-                Console.WriteLine("  " + PathOf(text.transform).Substring(PathOf(screen.transform).Length) + ": " + text.text);
+                output.WriteLine("  " + PathOf(text.transform).Substring(PathOf(screen.transform).Length) + ": " + text.text);
             }
             foreach (Button button in screen.GetComponentsInChildren<Button>())
             {
-                Console.WriteLine("  button " + PathOf(button.transform) + (button.interactable ? "" : " (disabled)"));
+                output.WriteLine("  button " + PathOf(button.transform) + (button.interactable ? "" : " (disabled)"));
             }
         }
+        foreach (Killable k in UnityEngine.Object.FindObjectsOfType<Killable>().Where(k => k.isActiveAndEnabled))
+        {
+            Vector3 p = k.transform.position;
+            output.WriteLine((k is Building ? "building " : "unit ") + PathOf(k.transform) + " level " + k.m_level + " at (" + p.x + ", " + p.z + ")");
+            if (k is Building) PrintContents(output, k.transform, "  ");
+        }
+        foreach (GalaxymapCameraController map in UnityEngine.Object.FindObjectsOfType<GalaxymapCameraController>().Where(c => c.isActiveAndEnabled))
+        {
+            output.WriteLine("map camera at " + map.transform.position + " fov " + map.camera.fieldOfView.ToString("0.0"));
+        }
+        foreach (Canvas overlay in UnityEngine.Object.FindObjectsOfType<Canvas>().Where(c => c.isActiveAndEnabled && c.renderMode == RenderMode.WorldSpace && c.GetComponentInParent<GalaxyMapRoot>() != null))
+        {
+            output.WriteLine("overlay " + PathOf(overlay.transform));
+            foreach (Text text in overlay.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text))) output.WriteLine("  " + text.name + ": " + text.text);
+            foreach (Image image in overlay.GetComponentsInChildren<Image>().Where(i => i.sprite != null && i.GetComponent<Button>() == null)) output.WriteLine("  " + image.name + ": " + image.sprite.name);
+            foreach (Button button in overlay.GetComponentsInChildren<Button>()) output.WriteLine("  button " + PathOf(button.transform));
+        }
+        foreach (var b in GUI.buttons) output.WriteLine("gui button " + b.text + " at (" + b.position.x + ", " + b.position.y + ") " + b.color);
+        if (screens.Length > 0) return output.ToString();
+        foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(m => m.isActiveAndEnabled && m.GetType().Namespace == null))
+        {
+            output.WriteLine("object " + PathOf(mb.transform) + " " + mb.GetType().Name + " at " + mb.transform.position);
+        }
+        return output.ToString();
     }
 
     static string PathOf(Transform t)

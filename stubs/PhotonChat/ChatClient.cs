@@ -1,6 +1,7 @@
 // Stand-in for Photon Chat's ChatClient: talks to the in-process LocalChatServer instead of the Photon cloud. Calls
 // change the server at once; what the server sends back (state changes, subscriptions, messages, status updates)
-// waits in the client's queue and reaches its IChatClientListener on the client's next Service() call.
+// waits in the client's queue and reaches its IChatClientListener on the client's next Service() call (which first
+// reads the server's shared channel files, when it keeps them in a folder).
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -12,6 +13,9 @@ namespace ExitGames.Client.Photon.Chat
         private readonly IChatClientListener m_listener;
         internal readonly Queue<Action> m_pending = new Queue<Action>();
         internal readonly HashSet<string> m_friends = new HashSet<string>();
+        // With the server's shared folder: how far this client has read each channel's file ("@<user id>": its own
+        // private one).
+        internal readonly Dictionary<string, long> m_offsets = new Dictionary<string, long>();
         internal int m_status = ChatUserStatus.Offline;
         internal object m_statusMessage;
 
@@ -87,6 +91,7 @@ namespace ExitGames.Client.Photon.Chat
         public void Service()
         {
             List<Action> due;
+            LocalChatServer.Poll(this);
             lock (LocalChatServer.Lock)
             {
                 due = new List<Action>(m_pending);

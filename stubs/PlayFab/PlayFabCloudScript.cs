@@ -165,7 +165,8 @@ namespace PlayFab
                     bestDiff = diff;
                 }
             }
-            return best == null ? null : new JObject { ["pfid"] = best.PlayFabId, ["uid"] = Uid(best), ["err"] = 0 };
+            // No one to match answers an error code (MMAnswer.err); the game then takes a scavenger.
+            return best == null ? new JObject { ["uid"] = 0, ["err"] = 1 } : new JObject { ["pfid"] = best.PlayFabId, ["uid"] = Uid(best), ["err"] = 0 };
         }
     }
 }

@@ -61,7 +61,7 @@ namespace PlayFab
 
         private static string StateFile()
         {
-            string dir = HostSettings.Get("playfab.state.path", null);
+            string dir = HostSettings.GetPath("playfab.state.path", null);
             if (string.IsNullOrEmpty(dir))
             {
                 return null;

@@ -1,5 +1,5 @@
 // Host hook for the stand-in engine (no Unity counterpart): runs the player loop headless - Awake/OnEnable/Start,
-// FixedUpdate, Invoke timers, Update, coroutines, LateUpdate, end-of-frame coroutines, deferred Destroy - and
+// FixedUpdate, Invoke timers, Update, coroutines, LateUpdate, OnGUI (once a frame), end-of-frame coroutines, deferred Destroy - and
 // advances Time by a fixed step per frame (setting "frame.step", default 1/30 s).
 using System;
 using System.Collections;
@@ -78,6 +78,7 @@ namespace UnityEngine
             afterUpdate?.Invoke();
             CallAll("LateUpdate");
             afterLateUpdate?.Invoke();
+            CallAll("OnGUI");
             ResumeCoroutines(c => c.m_wait is WaitForEndOfFrame);
             ProcessDestroyQueue();
             s_behaviours.RemoveAll(b => b.m_destroyed);

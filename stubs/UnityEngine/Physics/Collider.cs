@@ -1,8 +1,9 @@
-// Stand-in for Unity's UnityEngine.Collider: a shape for headless ray and overlap queries; no simulation.
+// Stand-in for Unity's UnityEngine.Collider: a shape for headless ray and overlap queries and the trigger step.
 namespace UnityEngine
 {
     public class Collider : Component
     {
+        static Collider() => EngineLoop.afterFixedUpdate += Physics.TriggerStep;
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 

@@ -1,4 +1,7 @@
-// Stand-in for Unity's Animator (Mecanim): headless; keeps parameters (triggers stay set until reset) and the state last played; runs no state machine.
+// Stand-in for Unity's Animator (Mecanim): headless; keeps parameters (triggers stay set until a transition uses them or
+// they are reset) and the state last played. A controller that lists its states (what the editor's controller asset
+// holds: AnimatorStateDef, AnimatorTransitionDef) is run once a frame after Update: transitions on parameters or at the
+// end of a clip, and the clip's AnimationEvents sent to the Animator's GameObject as their time passes. Nothing is posed.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,6 +23,26 @@ namespace UnityEngine
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
         public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
         public int layerCount { get; set; } = 1;
+        // Headless (not Unity API): the base layer's states, the first the default; one named "Any State" holds the
+        // transitions taken from every state.
+        public AnimatorStateDef[] states { get; set; } = new AnimatorStateDef[0];
+    }
+
+    // Headless (not Unity API): a state of a controller and the clip it plays.
+    public class AnimatorStateDef
+    {
+        public string name = "";
+        public AnimationClip motion;
+        public AnimatorTransitionDef[] transitions = new AnimatorTransitionDef[0];
+    }
+
+    // Headless (not Unity API): a transition to the state `to` when every parameter in `when` holds (a trigger or bool
+    // set; "!name" a bool not set) and, with `exitTime`, once the clip has played to its end. A trigger it uses is reset.
+    public class AnimatorTransitionDef
+    {
+        public string to = "";
+        public string[] when = new string[0];
+        public bool exitTime;
     }
 
     public struct AnimatorStateInfo
@@ -44,6 +67,89 @@ namespace UnityEngine
         Dictionary<int, object> m_params = new Dictionary<int, object>();
         string[] m_states = new string[0];
         float[] m_stateTimes = new float[0];
+        // The state machine's state: the state the controller plays and the seconds it has played.
+        [System.NonSerialized] AnimatorStateDef m_current;
+        [System.NonSerialized] float m_currentTime;
+
+        static readonly List<Animator> s_running = new List<Animator>();
+        static Animator() { EngineLoop.afterUpdate += RunAll; }
+
+        internal override void HierarchyActiveChanged(bool active)
+        {
+            if (active && !s_running.Contains(this)) s_running.Add(this);
+        }
+
+        static void RunAll()
+        {
+            s_running.RemoveAll(a => a.m_destroyed || a.m_gameObject == null || !a.m_gameObject.activeInHierarchy);
+            foreach (var a in s_running.ToArray())
+                if (a.isActiveAndEnabled && a.runtimeAnimatorController != null && a.runtimeAnimatorController.states.Length > 0)
+                    a.Step(Time.deltaTime * a.speed);
+        }
+
+        AnimatorStateDef FindState(string name)
+        {
+            foreach (var st in runtimeAnimatorController.states) if (st != null && st.name == name) return st;
+            return null;
+        }
+
+        void Enter(AnimatorStateDef st)
+        {
+            m_current = st;
+            m_currentTime = 0f;
+            Play(st.name, 0);
+            Fire(-1f, 0f);
+        }
+
+        // One frame of the base layer: at most one transition, then the clip plays on and sends the events it passes.
+        void Step(float dt)
+        {
+            // A state played by a script takes over; at first the default state.
+            string played = m_states.Length > 0 ? m_states[0] : null;
+            if (m_current == null || played != m_current.name)
+            {
+                var st = played != null ? FindState(played) : null;
+                if (st != null || m_current == null) Enter(st ?? runtimeAnimatorController.states[0]);
+            }
+            var any = FindState("Any State");
+            var t = Transition(any, true) ?? Transition(m_current, false);
+            if (t != null && FindState(t.to) is AnimatorStateDef next) Enter(next);
+            float before = m_currentTime;
+            m_currentTime += dt;
+            m_stateTimes = new[] { Length(m_current) > 0f ? m_currentTime / Length(m_current) : 1f };
+            Fire(before, m_currentTime);
+        }
+
+        static float Length(AnimatorStateDef st) => st.motion != null ? st.motion.length : 0f;
+
+        AnimatorTransitionDef Transition(AnimatorStateDef from, bool anyState)
+        {
+            if (from == null) return null;
+            foreach (var t in from.transitions)
+            {
+                if (t == null || anyState && t.to == m_current.name) continue;
+                if (t.exitTime && m_currentTime < Length(m_current)) continue;
+                bool ok = true;
+                foreach (var w in t.when) ok &= w.StartsWith("!") ? !Get<bool>(StringToHash(w.Substring(1))) : Get<bool>(StringToHash(w));
+                if (!ok) continue;
+                foreach (var w in t.when) if (!w.StartsWith("!")) ResetTrigger(w);
+                return t;
+            }
+            return null;
+        }
+
+        // The events of the current clip with a time in (from, to]; a looping clip repeats them.
+        void Fire(float from, float to)
+        {
+            var clip = m_current.motion;
+            if (clip == null) return;
+            foreach (var e in clip.events)
+            {
+                float at = e.time;
+                if (clip.isLooping && clip.length > 0f) while (at <= from) at += clip.length;
+                if (at > from && at <= to && m_current != null) m_gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+            }
+        }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
