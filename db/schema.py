@@ -7,8 +7,8 @@ import boto3
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
 
 
-def setting(key):
-    env = os.environ.get("GAME_" + key.upper().replace(".", "_"))
+def setting(key, env_overrides=True):
+    env = os.environ.get("GAME_" + key.upper().replace(".", "_")) if env_overrides else None
     if env:
         return env
     with open(os.path.join(ROOT, "resources", "settings.ini")) as f:
@@ -49,9 +49,10 @@ def main():
             KeySchema=[{"AttributeName": k, "KeyType": t} for (k, _), t in zip(keys, ("HASH", "RANGE"))],
             AttributeDefinitions=[{"AttributeName": k, "AttributeType": kt} for k, kt in keys],
             BillingMode="PAY_PER_REQUEST")
+    # The versions the server lets in: the project's own (settings.ini), whatever app version a start overrides.
     db.put_item(TableName="NextPlayerID", Item={
         "NextID": {"S": "Version"}, "ID": {"N": GAME_VERSION},
-        "AltVersions": {"S": setting("app.version")}, "ServerStatus": {"N": "0"}})
+        "AltVersions": {"S": setting("app.version", env_overrides=False)}, "ServerStatus": {"N": "0"}})
     # One alliance to join, as nothing in the game founds one. It takes join requests; its first member, who
     # finds nobody there to answer a request, comes in directly and leads it.
     try:

@@ -27,6 +27,7 @@ public class AchievementsScreen : CWScreen, IOnCWScreenEnable
 		{
 			AchievementElement element = Instantiate(m_elementPrefab, m_elementHolder, false).GetComponent<AchievementElement>();
 			element.m_Achievement = (eAchievements)i;
+			element.name = element.m_Achievement.ToString();
 			m_elements.Add(element);
 		}
 		foreach (AchievementElement element in m_elements)

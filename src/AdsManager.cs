@@ -307,6 +307,23 @@ public class AdsManager : Singleton<AdsManager>
         return has;
     }
 
+    /// <summary>
+    /// Called as an attack starts: the battle gets the booster won for it (and used up), or none.
+    /// </summary>
+    public void applyBoosterToBattle()
+    {
+        for (int i = 0; i < BattleController.m_boosters.Length; ++i)
+        {
+            BattleController.m_boosters[i] = 0f;
+        }
+        CWADSBoosterType booster;
+        float percentage;
+        if (useAcquiredBooster(out booster, out percentage) && booster == CWADSBoosterType.Damage)
+        {
+            BattleController.m_boosters[(int)BoosterType.UNIT_OUTPUT] = percentage / 100f;
+        }
+    }
+
     public void onRestartGame()
     {
         foreach (PlacementState state in m_states.Values)

@@ -36,6 +36,8 @@ public static class Alliance
     private static Dictionary<uint, AllianceData> s_alliances = new Dictionary<uint, AllianceData>();
     private static HashSet<uint> s_dirty = new HashSet<uint>();
     private static HashSet<uint> s_loading = new HashSet<uint>();
+    // The AmazonCloud carrying the loads in flight: one torn down (a restart) answers none of them.
+    private static AmazonCloud s_loadingCloud;
 
     private static uint myAllianceId
     {
@@ -60,7 +62,7 @@ public static class Alliance
         }
         AllianceData alliance;
         bool known = s_alliances.TryGetValue(allid, out alliance);
-        if ((!known || s_dirty.Contains(allid)) && !s_loading.Contains(allid))
+        if ((!known || s_dirty.Contains(allid)) && !isLoading(allid))
         {
             loadAlliance(allid, (res, id) =>
             {
@@ -78,6 +80,7 @@ public static class Alliance
     /// </summary>
     public static void loadAlliance(uint allid, Action<AmazonDynamoDBResult<AllianceData>, uint> cb)
     {
+        isLoading(allid);
         s_loading.Add(allid);
         Singleton<AmazonCloud>.instance.loadAsync<AllianceData, uint>(allid, (res, id) =>
         {
@@ -92,6 +95,16 @@ public static class Alliance
                 cb(res, id);
             }
         });
+    }
+
+    private static bool isLoading(uint allid)
+    {
+        if (s_loadingCloud != Singleton<AmazonCloud>.instance)
+        {
+            s_loading.Clear();
+            s_loadingCloud = Singleton<AmazonCloud>.instance;
+        }
+        return s_loading.Contains(allid);
     }
 
     public static void SetDirty(uint allid)

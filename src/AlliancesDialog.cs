@@ -239,9 +239,14 @@ public class AlliancesDialog : CWScreen
         }
         else if (m_searchRowsHolder != null)
         {
+            // A row whose alliance is cached shows it anew (members, buttons).
             foreach (AlliancesSearchElement row in m_searchRowsHolder.GetComponentsInChildren<AlliancesSearchElement>(false))
             {
-                row.updateButtons(message);
+                AllianceData alliance = Alliance.GetAlliance(row.m_allianceId);
+                if (alliance != null)
+                {
+                    row.create(alliance);
+                }
             }
         }
     }

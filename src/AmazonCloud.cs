@@ -286,6 +286,8 @@ public class AmazonCloud : Singleton<AmazonCloud>
     /// </summary>
     public void Update()
     {
+        // A cloud torn down by a restart hands nothing more back: its callers belong to the old game.
+        if (m_instance != this) return;
         startHeldCalls();
         while (m_runningCalls.Count > 0 && m_runningCalls.Peek().task.IsCompleted)
         {

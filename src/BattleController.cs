@@ -70,7 +70,6 @@ public class BattleController : PrefabSingleton<BattleController>
 	List<Unit> m_units = new List<Unit>();
 	List<FlareWeaponry> m_flares = new List<FlareWeaponry>();
 	HashSet<BattleTroop> m_arrivedTroops = new HashSet<BattleTroop>();
-	int m_pendingTroops;
 
 	int[] m_weaponryUsage = new int[0];
 	float[] m_weaponryReadyTime = new float[0];
@@ -127,6 +126,8 @@ public class BattleController : PrefabSingleton<BattleController>
 	public void startBattle()
 	{
 		reset();
+		// The battle's clock starts at zero, so its timers fall on the same steps in its replay.
+		GameController.time = 0f;
 		GameController gc = Singleton<GameController>.instance;
 		gc.gcp.startProcessing();
 
@@ -168,6 +169,7 @@ public class BattleController : PrefabSingleton<BattleController>
 		{
 			if (gc.m_playMode == GameCommandProcessor.Mode.Replay)
 			{
+				GUIController.instance.hideAllScreens();
 				GUIController.instance.showScreen(ScreenType.replay, (CWScreen s) => {
 					ReplayScreen rs = s as ReplayScreen;
 					if (rs != null)
@@ -260,6 +262,8 @@ public class BattleController : PrefabSingleton<BattleController>
 
 	void reset()
 	{
+		// Shot templates carry the boosters of the battle they were made for (and go with its objects).
+		ProjectileTemplateCatalog.cleanUp();
 		foreach (Building b in m_targets)
 		{
 			if (b != null)
@@ -281,7 +285,6 @@ public class BattleController : PrefabSingleton<BattleController>
 		m_flares.Clear();
 		m_arrivedTroops.Clear();
 		m_targets.Clear();
-		m_pendingTroops = 0;
 		m_destroyedCount = 0;
 		m_hqDestroyed = false;
 		m_weaponryUsage = new int[0];
@@ -381,7 +384,7 @@ public class BattleController : PrefabSingleton<BattleController>
 					m_endCondition = "TimeOut";
 					changeState(StateID.Eval);
 				}
-				else if (m_activeUnits.Count == 0 && m_pendingTroops == 0 && !anyTroopDeployable())
+				else if (!anyDeployedUnitAlive() && !anyTroopDeployable())
 				{
 					m_endCondition = "Defeated";
 					changeState(StateID.Eval);
@@ -427,6 +430,24 @@ public class BattleController : PrefabSingleton<BattleController>
 			}
 			m_weaponryWasReady[i] = ready;
 		}
+	}
+
+	/// <summary>
+	/// A unit of a deployed troop still lives: fighting, or on its way in (carrier, teleporter).
+	/// </summary>
+	bool anyDeployedUnitAlive()
+	{
+		foreach (BattleTroop troop in m_troops)
+		{
+			if (!troop.m_deployed)
+				continue;
+			foreach (Unit u in troop.m_units)
+			{
+				if (u != null && u.isAlive)
+					return true;
+			}
+		}
+		return false;
 	}
 
 	bool anyTroopDeployable()
@@ -501,12 +522,35 @@ public class BattleController : PrefabSingleton<BattleController>
 			TrackingManager.instance.EndBattle(p, m_troops);
 		}
 
+		uint timestamp = TimeUtil.UtcNowInUnix();
 		m_replayStream = new MemoryStream();
-		gc.gcp.endProcessing(m_replayStream, TimeUtil.UtcNowInUnix());
+		gc.gcp.endProcessing(m_replayStream, timestamp);
+		uploadBattle(planet, timestamp);
 		gc.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
 
 		if (GUIController.instance != null)
 			GUIController.instance.showScreen(ScreenType.evaluate);
+	}
+
+	/// <summary>
+	/// The replay is stored under the attacker's id and the battle's time, which both players'
+	/// HomebaseAttacked events name: the attacker's own (attack set, filed in his log at once)
+	/// and, on another player's home base, the raid in that player's log, whose cost
+	/// (AttackedInfoUpload) he works out when he processes it.
+	/// </summary>
+	void uploadBattle(Planet planet, uint timestamp)
+	{
+		uint me = CWPlayer.m_playerid;
+		ReplayAWS.saveReplay(new ReplayAWS { ts = timestamp, id = me, data = m_replayStream });
+		GalaxyData.Opponent opponent = planet != null ? planet.GetOpponent() : null;
+		uint opponentId = opponent != null ? opponent.opponentId : 0;
+		OfflineEventTools.UploadEvent(me, new HomebaseAttacked { timestamp = timestamp, attack = true, attackerID = me, opponentID = opponentId,
+			opponentName = planet != null ? planet.getFriendlyName(true) : string.Empty }, result => Singleton<MailSystem>.instance.checkMail());
+		if (opponentId != 0 && !planet.isResourceBase())
+		{
+			OfflineEventTools.UploadEvent(opponentId, new HomebaseAttacked { timestamp = timestamp, attack = false, attackerID = me, opponentID = me,
+				opponentName = PrefabSingleton<CWPlayer>.instance.m_playerProfile.name });
+		}
 	}
 
 	void onBuildingKilled(Killable k)
@@ -568,7 +612,6 @@ public class BattleController : PrefabSingleton<BattleController>
 		pay(cost);
 		troop.deploy(groundPos);
 		troop.m_dropzoneSlot = slot;
-		m_pendingTroops++;
 
 		bool terran = CWUtil.getRaceFromString(troop.m_unitTypeName) == CWPlayer.eRaceType.Terran;
 		GameObject go = Singleton<CWFactory>.instance.create(terran ? m_terranCarrier : m_alterianCarrier, -1, null, true);
@@ -604,7 +647,6 @@ public class BattleController : PrefabSingleton<BattleController>
 	{
 		if (troop == null || !m_arrivedTroops.Add(troop))
 			return;
-		m_pendingTroops = Mathf.Max(0, m_pendingTroops - 1);
 
 		Pathfinder pf = BasicSingleton<Pathfinder>.instance;
 		if (pf != null && pf.Polygons.Count > 0 && pf.isPointValid(startPos, false))

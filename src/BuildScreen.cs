@@ -179,6 +179,7 @@ public class BuildScreen : CWScreen, IOnCWScreenEnable
 	private void addElement(string itemType)
 	{
 		GameObject go = Instantiate(m_buildElementPrefab, m_elementHolder, false);
+		go.name = itemType;
 		BuildElement element = go.GetComponent<BuildElement>();
 		if (element == null)
 		{

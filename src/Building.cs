@@ -99,6 +99,8 @@ public class Building : Killable
 
     public override void factoryInit(int level)
     {
+        // A building made under a hidden planet wakes only when it shows; its footprint is needed now.
+        findComponents();
         base.factoryInit(level);
         refreshUpgradeEconomy();
     }
@@ -501,6 +503,7 @@ public class Building : Killable
         bool isMine = m_specialBuildingType == eSpecialBuildingType.Mine ||
                       (Singleton<CWFactory>.isCreated() && Singleton<CWFactory>.instance.isMine(typeName));
         int newLevel = isMine && m_level == 0 ? Mathf.Max(1, Singleton<EconomyController>.instance.getMineLevel(typeName)) : m_level + 1;
+        bool wasConstruction = m_level == 0;
 
         m_upgradeTypeInProgess = eUpgradeProcessType.None;
         m_activeStartUpgradeUTC = new DateTime(0);
@@ -537,6 +540,11 @@ public class Building : Killable
         }
         if (result != null)
         {
+            if (wasConstruction && result.m_miner != null)
+            {
+                // A new miner produces from the end of its construction (a rushed one from now).
+                result.m_miner.m_lastMiningTimeUtc = endTime < DateTime.UtcNow ? endTime : DateTime.UtcNow;
+            }
             result.updateHumanReadableTimer();
             if (result.m_landingPadComponent != null && result.isHomeBaseBuilding())
             {

@@ -378,6 +378,14 @@ public partial class CWPlayer
         return type == PostponedEffectType.ColonyLost ? PostponedEffectLocation.GalaxyMap : PostponedEffectLocation.HomeBase;
     }
 
+    /// <summary>
+    /// Another player took a colony of the player's: the galaxy map tells it when it shows next.
+    /// </summary>
+    public void OnColonyLost(ColonyLost ev)
+    {
+        addPostponedEffectEvent(PostponedEffectType.ColonyLost, new Dictionary<string, string> { { "planetId", ev.planetID.ToString() } });
+    }
+
     public void firePostponedEffects(PostponedEffectLocation location)
     {
         List<PostponedEffect> due = m_postponedEffects.Where(x => getEffectLocation(x.m_type) == location).ToList();

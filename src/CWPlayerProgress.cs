@@ -46,6 +46,7 @@ public partial class CWPlayer
         m_playerProfile.medals = Mathf.Max(0, m_playerProfile.medals + medals);
         updateRank();
         uploadMedals();
+        Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
     }
 
     private void uploadMedals()

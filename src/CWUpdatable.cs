@@ -263,7 +263,7 @@ public abstract class CWUpdatable : MonoBehaviour
     {
         foreach (CWUpdatable u in m_objectsToUpdate.ToArray())
         {
-            if (u != null && u.m_readyToUpdate && u.isActiveAndEnabled)
+            if (u != null && u.m_readyToUpdate)
             {
                 try
                 {
@@ -282,7 +282,7 @@ public abstract class CWUpdatable : MonoBehaviour
     {
         foreach (CWUpdatable u in m_objectsToUpdate.ToArray())
         {
-            if (u != null && u.m_readyToUpdate && u.isActiveAndEnabled)
+            if (u != null && u.m_readyToUpdate)
             {
                 try
                 {

@@ -449,6 +449,7 @@ public class GalaxyMapController : BasicSingleton<GalaxyMapController>
         Singleton<EconomyController>.instance.queueOperation(pendingOperation);
 
         // Zero troops blocks attacks only outside the tutorial.
+        PrefabSingleton<CWPlayer>.instance.getBattleTroopsAndWeaponries();
         if (PrefabSingleton<CWPlayer>.instance.nAvailableTroops() == 0 && (!Singleton<StoryController>.instance.isInTutorialMode()))
         {
             SystemMessages.showErrorMessageAt("Map/No attacking units", SystemMessages.Location.EvenInBattle);

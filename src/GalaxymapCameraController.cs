@@ -229,7 +229,7 @@ public class GalaxymapCameraController : BasicSingleton<GalaxymapCameraControlle
 			RaycastHit rhit;
 
 			// try to intersect planets
-			if(Physics.Raycast(ray, out rhit, LayerMask.GetMask("planets"))) {
+			if(Physics.Raycast(ray, out rhit, Mathf.Infinity, LayerMask.GetMask("planets"))) {
 				m_actworldposition[i] = rhit.point;
 			}
 			else {
@@ -296,7 +296,7 @@ public class GalaxymapCameraController : BasicSingleton<GalaxymapCameraControlle
 				RaycastHit rhit;
 
 				// try to intersect planets
-				if(Physics.Raycast(ray, out rhit, LayerMask.GetMask("planets"))) {
+				if(Physics.Raycast(ray, out rhit, Mathf.Infinity, LayerMask.GetMask("planets"))) {
 					m_lastworldposition[i] = rhit.point;
 				}
 				else {
@@ -475,7 +475,7 @@ public class GalaxymapCameraController : BasicSingleton<GalaxymapCameraControlle
 		Ray ray = m_camera.ScreenPointToRay(screenPoint);
 		m_camera.fieldOfView = tmp;
 		RaycastHit rhit;
-		if(Physics.Raycast(ray, out rhit, LayerMask.GetMask("planets")))
+		if(Physics.Raycast(ray, out rhit, Mathf.Infinity, LayerMask.GetMask("planets")))
 			return rhit.point;
 		else {
 		    float dist;

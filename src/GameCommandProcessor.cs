@@ -388,6 +388,8 @@ public class GameCommandProcessor
 			PrefabSingleton<CWPlayer>.instance.addTroop (troopdata.m_unitType, troopdata.m_unitCount, troopdata.m_level);
 		}	
 		
-		BasicSingleton<PlayfieldCameraController>.instance.reset ();
+		// The camera comes with the terrain; one made under a hidden planet resets itself on its start.
+		if (BasicSingleton<PlayfieldCameraController>.isCreated())
+			BasicSingleton<PlayfieldCameraController>.instance.reset ();
 	}
 }

@@ -1519,6 +1519,7 @@ public class GameController : Singleton<GameController>
 	public void attackPlanet( Planet planet )
 	{        
         StoryController.instance.onPlanetAttack();
+        AdsManager.instance.applyBoosterToBattle();
         
         GameStats.instance.EnterBattle(planet);
         

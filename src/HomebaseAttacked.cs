@@ -40,7 +40,8 @@ public class HomebaseAttacked : EventBase
 	}
 
 	/// <summary>
-	/// The defender's copy of a home base raid charges the raid's cost to the player's stock.
+	/// The defender's copy of a home base raid charges the raid's cost to the player's stock and
+	/// medals.
 	/// </summary>
 	public override void process()
 	{
@@ -52,6 +53,7 @@ public class HomebaseAttacked : EventBase
 				attackInfo = new AttackedInfoUpload { timestamp = timestamp, slotId = slotId };
 			}
 			LootController.HomebaseRaided(this);
+			PrefabSingleton<CWPlayer>.instance.addMedals(-attackInfo.loot.Medal);
 		}
 	}
 }

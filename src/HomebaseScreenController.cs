@@ -104,4 +104,9 @@ public class HomebaseScreenController : CWScreen, IOnCWScreenEnable
 	{
 		GUIController.instance.showScreen(ScreenType.dailyTasks);
 	}
+
+	public void onWeeklyEventsButton()
+	{
+		GUIController.instance.showScreen(ScreenType.weeklyEventsDialog);
+	}
 }

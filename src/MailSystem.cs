@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// The player's mailbox of offline events: what other players did to him while he was away
 /// (attacks, raids, scouts, lost colonies) arrives in his "events" queue (OfflineEventQueue).
-/// Once the player is loaded it reads the queue now and then; events past the queue's processed
+/// While the home base is shown it reads the queue now and then; events past the queue's processed
 /// mark are processed (their effects applied) and the mark is moved on. Every event read is kept,
 /// newest first, for the journal.
 /// </summary>
@@ -53,7 +53,11 @@ public class MailSystem : Singleton<MailSystem>
 		{
 			return;
 		}
-		if (CWPlayer.m_playerid == 0 || CWPlayer.LoadingState != CWPlayer.ePlayerLoadingState.LOADED)
+		// Processing an event changes the profile, and a raid's loot depends on the home base's
+		// bunkers: the mail is read while the home base is shown.
+		if (CWPlayer.m_playerid == 0 || CWPlayer.LoadingState != CWPlayer.ePlayerLoadingState.LOADED
+			|| !CWPlayer.isCreated() || CWPlayer.instance.m_playerProfile == null
+			|| Singleton<GameController>.instance.state != GameController.StateID.Planet || !Singleton<GameController>.instance.isAtHomeBase())
 		{
 			return;
 		}
@@ -106,6 +110,7 @@ public class MailSystem : Singleton<MailSystem>
 				else
 				{
 					eventBase.process();
+					announce(eventBase);
 					arrived++;
 				}
 				file(eventBase);
@@ -123,12 +128,28 @@ public class MailSystem : Singleton<MailSystem>
 		}
 		if (arrived > 0)
 		{
+			Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, "MailSystem.takeEvents");
 			m_unreadCount += arrived;
 			if (onMailChanged != null)
 			{
 				onMailChanged();
 			}
 		}
+	}
+
+	/// <summary>
+	/// Tells the player what others did while he was away. His own attacks are only filed; a lost
+	/// colony is told on the galaxy map (CWPlayer.OnColonyLost).
+	/// </summary>
+	private static void announce(EventBase eventBase)
+	{
+		HomebaseAttacked attacked = eventBase as HomebaseAttacked;
+		if ((attacked != null && attacked.attack) || eventBase is ColonyLost)
+		{
+			return;
+		}
+		SystemMessages.showMessageAt("Offline events/" + eventBase.offlineEventType, SystemMessages.Location.NonBattle_HomeBaseOrMap, null,
+			attacked != null ? attacked.opponentName : string.Empty);
 	}
 
 	/// <summary>

@@ -255,6 +255,12 @@ public class ColonyLost : EventBase {
 		planetID = br.ReadInt16();
 		playerName = br.ReadString();
 	}
+
+	public override void process()
+	{
+		base.process();
+		PrefabSingleton<CWPlayer>.instance.OnColonyLost( this );
+	}
 }
 
 public class HomebaseScouted : EventBase {

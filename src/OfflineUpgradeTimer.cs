@@ -127,6 +127,11 @@ public class OfflineUpgradeTimer
 
         bool isMine = Singleton<CWFactory>.isCreated() && Singleton<CWFactory>.instance.isMine(m_typeName);
         int newLevel = isMine && m_level == 0 ? Mathf.Max(1, Singleton<EconomyController>.instance.getMineLevel(m_typeName)) : m_level + 1;
+        if (stored.level == 0)
+        {
+            // A new miner produces from the end of its construction.
+            stored.resourceCollectedAt = TimeUtil.ConvertDateTimeToUnix(m_endTime);
+        }
         stored.level = (byte)newLevel;
 
         int xpReward = m_economy != null ? m_economy.m_xpReward : 0;

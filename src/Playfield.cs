@@ -859,6 +859,12 @@ public class Playfield : BasicSingleton<Playfield>
         occupy(b);
         addObstacles(b);
         refreshPathfinder();
+        // Selected anew, its popups drop the buy buttons and show what the building can do now.
+        if (BasicSingleton<PlayfieldPlayerController>.isCreated() && BasicSingleton<PlayfieldPlayerController>.instance.selectedBuilding == b)
+        {
+            BasicSingleton<PlayfieldPlayerController>.instance.deselectBuilding();
+            BasicSingleton<PlayfieldPlayerController>.instance.selectBuilding(b);
+        }
     }
 
     /// <summary>

@@ -28,6 +28,7 @@ public class ResourcebaseFixer : MonoBehaviour
 	private static List<AllianceDataCache> s_allianceCache;
 	private static float s_allianceCacheTime;
 	private static Action<List<AllianceDataCache>> s_allianceCacheWaiting;
+	private static AmazonCloud s_allianceCacheCloud;
 
 	/// <summary>
 	/// The first count whole numbers in text, e.g. "Build 1234 (56)" gives 1234 then 56.
@@ -57,7 +58,13 @@ public class ResourcebaseFixer : MonoBehaviour
 			cb(s_allianceCache);
 			return;
 		}
-		bool running = s_allianceCacheWaiting != null;
+		// A scan of an AmazonCloud since torn down (a restart) never ends; its waiting callers are dropped.
+		bool running = s_allianceCacheWaiting != null && s_allianceCacheCloud == Singleton<AmazonCloud>.instance;
+		if (!running)
+		{
+			s_allianceCacheWaiting = null;
+			s_allianceCacheCloud = Singleton<AmazonCloud>.instance;
+		}
 		s_allianceCacheWaiting += cb;
 		if (!running)
 		{

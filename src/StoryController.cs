@@ -353,9 +353,22 @@ public class StoryController : Singleton<StoryController>
 
     #endregion
 
+    /// <summary>
+    /// Steps show on a planet or the galaxy map, not while the game loads or the intro plays.
+    /// </summary>
+    private static bool canShowStep()
+    {
+        if (GUIController.instance == null || LoadingScreen.isVisible() || !Singleton<GameController>.isCreated())
+        {
+            return false;
+        }
+        GameController.StateID state = Singleton<GameController>.instance.state;
+        return state == GameController.StateID.Planet || state == GameController.StateID.GalaxyMap;
+    }
+
     void Update()
     {
-        if (m_stepPending && m_step >= 0 && GUIController.instance != null && !LoadingScreen.isVisible() && isInTutorialMode())
+        if (m_stepPending && m_step >= 0 && canShowStep() && isInTutorialMode())
         {
             m_stepPending = false;
             m_checkButtonsOnNextUpdate = true;

@@ -3,13 +3,16 @@
 //   frames N      run N frames            seconds S   run S seconds of game time
 //   wait S        run frames for S seconds of real time (the game's timers, mines and offline processes go by the clock)
 //   tap PATH      tap the on-screen button or object at PATH (as GameObject.Find takes it), or the GUI button so labelled
-//   touch PATH    a finger tap on the playfield where the object at PATH (a building) is seen, or touch X Y (screen pixels)
+//   touch PATH    a finger tap on the playfield where the object at PATH (a building) is seen, the view panned there
+//                 first when it is off the screen; or touch X Y (screen pixels)
 //   drag PATH X Z a finger from the object at PATH to the ground point (X, Z), in steps
 //   drag X1 Y1 X2 Y2   a finger from screen point (X1, Y1) to (X2, Y2) (pixels), in steps
 //   pinch X Y D1 D2    two fingers about screen point (X, Y), from D1 to D2 pixels apart, in steps
-//   screen        print the shown screens and their texts, the galaxy map's overlays, the GUI buttons, the buildings (level, place, their popup's
+//   screen        print the shown screens (the loading screen too) and their texts, the galaxy map's overlays, the GUI buttons, the buildings (level, place, their popup's
 //                 and timer's texts and buttons) and units; in a scene without screens the game's scripted objects
 //   back          the phone's back button
+//   type TEXT     type TEXT on the on-screen keyboard (open while an input field has the focus) and press Done
+//   (in a PATH, "Name#N" is the N-th child of that name, from 0: Options/DropdownElement(Clone)#1)
 //   quit          stop (as does the end of the input)
 using System;
 using System.Linq;
@@ -33,13 +36,14 @@ public static class Program
             {
                 case "": break;
                 case "frames": RunFrames(int.Parse(arg)); break;
-                case "seconds": RunFrames((int)Math.Ceiling(float.Parse(arg) / Time.fixedDeltaTime)); break;
+                case "seconds": RunFrames((int)Math.Ceiling(float.Parse(arg) / Time.unscaledDeltaTime)); break;
                 case "wait": Wait(float.Parse(arg)); break;
                 case "tap": Tap(arg); break;
                 case "touch": Touch(arg); break;
                 case "drag": Drag(arg); break;
                 case "pinch": Pinch(arg); break;
                 case "back": Back(); break;
+                case "type": Type(arg); break;
                 case "screen": PrintScreen(); break;
                 case "quit": EngineLoop.Quit(); break;
                 default: Console.WriteLine("host: unknown command " + words[0]); break;
@@ -62,7 +66,7 @@ public static class Program
     {
         EngineLoop.Frame();
         var wait = System.Diagnostics.Stopwatch.StartNew();
-        while (AmazonCloud.isCreated() && AmazonCloud.instance.hasCallsInFlight && wait.Elapsed.TotalSeconds < Time.fixedDeltaTime)
+        while (AmazonCloud.isCreated() && AmazonCloud.instance.hasCallsInFlight && wait.Elapsed.TotalSeconds < Time.unscaledDeltaTime)
         {
             System.Threading.Thread.Sleep(1);
         }
@@ -99,22 +103,61 @@ public static class Program
             Frame();
             return true;
         }
-        GameObject go = GameObject.Find(path);
+        GameObject go = Find(path);
         if (go == null)
         {
             Console.WriteLine("host: nothing to tap at " + path);
             return false;
         }
-        bool tapped = EventSystem.Tap(go) != null;
+        // What took the tap may be gone by now (a restart button unloads its own screen).
+        bool tapped = !ReferenceEquals(EventSystem.Tap(go), null);
         if (!tapped) Console.WriteLine("host: " + path + " takes no tap");
         Frame();
         return tapped;
     }
 
+    /// <summary>
+    /// GameObject.Find, where "Name#N" in the path is the N-th active child of that name (from 0).
+    /// </summary>
+    public static GameObject Find(string path)
+    {
+        if (!path.Contains('#')) return GameObject.Find(path);
+        string[] parts = path.Split('/');
+        GameObject go = null;
+        for (int i = 0; i < parts.Length; i++)
+        {
+            string[] nameIndex = parts[i].Split('#');
+            int index = nameIndex.Length > 1 ? int.Parse(nameIndex[1]) : 0;
+            if (go == null)
+            {
+                go = GameObject.Find(nameIndex[0]);
+                continue;
+            }
+            go = go.transform.Cast<Transform>().Where(t => t.name == nameIndex[0] && t.gameObject.activeInHierarchy).Skip(index).FirstOrDefault()?.gameObject;
+            if (go == null) return null;
+        }
+        return go;
+    }
+
+    /// <summary>
+    /// Types text on the on-screen keyboard and presses Done; false when no keyboard is open.
+    /// </summary>
+    public static bool Type(string text)
+    {
+        if (TouchScreenKeyboard.visibleKeyboard == null)
+        {
+            Console.WriteLine("host: no keyboard open");
+            return false;
+        }
+        TouchScreenKeyboard.visibleKeyboard.HostSubmit(text);
+        Frame();
+        return true;
+    }
+
     // Where the player sees a point of the world: the main camera's screen pixels; null without a camera.
     static Vector2? ScreenPoint(Vector3 world)
     {
-        Camera cam = Camera.main;
+        Camera cam = PlayfieldCameraController.isCreated() ? PlayfieldCameraController.instance.getCamera() : Camera.main;
         if (cam == null) { Console.WriteLine("host: no camera"); return null; }
         Vector3 p = cam.WorldToScreenPoint(world);
         return new Vector2(p.x, p.y);
@@ -124,7 +167,9 @@ public static class Program
     {
         string[] xy = path.Split(' ');
         if (xy.Length == 2 && float.TryParse(xy[0], out float x) && float.TryParse(xy[1], out float y)) return new Vector2(x, y);
-        GameObject go = GameObject.Find(path);
+        // A building or unit of that name first (screens may have elements so named), else the object at PATH.
+        Killable k = UnityEngine.Object.FindObjectsOfType<Killable>().FirstOrDefault(x => x.name == path && x.isActiveAndEnabled);
+        GameObject go = k != null ? k.gameObject : GameObject.Find(path);
         if (go == null) { Console.WriteLine("host: nothing at " + path); return null; }
         return ScreenPoint(go.transform.position);
     }
@@ -142,13 +187,23 @@ public static class Program
         Frame();
     }
 
-    static void Touch(string arg)
+    // A tap on what is seen at PATH (or X Y); an object off the screen is brought to the middle first, as the player
+    // would pan the view there: a drag from the middle, once for each screen's width it is away, then a moment to settle.
+    public static void Touch(string arg)
     {
+        Vector2 middle = new Vector2(Screen.width, Screen.height) * 0.5f;
         Vector2? p = ScreenPointOf(arg);
+        for (int pans = 0; p != null && pans < 5 && (Mathf.Abs(p.Value.x - middle.x) > middle.x * 0.8f || Mathf.Abs(p.Value.y - middle.y) > middle.y * 0.8f); pans++)
+        {
+            Vector2 to = middle + Vector2.ClampMagnitude(middle - p.Value, middle.y * 0.9f);
+            Finger(Enumerable.Range(0, 21).Select(i => Vector2.Lerp(middle, to, i / 20f)).Append(to).Append(to).ToArray());
+            RunFrames(30);
+            p = ScreenPointOf(arg);
+        }
         if (p != null) Finger(p.Value, p.Value);
     }
 
-    static void Drag(string arg)
+    public static void Drag(string arg)
     {
         string[] w = arg.Split(' ');
         if (w.Length == 4)
@@ -214,6 +269,11 @@ public static class Program
             {
                 output.WriteLine("  button " + PathOf(button.transform) + (button.interactable ? "" : " (disabled)"));
             }
+        }
+        foreach (LoadingScreen loading in UnityEngine.Object.FindObjectsOfType<LoadingScreen>().Where(l => l.isActiveAndEnabled))
+        {
+            output.WriteLine("loading screen (" + PathOf(loading.transform) + ")");
+            PrintContents(output, loading.transform, "  ");
         }
         foreach (Killable k in UnityEngine.Object.FindObjectsOfType<Killable>().Where(k => k.isActiveAndEnabled))
         {

@@ -5,8 +5,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Boots the game the way start/ does (the "main" scene, GameController's own start) on a device of the
-// test's choosing, and runs it frame by frame. The local DynamoDB is started once (db/start.sh).
+// Boots the game as start/ does (the "main" scene, then GameController's own start) on a device of the
+// test's choosing, runs it frame by frame as start/ does, taps and reads the screen through start/'s
+// host. The local DynamoDB is started once (db/start.sh); the PlayFab stand-in keeps its players in the
+// setting playfab.state.path, like a server that outlives the game.
 public static class GameRun
 {
     static GameRun()
@@ -18,16 +20,37 @@ public static class GameRun
         Assert.Equal(0, start.ExitCode);
     }
 
-    public static void StartDatabase() { }
+    /// <summary>
+    /// Makes sure the local DynamoDB runs, for a test that needs it before a boot: the first use of
+    /// GameRun starts it.
+    /// </summary>
+    public static void StartDatabase()
+    {
+    }
 
     /// <summary>
-    /// A clean engine and stand-ins, the device (PlayerPrefs, device id) in deviceFolder (a new empty
-    /// folder when null), and the first scene loaded: the game starts as a new process would. Returns
-    /// the device folder, for a later boot of the same device.
+    /// Starts the game as a new process on a phone would: a clean engine and stand-ins, the device
+    /// (PlayerPrefs, device id) in deviceFolder (a new, empty one when null), the "main" scene
+    /// loaded. Returns the device folder, for a later start of the same device.
     /// </summary>
     public static string Boot(string deviceFolder = null)
     {
         EngineLoop.Reset();
+        TouchInput.FingerTracker.Reset();
+        UnityEngine.Purchasing.StandInStore.Reset();
+        VideoAds.VideoAdNetwork.Reset();
+        ExitGames.Client.Photon.Chat.LocalChatServer.Reset();
+        Pushwoosh.Reset();
+        Fabric.Crashlytics.Crashlytics.Reset();
+        // The game's statics as a new process has them: a quit (the exit dialog) forbids making
+        // singletons for the rest of a process, and the login reads the player's loading state.
+        foreach (Type type in typeof(GameController).Assembly.GetTypes())
+            for (Type b = type.BaseType; b != null; b = b.BaseType)
+                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Singleton<>) && !b.ContainsGenericParameters)
+                    b.GetField("m_appQuit").SetValue(null, false);
+        CWPlayer.LoadingState = CWPlayer.ePlayerLoadingState.NEEDINIT;
+        CWPlayer.m_playerid = 0;
+
         deviceFolder = deviceFolder ?? Path.Combine(Path.GetTempPath(), "gamerun", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(deviceFolder);
         Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", deviceFolder);
@@ -37,12 +60,22 @@ public static class GameRun
     }
 
     /// <summary>
-    /// Boots and runs until the player is at the home base with its screen shown.
+    /// Overrides a setting for the boots that follow, as an environment variable GAME_&lt;KEY&gt;
+    /// does (HostSettings); null drops the override. (The local DynamoDB is started with the
+    /// project's own settings before the first override.)
+    /// </summary>
+    public static void SetSetting(string key, string value)
+    {
+        Environment.SetEnvironmentVariable("GAME_" + key.ToUpperInvariant().Replace('.', '_'), value);
+    }
+
+    /// <summary>
+    /// Boots and runs until the player is at the home base with its screen up.
     /// </summary>
     public static string BootToHomeBase(string deviceFolder = null)
     {
         deviceFolder = Boot(deviceFolder);
-        Assert.True(FramesUntil(AtHomeBase), "the game did not reach the home base; state " + GameController.instance.state);
+        Assert.True(FramesUntil(AtHomeBase), "the game did not reach the home base; it is in " + GameController.instance.state);
         return deviceFolder;
     }
 
@@ -53,7 +86,7 @@ public static class GameRun
     }
 
     /// <summary>
-    /// Runs frames as start/ does (a frame waits a little for the server's answers) until done() holds
+    /// Runs frames as start/ does (each waits a little for the server's answers) until done() holds
     /// (true) or maxFrames have run (false).
     /// </summary>
     public static bool FramesUntil(Func<bool> done, int maxFrames = 1000)
@@ -72,7 +105,7 @@ public static class GameRun
     }
 
     /// <summary>
-    /// Taps the object at path (as GameObject.Find takes it) and runs a frame; fails the test when
+    /// Taps the object at path (as GameObject.Find takes it), then runs a frame; fails the test when
     /// nothing there takes a tap.
     /// </summary>
     public static void Tap(string path)
@@ -81,7 +114,7 @@ public static class GameRun
     }
 
     /// <summary>
-    /// What start/'s `screen` prints: the active screens, their texts and buttons.
+    /// What start/'s `screen` prints: the shown screens with their texts and buttons.
     /// </summary>
     public static string ScreenText()
     {

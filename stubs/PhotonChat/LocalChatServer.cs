@@ -22,6 +22,7 @@ namespace ExitGames.Client.Photon.Chat
         private static readonly Dictionary<string, List<ChatClient>> s_subscribers = new Dictionary<string, List<ChatClient>>();
         private static readonly Dictionary<string, List<KeyValuePair<string, object>>> s_history = new Dictionary<string, List<KeyValuePair<string, object>>>();
 
+        // Forgets what this process holds; the shared folder's files stay, as the service outlives a process.
         public static void Reset()
         {
             lock (Lock)
@@ -29,14 +30,6 @@ namespace ExitGames.Client.Photon.Chat
                 s_clients.Clear();
                 s_subscribers.Clear();
                 s_history.Clear();
-                string dir = Dir();
-                if (dir != null)
-                {
-                    foreach (string file in Directory.GetFiles(dir, "*.chat"))
-                    {
-                        File.Delete(file);
-                    }
-                }
             }
         }
 

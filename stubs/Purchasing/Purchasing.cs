@@ -1,7 +1,8 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): a local store that answers unpaid. Initialization offers the
 // configured products; every purchase fails with PaymentDeclined unless a test's own call
-// StandInStore.PayNextPurchase(productId) lets the next purchase of that product succeed. Prices are unknown
-// (empty) unless StandInStore.SetPrice gives them. Callbacks come synchronously from the calls that cause them.
+// StandInStore.PayNextPurchase(productId) lets the next purchase of that product succeed. Prices are what the
+// store's own catalogue says: the host setting store.prices ("id:price;id:price", in store.currency), or
+// StandInStore.SetPrice; else unknown (empty). Callbacks come synchronously from the calls that cause them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,7 +52,19 @@ namespace UnityEngine.Purchasing
         internal static ProductMetadata metadataFor(string productId)
         {
             ProductMetadata m;
-            return s_prices.TryGetValue(productId, out m) ? m : new ProductMetadata(string.Empty, string.Empty, string.Empty, string.Empty, 0m);
+            if (s_prices.TryGetValue(productId, out m))
+                return m;
+            string currency = HostSettings.Get("store.currency", "USD");
+            foreach (string entry in HostSettings.Get("store.prices", string.Empty).Split(';'))
+            {
+                string[] idPrice = entry.Split(':');
+                decimal price;
+                if (idPrice.Length == 2 && idPrice[0].Trim() == productId &&
+                    decimal.TryParse(idPrice[1].Trim(), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out price))
+                    return new ProductMetadata(price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " " + currency,
+                        string.Empty, string.Empty, currency, price);
+            }
+            return new ProductMetadata(string.Empty, string.Empty, string.Empty, string.Empty, 0m);
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy Animation, AnimationState, AnimationClip and AnimationEvent: headless; states keep their settings and run their time on Time.time (a played clip plays until its length elapses unless it loops); nothing is posed.
+// Stand-in for Unity's legacy Animation, AnimationState, AnimationClip and AnimationEvent: headless; states keep their settings and run their time on Time.time (a played clip plays until its length elapses unless it loops); a clip's AnimationEvents are sent to the GameObject (after Update) as its time passes them; nothing is posed.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -41,6 +41,9 @@ namespace UnityEngine
         float m_time, m_stamp;
         WrapMode m_wrapMode;
 
+        // The clip time up to which the events have been sent.
+        float m_eventTime;
+
         internal AnimationState(Animation owner, AnimationClip clip, string name) { m_owner = owner; this.clip = clip; this.name = name; m_stamp = Time.time; }
 
         public AnimationClip clip { get; }
@@ -71,7 +74,9 @@ namespace UnityEngine
             if (!m_enabled || speed == 0f) return -1f;
             m_time += dt * speed;
             var w = wrapMode;
-            if (w == WrapMode.Loop || w == WrapMode.PingPong || w == WrapMode.ClampForever) return -1f;
+            bool repeats = w == WrapMode.Loop || w == WrapMode.PingPong;
+            if (speed > 0f) PassEvents(repeats || w == WrapMode.ClampForever ? m_time : Mathf.Min(m_time, length), repeats);
+            if (repeats || w == WrapMode.ClampForever) return -1f;
             float over = speed > 0f ? m_time - length : -m_time;
             if (over < 0f) return -1f;
             m_enabled = false;
@@ -79,7 +84,20 @@ namespace UnityEngine
             return over / Mathf.Abs(speed);
         }
 
-        internal void Start(float time) { Advance(); m_time = time; m_enabled = true; weight = 1f; }
+        // Queues the events of the clip between the last time passed and `to` (again each round of a repeating clip).
+        void PassEvents(float to, bool repeats)
+        {
+            if (clip != null && m_owner != null)
+                foreach (var e in clip.events)
+                    for (float at = e.time; at <= to; at += length)
+                    {
+                        if (at > m_eventTime) m_owner.m_pendingEvents.Add(e.functionName);
+                        if (!repeats || length <= 0f) break;
+                    }
+            m_eventTime = to;
+        }
+
+        internal void Start(float time) { Advance(); m_time = time; m_eventTime = time - 1e-4f; m_enabled = true; weight = 1f; PassEvents(time, false); }
     }
 
     public sealed class Animation : Behaviour, IEnumerable
@@ -90,6 +108,31 @@ namespace UnityEngine
 
         public AnimationClip clip { get; set; }
         public WrapMode wrapMode { get; set; }
+        // The clips it holds, as the component keeps them (a view lists them).
+        [SerializeField] AnimationClip[] m_Animations = new AnimationClip[0];
+        [System.NonSerialized] internal List<string> m_pendingEvents = new List<string>();
+
+        static readonly List<Animation> s_running = new List<Animation>();
+        static Animation() { EngineLoop.afterUpdate += RunAll; }
+
+        internal override void HierarchyActiveChanged(bool active)
+        {
+            if (active && !s_running.Contains(this)) s_running.Add(this);
+        }
+
+        // Once a frame: the playing states move on and the events they passed are sent.
+        static void RunAll()
+        {
+            s_running.RemoveAll(a => a.m_destroyed || a.m_gameObject == null);
+            foreach (var a in s_running.ToArray())
+            {
+                if (!a.isActiveAndEnabled) { a.m_pendingEvents.Clear(); continue; }
+                a.Refresh();
+                var names = a.m_pendingEvents.ToArray();
+                a.m_pendingEvents.Clear();
+                foreach (var n in names) a.m_gameObject.SendMessage(n, SendMessageOptions.DontRequireReceiver);
+            }
+        }
 
         public bool isPlaying { get { foreach (var s in Refresh()) if (s.enabled) return true; return false; } }
         public bool IsPlaying(string name) { Refresh(); var s = Find(name); return s != null && s.enabled; }
@@ -102,8 +145,9 @@ namespace UnityEngine
         AnimationState Find(string name)
         {
             foreach (var s in m_states) if (s.name == name) return s;
-            // The default clip counts as added, as Unity lists it with the others.
+            // The default clip and the held clips count as added, as Unity lists them with the others.
             if (clip != null && clip.name == name) { AddClip(clip, name); return m_states[m_states.Length - 1]; }
+            foreach (var c in m_Animations) if (c != null && c.name == name) { AddClip(c, name); return m_states[m_states.Length - 1]; }
             return null;
         }
 
