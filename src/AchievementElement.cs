@@ -170,6 +170,7 @@ public class AchievementElement : MonoBehaviour
         FlyerCargoAmountDisplay.create( transform, eResourceType.Quanta, rewardAmount, true, true );
 
         Singleton<GameStats>.instance.QuantaRewardFromAchievements( rewardAmount );
+        Singleton<GameController>.instance.SavePlayerData( GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name );
         
         // Refreshes this entry right after the claim so buttons and tier markers match the new
         // state before other screens are told.

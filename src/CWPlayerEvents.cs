@@ -544,6 +544,7 @@ public partial class CWPlayer
         if (task.Cntr >= task.Tg)
         {
             task.Cntr = DailyTaskData.COMPLETED;
+            MessageDispatcher.sendMessage(DailyTasksScreen.c_refreshDailyTaskEventName, 0f);
             SystemMessages.showMessageAt("Daily Tasks/Task completed", SystemMessages.Location.NonBattle_AnyPlanetOrMap, null,
                 string.Format(I2.Loc.LocalizationManager.GetTermTranslation("Daily Tasks/Description/" + type), task.Tg));
         }

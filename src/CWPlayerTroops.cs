@@ -178,22 +178,21 @@ public partial class CWPlayer
     }
 
     /// <summary>
-    /// A watched ad takes the given percentage (or fraction, if at most 1) of the remaining time
-    /// off every training troop; those that are done finish at once.
+    /// The ad's reward: every training troop's remaining time goes down by the seconds that
+    /// TroopInstantUpgrade shows on the ad button; those that are done finish at once.
     /// </summary>
-    public void reduceVideoAdsTimeFromTroopTraining(float reducePercent)
+    public void reduceVideoAdsTimeFromTroopTraining(float reduceSeconds)
     {
-        float fraction = reducePercent > 1f ? reducePercent / 100f : reducePercent;
         foreach (Troop troop in getTroops())
         {
             if (troop == null || !troop.isLoading() || troop.m_isLandingPadUpgrading)
             {
                 continue;
             }
-            float remaining = Mathf.Max(0f, troop.getSelfRemainingSeconds());
-            if (troop.reduceTrainingTime(remaining * fraction))
+            float reduce = Mathf.Min(Mathf.Max(0f, troop.getSelfRemainingSeconds()), reduceSeconds);
+            if (troop.reduceTrainingTime(reduce))
             {
-                Singleton<GameStats>.instance.AccumlateTroopTimeReceived((int)(remaining * fraction));
+                Singleton<GameStats>.instance.AccumlateTroopTimeReceived((int)reduce);
                 if (troop.checkLoadingFinished())
                 {
                     troop.finishLoading(true);

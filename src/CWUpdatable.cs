@@ -80,10 +80,12 @@ public abstract class CWUpdatable : MonoBehaviour
     public virtual void CWUpdate() { }
     public virtual void CWLateUpdate() { }
 
+    /// <summary>
+    /// Goes at the end of the frame, as Destroy does; calls already due in this step still run.
+    /// </summary>
     public void CWDestroy()
     {
         m_readyToUpdate = false;
-        s_timers.RemoveAll(t => ReferenceEquals(t.m_owner, this));
         Destroy(gameObject);
     }
 

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The home base screen: the buttons leading from the base to the map and the other screens, and
-/// the bubble on the achievements button counting rewards waiting to be claimed.
+/// the bubbles on the achievements button (rewards waiting to be claimed) and on the daily tasks
+/// button (a task to claim, or the new tasks).
 /// </summary>
 public class HomebaseScreenController : CWScreen, IOnCWScreenEnable
 {
@@ -11,16 +12,19 @@ public class HomebaseScreenController : CWScreen, IOnCWScreenEnable
 	public static HomebaseScreenController instance = null;
 
 	public ButtonNotification m_achievementsNotification;
+	public ButtonNotification m_dailyTasksNotification;
 
 	private bool m_achievementsNotificationDirty = true;
 
 	void Awake()
 	{
 		instance = this;
+		MessageDispatcher.addListener(DailyTasksScreen.c_refreshDailyTaskEventName, onDailyTasksChanged);
 	}
 
 	void OnDestroy()
 	{
+		MessageDispatcher.removeListener(DailyTasksScreen.c_refreshDailyTaskEventName, onDailyTasksChanged, true);
 		if (instance == this)
 		{
 			instance = null;
@@ -37,8 +41,13 @@ public class HomebaseScreenController : CWScreen, IOnCWScreenEnable
 		requestAchievementsNotificationUpdate();
 	}
 
+	private void onDailyTasksChanged(IMessage message)
+	{
+		requestAchievementsNotificationUpdate();
+	}
+
 	/// <summary>
-	/// The count is worked out on the next update, so several requests in a frame cost one count.
+	/// The counts are worked out on the next update, so several requests in a frame cost one count.
 	/// </summary>
 	public void requestAchievementsNotificationUpdate()
 	{
@@ -51,6 +60,10 @@ public class HomebaseScreenController : CWScreen, IOnCWScreenEnable
 		{
 			m_achievementsNotificationDirty = false;
 			updateAchievementsNotification();
+			if (CWPlayer.isCreated() && CWPlayer.instance.m_playerProfile != null)
+			{
+				DailyTasksScreen.setDailyTaskNotificationNumber(m_dailyTasksNotification);
+			}
 		}
 	}
 

@@ -205,14 +205,17 @@ public class PendingEconomyOperation
             case eOperationType.LoadUnit:
             {
                 CWPlayer.Troop troop = targetTroop();
-                if (troop == null || !pay())
+                if (troop == null || (m_economyData != null && !m_economyData.isFulfilled(1) && !inTutorial()))
                 {
                     return false;
                 }
+                // The troop weighs a unit's cost against the stock, so it loads before the payment.
                 if (!troop.load(m_prefabTypeName, m_timedUpgrade))
                 {
                     Debug.LogWarningFormat("Troop could not load {0}", m_prefabTypeName);
+                    return false;
                 }
+                pay();
                 if (m_targetBuilding.m_landingPadComponent != null)
                 {
                     m_targetBuilding.m_landingPadComponent.updateDisplay();
@@ -265,7 +268,12 @@ public class PendingEconomyOperation
                 {
                     if (troop != null && !troop.hasNoType() && !troop.isLoading() && !troop.m_isLandingPadUpgrading && troop.isPartial())
                     {
-                        troop.load(null, false);
+                        // The missing units are there at once: their training starts and ends now (an
+                        // untimed load counts only units whose training ran).
+                        if (troop.load(null, true) && troop.isLoading())
+                        {
+                            troop.finishLoading(true);
+                        }
                         if (troop.m_landingPadComponent != null)
                         {
                             troop.m_landingPadComponent.updateDisplay();

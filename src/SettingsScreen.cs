@@ -174,8 +174,8 @@ public class SettingsScreen : CWScreen, IOnCWScreenDisable, IOnCWScreenEnable
 
     private void onLanguageChanged(DropdownElement element)
     {
-        // The clicked element's sibling index is used to index GetAllLanguages, so it only matches
-        // when the dropdown order and count equal the full language list.
+        // The clicked element's sibling index indexes GetAllLanguages: the dropdown lists them all, in
+        // that order.
         int clickedLanguageSiblingIndex = element.transform.GetSiblingIndex();
         string newLanguage = LocalizationManager.GetAllLanguages()[clickedLanguageSiblingIndex];
 
