@@ -503,6 +503,7 @@ public class BattleController : PrefabSingleton<BattleController>
 				PrefabSingleton<CWPlayer>.instance.AddResource(tp, CWPlayer.Resource_Origination.Unknown);
 			}
 		}
+		countBattle(loot, planet);
 
 		if (TrackingManager.instance != null)
 		{
@@ -518,6 +519,7 @@ public class BattleController : PrefabSingleton<BattleController>
 				p.Resource_Earned_Iridium = loot.Iridium;
 				p.Resource_Earned_Carbon = loot.Carbon;
 				p.Resource_Earned_Uranium = loot.getUranium();
+				p.Medal_Earned = loot.Medal;
 			}
 			TrackingManager.instance.EndBattle(p, m_troops);
 		}
@@ -530,6 +532,38 @@ public class BattleController : PrefabSingleton<BattleController>
 
 		if (GUIController.instance != null)
 			GUIController.instance.showScreen(ScreenType.evaluate);
+	}
+
+	/// <summary>
+	/// What a battle out of the tutorial counts toward: destroyed buildings, and for a victory the
+	/// raid's medal (the one a raided player loses, LootController.HomebaseRaided), shown with the
+	/// loot; medals won are the weekly event's points and, for an alliance member, the alliance's.
+	/// </summary>
+	void countBattle(Loot loot, Planet planet)
+	{
+		if (Singleton<StoryController>.instance.isInTutorialMode())
+			return;
+		CWPlayer player = PrefabSingleton<CWPlayer>.instance;
+		AchievementController achievements = PrefabSingleton<AchievementController>.instance;
+		player.countDailyTask(GameData.DailyTaskInfo.Type.Destroy_Buildings, m_destroyedCount);
+		if (m_destroyedCount > 0)
+		{
+			foreach (eAchievements a in new[] { eAchievements.Marauder, eAchievements.WarHammer, eAchievements.MetalWarrior, eAchievements.BlazeOfGlory })
+				achievements.GetAchievement(a).Increment(m_destroyedCount);
+		}
+		if (!m_victory || loot == null || loot.Iridium < 0)
+			return;
+		loot.Medal = 1;
+		player.addMedals(loot.Medal);
+		player.countDailyTask(GameData.DailyTaskInfo.Type.Win_Battles, 1);
+		player.addCompetitiveEventPoints(loot.Medal, planet.GetOpponent().opponentId, 1);
+		achievements.GetAchievement(eAchievements.RaidOActive).Increment();
+		achievements.GetAchievement(eAchievements.BloodHonor).Increment();
+		if (m_chanceToGet > 0.6f)
+			achievements.GetAchievement(eAchievements.MedalOfHonor).Increment();
+		AllianceData alliance = Alliance.GetMyAlliance();
+		if (alliance != null)
+			Singleton<CWPlayFab>.instance.WonMedalsForAlliance(alliance.leaderpfid, loot.Medal);
 	}
 
 	/// <summary>

@@ -100,7 +100,7 @@ public class Building : Killable
     public override void factoryInit(int level)
     {
         // A building made under a hidden planet wakes only when it shows; its footprint is needed now.
-        findComponents();
+        if (m_playfieldObstacle == null) m_playfieldObstacle = getComponentInHierarchy<PlayfieldObstacle>();
         base.factoryInit(level);
         refreshUpgradeEconomy();
     }
@@ -505,14 +505,7 @@ public class Building : Killable
         int newLevel = isMine && m_level == 0 ? Mathf.Max(1, Singleton<EconomyController>.instance.getMineLevel(typeName)) : m_level + 1;
         bool wasConstruction = m_level == 0;
 
-        m_upgradeTypeInProgess = eUpgradeProcessType.None;
-        m_activeStartUpgradeUTC = new DateTime(0);
-        m_upgradeDuration = 0f;
-        underConstructionIndex = 0;
-        if (m_landingPadComponent != null && m_landingPadComponent.m_troop != null)
-        {
-            m_landingPadComponent.m_troop.m_isLandingPadUpgrading = false;
-        }
+        clearSelfUpgrade();
 
         if (reward && xpReward > 0 && PrefabSingleton<CWPlayer>.instance != null)
         {
@@ -598,34 +591,12 @@ public class Building : Killable
     /// </summary>
     public void completeProcess()
     {
-        switch (m_upgradeTypeInProgess)
+        if (m_upgradeTypeInProgess == eUpgradeProcessType.SelfUpgrade)
         {
-            case eUpgradeProcessType.SelfUpgrade:
-                finishUpgrade();
-                return;
-            case eUpgradeProcessType.LandingPadLoad:
-                CWPlayer.Troop troop = landingPadTroop;
-                if (troop != null && troop.isLoading())
-                {
-                    troop.finishLoading(true);
-                }
-                if (m_landingPadComponent != null)
-                {
-                    m_landingPadComponent.updateDisplay();
-                }
-                break;
-            case eUpgradeProcessType.UnitUpgrade:
-                UnitTypeDescriptor descriptor = upgradingUnit();
-                if (descriptor != null)
-                {
-                    descriptor.finishUpgrade();
-                }
-                break;
+            finishUpgrade();
+            return;
         }
-        m_upgradeTypeInProgess = eUpgradeProcessType.None;
-        m_activeStartUpgradeUTC = new DateTime(0);
-        updateHumanReadableTimer();
-        notifyEconomyChanged();
+        endProcess(true);
     }
 
     /// <summary>
@@ -640,14 +611,7 @@ public class Building : Killable
             case eUpgradeProcessType.SelfUpgrade:
                 refundHalf(m_upgradeEconomy);
                 bool wasConstruction = m_level == 0;
-                m_upgradeTypeInProgess = eUpgradeProcessType.None;
-                m_activeStartUpgradeUTC = new DateTime(0);
-                m_upgradeDuration = 0f;
-                underConstructionIndex = 0;
-                if (m_landingPadComponent != null && m_landingPadComponent.m_troop != null)
-                {
-                    m_landingPadComponent.m_troop.m_isLandingPadUpgrading = false;
-                }
+                clearSelfUpgrade();
                 if (wasConstruction && Playfield.isCreated())
                 {
                     Playfield.instance.removeBuilding(this);
@@ -657,10 +621,31 @@ public class Building : Killable
                 refreshUpgradeEconomy();
                 break;
             case eUpgradeProcessType.LandingPadLoad:
+            case eUpgradeProcessType.UnitUpgrade:
+                break;
+            default:
+                return;
+        }
+        endProcess(false);
+    }
+
+    /// <summary>
+    /// Finishes (or cancels) the troop loading or unit type upgrade that runs here, then clears
+    /// the process.
+    /// </summary>
+    void endProcess(bool finish)
+    {
+        switch (m_upgradeTypeInProgess)
+        {
+            case eUpgradeProcessType.LandingPadLoad:
                 CWPlayer.Troop troop = landingPadTroop;
-                if (troop != null)
+                if (troop != null && !finish)
                 {
                     troop.cancelLoading();
+                }
+                else if (troop != null && troop.isLoading())
+                {
+                    troop.finishLoading(true);
                 }
                 if (m_landingPadComponent != null)
                 {
@@ -669,18 +654,32 @@ public class Building : Killable
                 break;
             case eUpgradeProcessType.UnitUpgrade:
                 UnitTypeDescriptor descriptor = upgradingUnit();
-                if (descriptor != null)
+                if (descriptor != null && finish)
+                {
+                    descriptor.finishUpgrade();
+                }
+                else if (descriptor != null)
                 {
                     descriptor.cancelUpgrade();
                 }
                 break;
-            default:
-                return;
         }
         m_upgradeTypeInProgess = eUpgradeProcessType.None;
         m_activeStartUpgradeUTC = new DateTime(0);
         updateHumanReadableTimer();
         notifyEconomyChanged();
+    }
+
+    void clearSelfUpgrade()
+    {
+        m_upgradeTypeInProgess = eUpgradeProcessType.None;
+        m_activeStartUpgradeUTC = new DateTime(0);
+        m_upgradeDuration = 0f;
+        underConstructionIndex = 0;
+        if (m_landingPadComponent != null && m_landingPadComponent.m_troop != null)
+        {
+            m_landingPadComponent.m_troop.m_isLandingPadUpgrading = false;
+        }
     }
 
     void refundHalf(EconomyData cost)

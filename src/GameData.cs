@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -557,27 +556,20 @@ public class GameData : Singleton<GameData>
         }
         foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
         {
-            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            SheetLoadable.fillFields(component, (type, name) =>
             {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                string text;
+                if (!values.TryGetValue(name, out text) || text.Length == 0)
                 {
-                    LoadFromSheet attr = (LoadFromSheet)Attribute.GetCustomAttribute(field, typeof(LoadFromSheet));
-                    string text;
-                    if (attr == null || !values.TryGetValue(attr.m_name, out text) || text.Length == 0)
-                    {
-                        continue;
-                    }
-                    object value = convert(text, field.FieldType);
-                    if (value != null)
-                    {
-                        field.SetValue(component, value);
-                    }
-                    else
-                    {
-                        Debug.LogWarning("GameData: sheet value '" + text + "' of " + attr.m_name + " is no " + field.FieldType.Name);
-                    }
+                    return null;
                 }
-            }
+                object value = convert(text, type);
+                if (value == null)
+                {
+                    Debug.LogWarning("GameData: sheet value '" + text + "' of " + name + " is no " + type.Name);
+                }
+                return value;
+            });
         }
     }
 
@@ -599,27 +591,7 @@ public class GameData : Singleton<GameData>
             }
         }
         float f;
-        if (!GoogleSheetsData.parseFloat(text, out f))
-        {
-            return null;
-        }
-        if (type == typeof(float))
-        {
-            return f;
-        }
-        if (type == typeof(int))
-        {
-            return Mathf.RoundToInt(f);
-        }
-        if (type == typeof(bool))
-        {
-            return f != 0f;
-        }
-        if (type == typeof(double))
-        {
-            return (double)f;
-        }
-        return null;
+        return GoogleSheetsData.parseFloat(text, out f) ? SheetLoadable.fromFloat(f, type) : null;
     }
 
     #endregion

@@ -6,37 +6,26 @@ using UnityEngine;
 /// the bubbles on the achievements button (rewards waiting to be claimed) and on the daily tasks
 /// button (a task to claim, or the new tasks).
 /// </summary>
-public class HomebaseScreenController : CWScreen, IOnCWScreenEnable
+public class HomebaseScreenController : CWInstanceScreen<HomebaseScreenController>
 {
-	//Static instance for easy access
-	public static HomebaseScreenController instance = null;
-
 	public ButtonNotification m_achievementsNotification;
 	public ButtonNotification m_dailyTasksNotification;
 
 	private bool m_achievementsNotificationDirty = true;
 
-	void Awake()
+	protected override void Awake()
 	{
-		instance = this;
+		base.Awake();
 		MessageDispatcher.addListener(DailyTasksScreen.c_refreshDailyTaskEventName, onDailyTasksChanged);
 	}
 
-	void OnDestroy()
+	protected override void OnDestroy()
 	{
 		MessageDispatcher.removeListener(DailyTasksScreen.c_refreshDailyTaskEventName, onDailyTasksChanged, true);
-		if (instance == this)
-		{
-			instance = null;
-		}
+		base.OnDestroy();
 	}
 
-	void OnEnable()
-	{
-		OnCWScreenEnable();
-	}
-
-	public void OnCWScreenEnable()
+	public override void OnCWScreenEnable()
 	{
 		requestAchievementsNotificationUpdate();
 	}

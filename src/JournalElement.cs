@@ -40,8 +40,9 @@ public class JournalElement : MonoBehaviour
 			return;
 		}
 
-		// The row's term is the prefix; the event type completes it.
-		CWUtil.localizeWithPostfix(m_titleText, eventBase.offlineEventType.ToString());
+		// The row's term is the prefix; the event type completes it, or the player's own attack.
+		HomebaseAttacked homebaseAttacked = eventBase as HomebaseAttacked;
+		CWUtil.localizeWithPostfix(m_titleText, homebaseAttacked != null && homebaseAttacked.attack ? "You attacked" : eventBase.offlineEventType.ToString());
 
 		if (m_nameText)
 		{
@@ -64,7 +65,9 @@ public class JournalElement : MonoBehaviour
 		HomebaseAttacked homebaseAttacked = eventBase as HomebaseAttacked;
 		if (homebaseAttacked != null)
 		{
-			return homebaseAttacked.opponentName;
+			// A map planet's name is stored in the form ReplayScreen translates.
+			string name = homebaseAttacked.opponentName ?? string.Empty;
+			return name.StartsWith("<MAP_FAMILY>") ? I2.Loc.LocalizationManager.GetTermTranslation("Map/Planet name/" + name.Replace("<MAP_FAMILY>", string.Empty)) : name;
 		}
 		ColonyLost colonyLost = eventBase as ColonyLost;
 		if (colonyLost != null)

@@ -7,7 +7,7 @@ using UnityEngine;
 /// UTC day. Each day starts with a summary row (JournalDayElement) followed by a row per event
 /// (JournalElement); opening a row shows it in the planet popup.
 /// </summary>
-public class JournalScreenController : CWScreen, IOnCWScreenEnable
+public class JournalScreenController : CWInstanceScreen<JournalScreenController>
 {
 	/// <summary>
 	/// What happened on one day, counted per other player (name, or id where only that is known).
@@ -20,8 +20,6 @@ public class JournalScreenController : CWScreen, IOnCWScreenEnable
 		public DateTime m_firstTimestampOfDay;
 		public List<EventBase> m_events = new List<EventBase>();
 	}
-
-	public static JournalScreenController instance = null;
 
 	public GameObject m_dayElementPrefab;
 	public GameObject m_eventElementPrefab;
@@ -37,25 +35,7 @@ public class JournalScreenController : CWScreen, IOnCWScreenEnable
 
 	private List<GameObject> m_rows = new List<GameObject>();
 
-	void Awake()
-	{
-		instance = this;
-	}
-
-	void OnDestroy()
-	{
-		if (instance == this)
-		{
-			instance = null;
-		}
-	}
-
-	void OnEnable()
-	{
-		OnCWScreenEnable();
-	}
-
-	public void OnCWScreenEnable()
+	public override void OnCWScreenEnable()
 	{
 		createList();
 		if (MailSystem.isCreated())

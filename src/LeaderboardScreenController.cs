@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// and the player's friends. Each tab loads its list from PlayFab when it is opened or told to
 /// update; a list arriving for a tab no longer shown is dropped.
 /// </summary>
-public class LeaderboardScreenController : CWScreen, IOnCWScreenEnable
+public class LeaderboardScreenController : CWInstanceScreen<LeaderboardScreenController>
 {
 	/// <summary>
 	/// The values are the indices of the tab toggles.
@@ -19,8 +19,6 @@ public class LeaderboardScreenController : CWScreen, IOnCWScreenEnable
 		AroundMe,
 		Friends
 	}
-
-	public static LeaderboardScreenController instance = null;
 
 	public Toggle[] m_toggles;
 	public GameObject m_elementPrefab;
@@ -35,25 +33,7 @@ public class LeaderboardScreenController : CWScreen, IOnCWScreenEnable
 	private int m_requestId = 0;
 	private List<LeaderboardElement> m_elements = new List<LeaderboardElement>();
 
-	void Awake()
-	{
-		instance = this;
-	}
-
-	void OnDestroy()
-	{
-		if (instance == this)
-		{
-			instance = null;
-		}
-	}
-
-	void OnEnable()
-	{
-		OnCWScreenEnable();
-	}
-
-	public void OnCWScreenEnable()
+	public override void OnCWScreenEnable()
 	{
 		if (m_toggles != null && (int)m_activeTab < m_toggles.Length && m_toggles[(int)m_activeTab] != null)
 		{
@@ -155,11 +135,9 @@ public class LeaderboardScreenController : CWScreen, IOnCWScreenEnable
 				{
 					break;
 				}
-				GameObject go = Instantiate(m_elementPrefab, m_elementHolder, false);
-				LeaderboardElement created = go.GetComponent<LeaderboardElement>();
+				LeaderboardElement created = addRow<LeaderboardElement>(m_elementPrefab, m_elementHolder);
 				if (created == null)
 				{
-					Destroy(go);
 					break;
 				}
 				m_elements.Add(created);

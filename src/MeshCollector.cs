@@ -27,15 +27,7 @@ public class MeshCollector : MonoBehaviour
 
 	public virtual void Awake()
 	{
-		MeshFilter mf = GetComponent<MeshFilter>();
-		if (mf == null)
-			mf = gameObject.AddComponent<MeshFilter>();
-		if (GetComponent<MeshRenderer>() == null)
-			gameObject.AddComponent<MeshRenderer>();
-		m_mesh = new Mesh();
-		m_mesh.name = GetType().Name;
-		m_mesh.MarkDynamic();
-		mf.sharedMesh = m_mesh;
+		m_mesh = particle_mesh.create_mesh(gameObject, GetType().Name);
 	}
 
 	public int itemCount

@@ -7,10 +7,8 @@ using UnityEngine.UI;
 /// for missing quanta names itself with setScreenNameToReShow, and is shown again once the store
 /// closes, so the purchase can be retried; the name is used once.
 /// </summary>
-public class QuantaStoreScreen : CWScreen, IOnCWScreenEnable
+public class QuantaStoreScreen : CWInstanceScreen<QuantaStoreScreen>
 {
-	public static QuantaStoreScreen instance = null;
-
 	public GameObject m_elementPrefab;
 	public Transform m_elementHolder;
 
@@ -18,25 +16,7 @@ public class QuantaStoreScreen : CWScreen, IOnCWScreenEnable
 
 	private List<QuantaStoreElement> m_elements = new List<QuantaStoreElement>();
 
-	void Awake()
-	{
-		instance = this;
-	}
-
-	void OnDestroy()
-	{
-		if (instance == this)
-		{
-			instance = null;
-		}
-	}
-
-	void OnEnable()
-	{
-		OnCWScreenEnable();
-	}
-
-	public void OnCWScreenEnable()
+	public override void OnCWScreenEnable()
 	{
 		populate();
 		EnableButtons(true);
@@ -117,11 +97,9 @@ public class QuantaStoreScreen : CWScreen, IOnCWScreenEnable
 		}
 		foreach (OfferBundle bundle in Singleton<OfferController>.instance.getStoreBundles())
 		{
-			GameObject go = Instantiate(m_elementPrefab, m_elementHolder, false);
-			QuantaStoreElement element = go.GetComponent<QuantaStoreElement>();
+			QuantaStoreElement element = addRow<QuantaStoreElement>(m_elementPrefab, m_elementHolder);
 			if (element == null)
 			{
-				Destroy(go);
 				continue;
 			}
 			element.createOfferBundle(bundle);

@@ -32,6 +32,15 @@ public static class SheetLoadable
 
     static void loadParams(object target, int level, string typeName)
     {
+        fillFields(target, (type, param) => readParam(type, typeName, param, level));
+    }
+
+    /// <summary>
+    /// Sets each [LoadFromSheet] field of the target to what read gives for the field's type and
+    /// sheet name; a null leaves the field as is.
+    /// </summary>
+    public static void fillFields(object target, Func<Type, string, object> read)
+    {
         // Private fields of base classes are only seen on the class that declares them.
         for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
         {
@@ -42,7 +51,7 @@ public static class SheetLoadable
                 {
                     continue;
                 }
-                object value = readParam(field.FieldType, typeName, attr.m_name, level);
+                object value = read(field.FieldType, attr.m_name);
                 if (value != null)
                 {
                     field.SetValue(target, value);
@@ -77,10 +86,14 @@ public static class SheetLoadable
             }
         }
         float f = Singleton<GameData>.instance.getParamFloat(typeName, param, level);
-        if (float.IsNaN(f))
-        {
-            return null;
-        }
+        return float.IsNaN(f) ? null : fromFloat(f, type);
+    }
+
+    /// <summary>
+    /// A sheet number as a field of the type (float, int, bool or double); null for another type.
+    /// </summary>
+    public static object fromFloat(float f, Type type)
+    {
         if (type == typeof(float))
         {
             return f;

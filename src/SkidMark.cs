@@ -82,7 +82,6 @@ public class SkidMark : MonoBehaviour
 		Vector3[] vertices = new Vector3[n * 4];
 		Color[] colors = new Color[n * 4];
 		Vector2[] uv = new Vector2[n * 4];
-		int[] triangles = new int[n * 6];
 		Matrix4x4 toLocal = transform.worldToLocalMatrix;
 		for (int i = 0; i < n; i++)
 		{
@@ -101,18 +100,7 @@ public class SkidMark : MonoBehaviour
 			uv[v + 2] = new Vector2(1f, 1f);
 			uv[v + 3] = new Vector2(0f, 1f);
 			colors[v] = colors[v + 1] = colors[v + 2] = colors[v + 3] = c;
-			int t = i * 6;
-			triangles[t] = v;
-			triangles[t + 1] = v + 1;
-			triangles[t + 2] = v + 2;
-			triangles[t + 3] = v;
-			triangles[t + 4] = v + 2;
-			triangles[t + 5] = v + 3;
 		}
-		m_mesh.Clear();
-		m_mesh.vertices = vertices;
-		m_mesh.uv = uv;
-		m_mesh.colors = colors;
-		m_mesh.triangles = triangles;
+		particle_mesh.set_quads(m_mesh, vertices, uv, colors);
 	}
 }

@@ -53,13 +53,13 @@ public class VictoryRewardController : MonoBehaviour, IOnCWScreenEnable {
             int uranium = loot.getUranium();
             int iridium = loot.Iridium;
 
-            // Each resource panel is shown only for a non-zero amount, while medals are always
-            // hidden.
+            // Each panel is shown only for a non-zero amount.
             iridiumPanel.SetActive(iridium != 0);
             uraniumPanel.SetActive(uranium != 0);
             carbonPanel.SetActive(carbon != 0);
 
-            medalsPanel.SetActive(false);
+            medalsPanel.SetActive(loot.Medal != 0);
+            medalsAmount.text = loot.Medal.ToString();
 
             iridiumAmount.text = iridium.ToString();
             uraniumAmount.text = uranium.ToString();

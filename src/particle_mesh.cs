@@ -42,15 +42,48 @@ public class particle_mesh : MonoBehaviour
 
 	public virtual void Awake()
 	{
-		MeshFilter mf = GetComponent<MeshFilter>();
+		m_mesh = create_mesh(gameObject, "particle_mesh");
+	}
+
+	/// <summary>
+	/// Gives the object a MeshFilter and a MeshRenderer where it lacks them, and the filter a new
+	/// dynamic mesh of the name.
+	/// </summary>
+	public static Mesh create_mesh(GameObject go, string name)
+	{
+		MeshFilter mf = go.GetComponent<MeshFilter>();
 		if (mf == null)
-			mf = gameObject.AddComponent<MeshFilter>();
-		if (GetComponent<MeshRenderer>() == null)
-			gameObject.AddComponent<MeshRenderer>();
-		m_mesh = new Mesh();
-		m_mesh.name = "particle_mesh";
-		m_mesh.MarkDynamic();
-		mf.sharedMesh = m_mesh;
+			mf = go.AddComponent<MeshFilter>();
+		if (go.GetComponent<MeshRenderer>() == null)
+			go.AddComponent<MeshRenderer>();
+		Mesh mesh = new Mesh();
+		mesh.name = name;
+		mesh.MarkDynamic();
+		mf.sharedMesh = mesh;
+		return mesh;
+	}
+
+	/// <summary>
+	/// Fills the mesh with quads: four vertices each, in order around the quad, with their uvs
+	/// and colors.
+	/// </summary>
+	public static void set_quads(Mesh mesh, Vector3[] vertices, Vector2[] uvs, Color[] colors)
+	{
+		int[] triangles = new int[vertices.Length / 4 * 6];
+		for (int v = 0, t = 0; t < triangles.Length; v += 4, t += 6)
+		{
+			triangles[t] = v;
+			triangles[t + 1] = v + 1;
+			triangles[t + 2] = v + 2;
+			triangles[t + 3] = v;
+			triangles[t + 4] = v + 2;
+			triangles[t + 5] = v + 3;
+		}
+		mesh.Clear();
+		mesh.vertices = vertices;
+		mesh.uv = uvs;
+		mesh.colors = colors;
+		mesh.triangles = triangles;
 	}
 
 	/// <summary>
@@ -95,7 +128,6 @@ public class particle_mesh : MonoBehaviour
 		Vector3[] vertices = new Vector3[n * 4];
 		Vector2[] uvs = new Vector2[n * 4];
 		Color[] colors = new Color[n * 4];
-		int[] triangles = new int[n * 6];
 		for (int i = 0; i < n; i++)
 		{
 			particle_vertex p = m_particles[i];
@@ -112,18 +144,7 @@ public class particle_mesh : MonoBehaviour
 			uvs[v + 2] = new Vector2(p.uv.z, p.uv.w);
 			uvs[v + 3] = new Vector2(p.uv.z, p.uv.y);
 			colors[v] = colors[v + 1] = colors[v + 2] = colors[v + 3] = p.color;
-			int t = i * 6;
-			triangles[t] = v;
-			triangles[t + 1] = v + 1;
-			triangles[t + 2] = v + 2;
-			triangles[t + 3] = v;
-			triangles[t + 4] = v + 2;
-			triangles[t + 5] = v + 3;
 		}
-		m_mesh.Clear();
-		m_mesh.vertices = vertices;
-		m_mesh.uv = uvs;
-		m_mesh.colors = colors;
-		m_mesh.triangles = triangles;
+		set_quads(m_mesh, vertices, uvs, colors);
 	}
 }

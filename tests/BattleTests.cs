@@ -11,7 +11,7 @@ public class BattleTests
     static BattleController Battle { get { return BattleController.instance; } }
 
     // A new player of the troops' race at home with these troops ("type count"; a factory unlocks
-    // the race's weaponries) attacks Brontes from the map.
+    // the race's weaponries, a radar of level 2 the weekly events) attacks Brontes from the map.
     static void Attack(bool factory, params string[] troops)
     {
         GameRun.BootToHomeBase();
@@ -20,6 +20,7 @@ public class BattleTests
         if (factory)
         {
             Playfield.instance.createBuilding(race + "Factory", 1, new Vector2(20, -20));
+            Playfield.instance.createBuilding(race + "Radar", 2, new Vector2(-14, -10));
         }
         foreach (string troop in troops)
         {
@@ -177,7 +178,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void EndButtonRetreatsTheTroopsToTheirCarriersAndBackToTheRoster()
+    public void EndButtonRetreatsTheTroopsToTheirCarriersBackToTheRosterAndHome()
     {
         Attack(false, "T_Marine 4");
         Deploy("Unit Button 0 T_Marine");
@@ -192,6 +193,10 @@ public class BattleTests
         Assert.Contains("/Defeat: Defeat", GameRun.ScreenText());
         GameRun.Tap("GUIController/evaluate/Continue");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
+        GameRun.Frames(30);
+        GameRun.Tap("GUIController/map/Home");
+        Assert.True(GameRun.FramesUntil(GameRun.AtHomeBase, 300));
+        Assert.Contains(Playfield.instance.buildings, b => b.typeName == "T_HQ" && b.isAlive);
     }
 
     [Fact]
@@ -211,6 +216,8 @@ public class BattleTests
         // The attack is in the player's own log (attack set) once it is filed.
         Assert.True(GameRun.FramesUntil(() => MailSystem.instance.events.OfType<HomebaseAttacked>().Any(e => e.attack), 300));
         GameRun.Tap("GUIController/map/Journal");
+        Assert.Contains("JournalElement(Clone)/Title: You attacked", GameRun.ScreenText());
+        Assert.Contains("JournalElement(Clone)/Name: Brontes\n", GameRun.ScreenText());
         GameRun.Tap("GUIController/journal/List/Viewport/Content/JournalElement(Clone)/Replay");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.Replay, 300));
         Assert.Contains("/Name: Brontes", GameRun.ScreenText());
@@ -277,13 +284,22 @@ public class BattleTests
         return p;
     }
 
-    // The HQ's fall wins a battle that runs out of time; losing every unit loses it.
+    // The HQ's fall wins a battle that runs out of time: the raid's medal, shown with the loot, the
+    // daily tasks and the weekly event's points. Losing every unit loses it and wins none of them.
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void TheBattleEndsOnItsTimeOrWhenTheTroopsAreGone(bool hqFalls)
+    public void TheBattleEndsOnItsTimeOrWhenTheTroopsAreGoneAndCountsWhatItWon(bool hqFalls)
     {
-        Attack(false, "T_Marine 4", "T_Tank 2");
+        Attack(true, "T_Marine 4", "T_Tank 2");
+        PlayerProfileData profile = CWPlayer.instance.m_playerProfile;
+        profile.medals = 5;
+        var tasks = profile.GetPlayerProfileTable().dtask;
+        tasks.Clear();
+        tasks.Add(new DailyTaskData { Type = GameData.DailyTaskInfo.Type.Win_Battles, Tg = 3 });
+        tasks.Add(new DailyTaskData { Type = GameData.DailyTaskInfo.Type.Destroy_Buildings, Tg = 10 });
+        if (GameController.instance.m_dateTimeInsp.GetTime().DayOfWeek == DayOfWeek.Sunday)
+            GameController.instance.m_dateTimeInsp.AddDays(1); // the weekly event's rest day
         Battle.m_battleTime = 5f;
         Deploy("Unit Button 0 T_Marine");
         Assert.True(GameRun.FramesUntil(() => Battle.activeUnitCount == 4, 120));
@@ -301,5 +317,12 @@ public class BattleTests
         Assert.Equal(hqFalls, Battle.m_victory);
         Assert.Contains(hqFalls ? "/Victory/Title: Victory" : "/Defeat: Defeat", GameRun.ScreenText());
         Assert.Contains(Playfield.instance.buildings, b => b.isAlive);
+        int won = hqFalls ? 1 : 0;
+        Assert.Equal(won == 1, GameRun.ScreenText().Contains("/Victory/Reward/Medals/Amount: 1"));
+        Assert.Equal(5 + won, profile.medals);
+        Assert.Equal(won, tasks[0].Cntr);
+        Assert.Equal(Playfield.instance.buildings.Count(b => !b.isAlive), tasks[1].Cntr);
+        ushort eventId = CWPlayer.instance.GetCalendarEventId();
+        Assert.Equal(won, profile.GetPlayerProfileTable().GetCompEvList().EventList.Where(e => e.eid == eventId).Sum(e => e.vp));
     }
 }

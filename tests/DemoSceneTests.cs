@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The tower demo scene (resources/scenes/towerdemo.view), loaded by name as start/ does.
@@ -9,12 +8,7 @@ public class DemoSceneTests
     [Fact]
     public void TowersHitTargetsUntilTheirButtonSwitchesThemOff()
     {
-        EngineLoop.Reset();
-        // The demo runs on GameController's frame time, which no GameController sets in this scene
-        // (and a game test may have left at 0): its starting value.
-        GameController.deltaTime = 1f / 14;
-        SceneManager.LoadScene("towerdemo");
-        EngineLoop.Frame();
+        GameRun.Boot(scene: "towerdemo");
         var targets = Object.FindObjectsOfType<CWDemoTarget>();
         var spawns = targets.Select(t => t.transform.position).ToArray();
         Assert.Equal(3, Object.FindObjectsOfType<CWDemoTowerController>().Length);

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -10,13 +8,9 @@ using Xunit;
 // The galaxy map (issue 6): a new player goes from the home base to the map, whose first area beside
 // the home area (Outer: Aurelia, Brontes, Cydonia) is discovered as he leaves the base. Rim (Dravik,
 // Eos) costs 300 iridium, Core needs radar level 3 (scenes/galaxymap.view).
-public class GalaxyMapTests : IDisposable
+// Each test has PlayFab players of its own (GameRun's OwnServers), so matchmaking finds only the players it makes.
+public class GalaxyMapTests
 {
-    // Each test has PlayFab players of its own, so matchmaking finds only the players it makes.
-    readonly string m_playFabState = Environment.GetEnvironmentVariable("GAME_PLAYFAB_STATE_PATH");
-    public GalaxyMapTests() => Environment.SetEnvironmentVariable("GAME_PLAYFAB_STATE_PATH", Path.Combine(Path.GetTempPath(), "gamerun", Guid.NewGuid().ToString("N")));
-    public void Dispose() => Environment.SetEnvironmentVariable("GAME_PLAYFAB_STATE_PATH", m_playFabState);
-
     static void OpenMap()
     {
         GameRun.BootToHomeBase();

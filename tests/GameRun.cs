@@ -1,14 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Xunit.Sdk;
+
+[assembly: OwnServers]
 
 // Boots the game as start/ does (the "main" scene, then GameController's own start) on a device of the
 // test's choosing, runs it frame by frame as start/ does, taps and reads the screen through start/'s
-// host. The local DynamoDB is started once (db/start.sh); the PlayFab stand-in keeps its players in the
-// setting playfab.state.path, like a server that outlives the game.
+// host. The local DynamoDB is started once (db/start.sh); the PlayFab and chat stand-ins keep their
+// players and channels in folders of the test's own (OwnServers), like servers that outlive the game.
 public static class GameRun
 {
     static GameRun()
@@ -29,11 +36,22 @@ public static class GameRun
     }
 
     /// <summary>
-    /// Starts the game as a new process on a phone would: a clean engine and stand-ins, the device
-    /// (PlayerPrefs, device id) in deviceFolder (a new, empty one when null), the "main" scene
-    /// loaded. Returns the device folder, for a later start of the same device.
+    /// Starts the game as a new process on a phone would: a clean engine, stand-ins and game statics,
+    /// the device (PlayerPrefs, device id) in deviceFolder (a new, empty one when null), the scene
+    /// loaded ("main", as start/ does). Returns the device folder, for a later start of the same device.
     /// </summary>
-    public static string Boot(string deviceFolder = null)
+    public static string Boot(string deviceFolder = null, string scene = "main")
+    {
+        deviceFolder = NewProcess(deviceFolder);
+        SceneManager.LoadScene(scene);
+        Program.Frame();
+        return deviceFolder;
+    }
+
+    /// <summary>
+    /// What Boot does before it loads a scene: the process as new, on the device in deviceFolder.
+    /// </summary>
+    public static string NewProcess(string deviceFolder = null)
     {
         EngineLoop.Reset();
         TouchInput.FingerTracker.Reset();
@@ -42,20 +60,19 @@ public static class GameRun
         ExitGames.Client.Photon.Chat.LocalChatServer.Reset();
         Pushwoosh.Reset();
         Fabric.Crashlytics.Crashlytics.Reset();
-        // The game's statics as a new process has them: a quit (the exit dialog) forbids making
-        // singletons for the rest of a process, and the login reads the player's loading state.
-        foreach (Type type in typeof(GameController).Assembly.GetTypes())
-            for (Type b = type.BaseType; b != null; b = b.BaseType)
-                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Singleton<>) && !b.ContainsGenericParameters)
-                    b.GetField("m_appQuit").SetValue(null, false);
-        CWPlayer.LoadingState = CWPlayer.ePlayerLoadingState.NEEDINIT;
-        CWPlayer.m_playerid = 0;
+        Amplitude.Reset();
+        Appboy.AppboyBinding.Reset();
+        AppsFlyer.Reset();
+        DarkTonic.MasterAudio.MasterAudio.Reset();
+        Input.SetTouches(null);
+        TouchScreenKeyboard.visibleKeyboard?.HostCancel();
+        FreshStatics.Restore();
 
         deviceFolder = deviceFolder ?? Path.Combine(Path.GetTempPath(), "gamerun", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(deviceFolder);
         Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", deviceFolder);
-        SceneManager.LoadScene("main");
-        Program.Frame();
+        // The language is the device's (I2 reads it from PlayerPrefs when first used).
+        I2.Loc.LocalizationManager.UpdateSources();
         return deviceFolder;
     }
 
@@ -119,5 +136,63 @@ public static class GameRun
     public static string ScreenText()
     {
         return Program.ScreenText();
+    }
+}
+
+// Each test has servers of its own: fresh folders for the PlayFab and chat stand-ins (the settings
+// playfab.state.path and chat.state.path), shared by the test's boots as a server outlives the game.
+// The local DynamoDB is one for all; tests make rows of their own there.
+public class OwnServersAttribute : BeforeAfterTestAttribute
+{
+    public override void Before(MethodInfo test)
+    {
+        string servers = Path.Combine(Path.GetTempPath(), "gamerun", Guid.NewGuid().ToString("N"));
+        GameRun.SetSetting("playfab.state.path", Path.Combine(servers, "playfab"));
+        GameRun.SetSetting("chat.state.path", Path.Combine(servers, "chat"));
+    }
+
+    public override void After(MethodInfo test)
+    {
+        GameRun.SetSetting("playfab.state.path", null);
+        GameRun.SetSetting("chat.state.path", null);
+    }
+}
+
+// The game's static fields as a new process has them: each class's (with its generic bases, Singleton<T>
+// ...) as its static initializer leaves them, read before the first test runs. Restore gives them back;
+// an array gets its elements back, and a list, set or dictionary that was empty is emptied (a readonly
+// one too). PSLog, which keeps the process's log files open, is left as it is.
+static class FreshStatics
+{
+    static readonly List<(FieldInfo field, object value, object elements, bool empty)> s_fields = new List<(FieldInfo, object, object, bool)>();
+
+    [ModuleInitializer]
+    internal static void Read()
+    {
+        var types = new HashSet<Type>();
+        foreach (Type type in typeof(GameController).Assembly.GetTypes())
+            for (Type t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType)
+                if (!t.ContainsGenericParameters && !t.Name.Contains('<') && t != typeof(PSLog)) types.Add(t);
+        foreach (Type type in types)
+        {
+            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (field.IsLiteral) continue;
+                object value = field.GetValue(null);
+                var count = value?.GetType().GetProperty("Count");
+                s_fields.Add((field, value, (value as Array)?.Clone(), count != null && count.GetValue(value) is int n && n == 0));
+            }
+        }
+    }
+
+    public static void Restore()
+    {
+        foreach (var (field, value, elements, empty) in s_fields)
+        {
+            if (!field.IsInitOnly) field.SetValue(null, value);
+            if (elements != null) Array.Copy((Array)elements, (Array)value, ((Array)value).Length);
+            if (empty) value.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(value, null);
+        }
     }
 }

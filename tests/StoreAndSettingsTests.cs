@@ -193,9 +193,7 @@ public class StoreAndSettingsTests
         // The attack (a new player has no troops for the scout's button): the battle gets the booster.
         GameController.instance.attackPlanet(GameController.instance.activePlanet);
         Assert.True(GameRun.FramesUntil(() => GUIController.instance.isActive(ScreenType.battle)));
-        float output = BattleController.m_boosters[(int)BoosterType.UNIT_OUTPUT];
-        BattleController.m_boosters[(int)BoosterType.UNIT_OUTPUT] = 0f;
-        Assert.Equal(0.1f, output, 3);
+        Assert.Equal(0.1f, BattleController.m_boosters[(int)BoosterType.UNIT_OUTPUT], 3);
         CWADSBoosterType booster;
         float percentage;
         Assert.False(AdsManager.instance.hasAcquiredBooster(out booster, out percentage));
@@ -205,46 +203,36 @@ public class StoreAndSettingsTests
     public void SettingsChangeTheLanguageAndMuteTheMusicKeptAfterARestart()
     {
         string device = GameRun.BootToHomeBase();
-        try
-        {
-            GameRun.Tap("GUIController/homebase/Settings");
-            Assert.True(Shows(ScreenType.settings));
-            GameRun.Tap("GUIController/settings/Language/Options/DropdownElement(Clone)#1");
-            Assert.True(Shows(ScreenType.languageConfirm));
-            Assert.Contains("Das Spiel auf Deutsch umstellen?", GameRun.ScreenText());
-            GameRun.Tap("GUIController/languageConfirm/Confirm");
-            GameRun.Tap("GUIController/homebase/Settings");
-            GameRun.Tap("GUIController/settings/Music/Off");
-            Assert.True(MasterAudio.PlaylistsMuted);
-            Assert.False(MasterAudio.MixerMuted);
+        GameRun.Tap("GUIController/homebase/Settings");
+        Assert.True(Shows(ScreenType.settings));
+        GameRun.Tap("GUIController/settings/Language/Options/DropdownElement(Clone)#1");
+        Assert.True(Shows(ScreenType.languageConfirm));
+        Assert.Contains("Das Spiel auf Deutsch umstellen?", GameRun.ScreenText());
+        GameRun.Tap("GUIController/languageConfirm/Confirm");
+        GameRun.Tap("GUIController/homebase/Settings");
+        GameRun.Tap("GUIController/settings/Music/Off");
+        Assert.True(MasterAudio.PlaylistsMuted);
+        Assert.False(MasterAudio.MixerMuted);
 
-            // Contact: a mail to support with the player id.
-            string url = null;
-            Application.LogCallback opened = (line, stack, type) => { if (line.StartsWith("Application.OpenURL: ")) url = line; };
-            Application.logMessageReceived += opened;
-            GameRun.Tap("GUIController/settings/Contact");
-            Application.logMessageReceived -= opened;
-            Assert.Contains("mailto:", url);
-            Assert.Contains(LoadingScreen.playerId, url);
+        // Contact: a mail to support with the player id.
+        string url = null;
+        Application.LogCallback opened = (line, stack, type) => { if (line.StartsWith("Application.OpenURL: ")) url = line; };
+        Application.logMessageReceived += opened;
+        GameRun.Tap("GUIController/settings/Contact");
+        Application.logMessageReceived -= opened;
+        Assert.Contains("mailto:", url);
+        Assert.Contains(LoadingScreen.playerId, url);
 
-            // A new process: the language and the mute come back from the device.
-            MasterAudio.PlaylistsMuted = false;
-            GameRun.BootToHomeBase(device);
-            I2.Loc.LocalizationManager.UpdateSources();
-            GameRun.Tap("GUIController/homebase/Settings");
-            Assert.True(Shows(ScreenType.settings));
-            string settings = GameRun.ScreenText();
-            Assert.Contains("Title: Einstellungen", settings);
-            Assert.Contains("Selected/Text: Deutsch", settings);
-            Assert.True(MasterAudio.PlaylistsMuted);
-            Assert.False(GameObject.Find("GUIController/settings/Music").GetComponent<SlidingToggle>().isOn);
-            Assert.True(GameObject.Find("GUIController/settings/Sound").GetComponent<SlidingToggle>().isOn);
-        }
-        finally
-        {
-            I2.Loc.LocalizationManager.CurrentLanguage = "English";
-            MasterAudio.PlaylistsMuted = false;
-        }
+        // A new process: the language and the mute come back from the device.
+        GameRun.BootToHomeBase(device);
+        GameRun.Tap("GUIController/homebase/Settings");
+        Assert.True(Shows(ScreenType.settings));
+        string settings = GameRun.ScreenText();
+        Assert.Contains("Title: Einstellungen", settings);
+        Assert.Contains("Selected/Text: Deutsch", settings);
+        Assert.True(MasterAudio.PlaylistsMuted);
+        Assert.False(GameObject.Find("GUIController/settings/Music").GetComponent<SlidingToggle>().isOn);
+        Assert.True(GameObject.Find("GUIController/settings/Sound").GetComponent<SlidingToggle>().isOn);
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The tutorial (issue 10): a new account made in the login scene with the Tutorial toggle starts on the
@@ -13,20 +12,11 @@ public class TutorialTests
     static StoryController Story => StoryController.instance;
     static MyPlayerProfileTable Table => CWPlayer.instance.m_playerProfile.GetPlayerProfileTable();
 
-    // The login scene on a new device (or the given one): the game waits there for the login dialog.
-    static string BootLogin(string device = null)
-    {
-        device = GameRun.Boot(device);
-        EngineLoop.Reset();
-        SceneManager.LoadScene("login");
-        Program.Frame();
-        return device;
-    }
-
     // A new account made with the login dialog's toggle (Tutorial, or Tutorial Intro).
     static string Login(string toggle)
     {
-        string device = BootLogin();
+        // The login scene on a new device: the game waits there for the login dialog.
+        string device = GameRun.Boot(scene: "login");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.Login));
         GameRun.Tap("LoginDialog/Options/" + toggle);
         GameObject.Find("LoginDialog/Name").GetComponent<UnityEngine.UI.InputField>().text = "Rookie" + Guid.NewGuid().ToString("N").Substring(0, 8);

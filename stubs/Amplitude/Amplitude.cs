@@ -32,6 +32,12 @@ public class Amplitude
         }
     }
 
+    // Forgets what this process recorded (for tests: a new process).
+    public static void Reset()
+    {
+        s_instance = null;
+    }
+
     public string ApiKey { get; private set; }
     public string UserId { get; private set; }
     public bool TracksSessionEvents { get; private set; }

@@ -32,6 +32,15 @@ namespace Appboy
         public static int InAppMessageRequests;
         public static int FeedRefreshRequests;
 
+        // Forgets what this process recorded (for tests: a new process).
+        public static void Reset()
+        {
+            CurrentUserId = null;
+            CustomEvents.Clear(); Purchases.Clear(); CustomUserAttributes.Clear();
+            CardImpressions.Clear(); CardClicks.Clear(); InAppMessageImpressions.Clear(); InAppMessageClicks.Clear();
+            InAppMessageRequests = FeedRefreshRequests = 0;
+        }
+
         public static void ChangeUser(string userId)
         {
             if (CurrentUserId != userId)

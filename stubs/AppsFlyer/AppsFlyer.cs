@@ -31,6 +31,15 @@ public static class AppsFlyer
     public static void trackAppLaunch() { AppLaunches++; }
     public static string getAppsFlyerId() { return s_appsFlyerId; }
 
+    // Forgets what this process recorded (for tests: a new process).
+    public static void Reset()
+    {
+        DevKey = AppId = CustomerUserId = CurrencyCode = null;
+        IsDebug = IsSandbox = false;
+        AppLaunches = 0;
+        Events.Clear();
+    }
+
     public static void trackRichEvent(string eventName, Dictionary<string, string> eventValues)
     {
         Events.Add(new TrackedEvent

@@ -39,6 +39,18 @@ namespace DarkTonic.MasterAudio
         public static bool PlaylistsMuted { get; set; }
         public static float MasterVolumeLevel { get; set; } = 1f;
 
+        // Forgets what this process holds (for tests: a new process); the manager is made anew when next needed.
+        public static void Reset()
+        {
+            s_instance = null;
+            s_groups.Clear(); s_groupOwners.Clear(); s_busVolumes.Clear();
+            PlayedSounds.Clear(); FiredCustomEvents.Clear();
+            s_playlist = s_pendingPlaylist = null;
+            s_pendingPlaylistTime = 0f;
+            MixerMuted = PlaylistsMuted = false;
+            MasterVolumeLevel = 1f;
+        }
+
         static MasterAudio Instance
         {
             get
@@ -193,29 +205,10 @@ namespace DarkTonic.MasterAudio
             return PlaySound(sType, volumePercentage, pitch, delaySoundTime, variationName) != null;
         }
 
-        public static PlaySoundResult PlaySound3DAtVector3(string sType, Vector3 sourcePosition, float volumePercentage = 1f,
-            float? pitch = null, float delaySoundTime = 0f, string variationName = null)
-        {
-            return play(sType, volumePercentage, delaySoundTime, variationName, null, sourcePosition, false);
-        }
-
         public static bool PlaySound3DAtVector3AndForget(string sType, Vector3 sourcePosition, float volumePercentage = 1f,
             float? pitch = null, float delaySoundTime = 0f, string variationName = null)
         {
-            return PlaySound3DAtVector3(sType, sourcePosition, volumePercentage, pitch, delaySoundTime, variationName) != null;
-        }
-
-        public static PlaySoundResult PlaySound3DAtTransform(string sType, Transform sourceTrans, float volumePercentage = 1f,
-            float? pitch = null, float delaySoundTime = 0f, string variationName = null)
-        {
-            return play(sType, volumePercentage, delaySoundTime, variationName, sourceTrans,
-                sourceTrans != null ? sourceTrans.position : Vector3.zero, false);
-        }
-
-        public static bool PlaySound3DAtTransformAndForget(string sType, Transform sourceTrans, float volumePercentage = 1f,
-            float? pitch = null, float delaySoundTime = 0f, string variationName = null)
-        {
-            return PlaySound3DAtTransform(sType, sourceTrans, volumePercentage, pitch, delaySoundTime, variationName) != null;
+            return play(sType, volumePercentage, delaySoundTime, variationName, null, sourcePosition, false) != null;
         }
 
         public static PlaySoundResult PlaySound3DFollowTransform(string sType, Transform sourceTrans, float volumePercentage = 1f,
@@ -223,12 +216,6 @@ namespace DarkTonic.MasterAudio
         {
             return play(sType, volumePercentage, delaySoundTime, variationName, sourceTrans,
                 sourceTrans != null ? sourceTrans.position : Vector3.zero, true);
-        }
-
-        public static bool PlaySound3DFollowTransformAndForget(string sType, Transform sourceTrans, float volumePercentage = 1f,
-            float? pitch = null, float delaySoundTime = 0f, string variationName = null)
-        {
-            return PlaySound3DFollowTransform(sType, sourceTrans, volumePercentage, pitch, delaySoundTime, variationName) != null;
         }
 
         // ---- stopping ----

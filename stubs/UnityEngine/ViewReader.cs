@@ -1,5 +1,5 @@
 // Stand-in for Unity's scene and prefab files: reads "views", plain text files resources/<path>.view (format in
-// stubs/UnityEngine/VIEWS.md), into GameObject trees. A prefab view is built once into a template taken out of the
+// README.md, "Views"), into GameObject trees. A prefab view is built once into a template taken out of the
 // scenes (EngineLoop.MakeAsset: Unity's prefab asset, copied by Instantiate, never awoken); a scene view is built into
 // the active scene. Every field of the whole view is set before anything in it wakes (EngineLoop.BeginLoad/EndLoad).
 #pragma warning disable SYSLIB0050 // the Serializable / NonSerialized flags are what the engine reads
