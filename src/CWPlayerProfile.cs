@@ -163,6 +163,8 @@ public partial class CWPlayer
         loadAchievementProgress(table);
 
         LoadingState = ePlayerLoadingState.LOADED;
+        // The session's first upload of the medals (and, from the radar's PvP level, the matchmaking rating).
+        uploadMedals();
         PSLog.Game.N("Profile of player {0} loaded", m_playerid);
     }
 

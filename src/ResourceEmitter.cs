@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The resource pieces that fly from where resources were gained to their counter on the HUD
-/// (targetObjects, indexed by eResourceType). An amount is split into pieces; each lands after
+/// (targetObjects, Iridium to XP from 0, as CollectResourceSpawner fills them). An amount is split into pieces; each lands after
 /// the flight time and takes its share off the HUD counter's delayed amount, so the counter
 /// catches up as the pieces arrive. Pieces are points in screen space; nothing is drawn headless.
 /// </summary>
@@ -96,7 +96,7 @@ public class ResourceEmitter : MonoBehaviour
         ResourceEmitterParams p = emitterParams;
         int count = Mathf.Clamp(Mathf.CeilToInt(amount / Mathf.Max(0.0001f, p.m_amountPerPiece)), 1, Mathf.Max(1, p.m_maxPieces));
         Vector3 start = source != null ? toScreen(source.transform.position, fromScreenSpace) : Vector3.zero;
-        int index = (int)type;
+        int index = (int)type - 1;
         GameObject target = index >= 0 && index < targetObjects.Length ? targetObjects[index] : null;
 
         float left = amount;

@@ -1,13 +1,13 @@
 /// <summary>
-/// Resource kinds. The first five index per-resource arrays (ResourceEmitter.targetObjects,
-/// HomeBaseController's collector ships) in this order.
+/// Resource kinds. None is 0, the value of a planet that makes no resource; HomeBaseController
+/// keeps its collector ships in the slots 1 to 4, Iridium to Quanta.
 /// </summary>
 public enum eResourceType
 {
+    None,
     Iridium,
     Carbon,
     Uranium,
     Quanta,
     XP,
-    None,
 }

@@ -10,12 +10,12 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Xunit.Sdk;
 
-[assembly: OwnServers]
+[assembly: TestOnItsOwn]
 
 // Boots the game as start/ does (the "main" scene, then GameController's own start) on a device of the
 // test's choosing, runs it frame by frame as start/ does, taps and reads the screen through start/'s
 // host. The local DynamoDB is started once (db/start.sh); the PlayFab and chat stand-ins keep their
-// players and channels in folders of the test's own (OwnServers), like servers that outlive the game.
+// players and channels in folders of the test's own (TestOnItsOwn), like servers that outlive the game.
 public static class GameRun
 {
     static GameRun()
@@ -139,10 +139,11 @@ public static class GameRun
     }
 }
 
-// Each test has servers of its own: fresh folders for the PlayFab and chat stand-ins (the settings
-// playfab.state.path and chat.state.path), shared by the test's boots as a server outlives the game.
-// The local DynamoDB is one for all; tests make rows of their own there.
-public class OwnServersAttribute : BeforeAfterTestAttribute
+// Each test runs on its own: with servers of its own, fresh folders for the PlayFab and chat stand-ins
+// (the settings playfab.state.path and chat.state.path) that the test's boots share as a server outlives
+// the game, and after it the process is made new, so the next test (its constructor too) starts as a new
+// process would. The local DynamoDB is one for all; tests make rows of their own there.
+public class TestOnItsOwnAttribute : BeforeAfterTestAttribute
 {
     public override void Before(MethodInfo test)
     {
@@ -155,6 +156,7 @@ public class OwnServersAttribute : BeforeAfterTestAttribute
     {
         GameRun.SetSetting("playfab.state.path", null);
         GameRun.SetSetting("chat.state.path", null);
+        GameRun.NewProcess();
     }
 }
 

@@ -253,6 +253,23 @@ public class ProgressTests
     }
 
     [Fact]
+    public void APlayerWhoseRadarOpensPvpIsFoundByMatchmakingAfterHisNextStart()
+    {
+        string device = GameRun.BootToHomeBase();
+        uint defender = CWPlayer.m_playerid;
+        BuildRadar(2);
+        GameController.instance.SavePlayerData(GameController.SaveFlags.Profile | GameController.SaveFlags.Planet, "test", true);
+        Assert.True(GameRun.FramesUntil(() => !AmazonCloud.instance.hasCallsInFlight));
+        GameRun.BootToHomeBase(device);
+        GameRun.Frames(10);
+        GameRun.BootToHomeBase();
+        CWPlayFab.MMAnswer answer = null;
+        CWPlayFab.instance.LeaderboardMatchmaking("vp", false, false, a => answer = a);
+        Assert.True(GameRun.FramesUntil(() => answer != null));
+        Assert.Equal(defender, answer.uid);
+    }
+
+    [Fact]
     public void RemindersAreScheduledAtTheSessionEndAndClearedAtTheNextStart()
     {
         string device = GameRun.BootToHomeBase();
