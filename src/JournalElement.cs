@@ -41,8 +41,7 @@ public class JournalElement : MonoBehaviour
 		}
 
 		// The row's term is the prefix; the event type completes it, or the player's own attack.
-		HomebaseAttacked homebaseAttacked = eventBase as HomebaseAttacked;
-		CWUtil.localizeWithPostfix(m_titleText, homebaseAttacked != null && homebaseAttacked.attack ? "You attacked" : eventBase.offlineEventType.ToString());
+		CWUtil.localizeWithPostfix(m_titleText, getTitlePostfix(eventBase));
 
 		if (m_nameText)
 		{
@@ -55,6 +54,15 @@ public class JournalElement : MonoBehaviour
 		{
 			m_replayButton.SetActive(eventBase is HomebaseAttacked);
 		}
+	}
+
+	/// <summary>
+	/// What completes an event's title term: its type, or "You attacked" for the player's own attack.
+	/// </summary>
+	public static string getTitlePostfix(EventBase eventBase)
+	{
+		HomebaseAttacked homebaseAttacked = eventBase as HomebaseAttacked;
+		return homebaseAttacked != null && homebaseAttacked.attack ? "You attacked" : eventBase.offlineEventType.ToString();
 	}
 
 	/// <summary>

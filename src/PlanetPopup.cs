@@ -196,7 +196,7 @@ public class PlanetPopup : MonoBehaviour
 
 		if (m_eventTitleText)
 		{
-			m_eventTitleText.localizeWithPostfix(eventBase.offlineEventType.ToString());
+			m_eventTitleText.localizeWithPostfix(JournalElement.getTitlePostfix(eventBase));
 		}
 		if (m_eventNameText)
 		{
