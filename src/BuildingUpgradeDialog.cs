@@ -525,12 +525,12 @@ public class BuildingUpgradeDialog : CWScreen, IOnCWScreenDisable
 	
 	public void onSwitchToInfoButtonClicked()
 	{
-		setMode(Mode.UnitInfoAndUpgradeButton);
+		create(Mode.UnitInfoAndUpgradeButton, m_unitTypeDescriptor);
 	}
 	
 	public void onSwitchToUpgradeButtonClicked()
 	{
-		setMode(Mode.UnitUpgradeAndBackButton);
+		create(Mode.UnitUpgradeAndBackButton, m_unitTypeDescriptor);
 	}
 	
 	public void onShowMeButtonClicked()

@@ -407,7 +407,7 @@ public partial class CWPlayer
         {
             case PostponedEffectType.AchievementUnlocked:
                 string achievement = effect.m_data != null && effect.m_data.ContainsKey("lastAchieved") ? effect.m_data["lastAchieved"] : string.Empty;
-                SystemMessages.showMessage("Achievements/Achievement unlocked", null, achievement);
+                SystemMessages.showMessage("Achievements/Achievement unlocked", null, I2.Loc.LocalizationManager.GetTermTranslation(string.Format("Achievements/{0}/Title", achievement)));
                 break;
 
             case PostponedEffectType.HeroDied:

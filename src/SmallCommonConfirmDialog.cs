@@ -444,6 +444,7 @@ public class SmallCommonConfirmDialog : CWScreen {
 			
 			Singleton<GameData>.instance.setSpriteIfDifferent(attackingUnit.m_unitIcon, troop.m_typeName, 1, eSpriteSize.Small);
 			attackingUnit.m_amountText.text = troop.m_unitCount.ToString();
+			CWUtil.localizeTermFormat(attackingUnit.m_level, troop.m_typeName);
 		}//foreach ReinforcableTroop
 
 		if (m_reinforceCostText) {

@@ -120,6 +120,16 @@ public class HomeBaseTests
     }
 
     [Fact]
+    public void TheHqUpgradeDialogListsWhatTheNextLevelUnlocks()
+    {
+        GameRun.BootToHomeBase();
+        Program.Touch("T_HQ");
+        tapIn("T_HQ", "Upgrade");
+        Assert.Contains("/Unlocks/List/AttackingUnitElement(Clone)/Amount: x1\n  /Unlocks/List/AttackingUnitElement(Clone)/Level: Warehouse", screen);
+        Assert.Contains("/Unlocks/List/AttackingUnitElement(Clone)/Amount: x2\n  /Unlocks/List/AttackingUnitElement(Clone)/Level: Land Mine", screen);
+    }
+
+    [Fact]
     public void AConstructionIsRushedForTheQuantaTheConfirmDialogShows()
     {
         string device = GameRun.BootToHomeBase();
@@ -204,6 +214,7 @@ public class HomeBaseTests
         GameRun.Tap("GUIController/researchCenter/List/Viewport/Content/T_Marine/Info");
         GameRun.Tap("GUIController/buildingUpgrade/ToUpgrade");
         Assert.Contains("/Upgrade/Uranium/Amount: 50", screen);
+        Assert.Contains("/Level: Marine: level 2", screen);
         GameRun.Tap("GUIController/buildingUpgrade/Upgrade/Start");
         confirm();
         UnitTypeDescriptor marine = CWPlayer.instance.getUnitTypeDescriptor("T_Marine");
@@ -401,6 +412,7 @@ public class HomeBaseTests
         int iridium = profile.iridium;
         GameRun.Tap("GUIController/homebase/Troops/Reinforce");
         Assert.Contains("/Reinforce/Iridium: 120", screen);
+        Assert.Contains("/Troops/AttackingUnitElement(Clone)/Amount: 6\n  /Troops/AttackingUnitElement(Clone)/Level: Marine", screen);
         confirm("Reinforce");
         Assert.Equal(iridium - 120, profile.iridium);
         Assert.Equal(10, troop.m_unitCount);

@@ -280,9 +280,10 @@ public class ProgressTests
         var reminders = Pushwoosh.Instance.ScheduledLocalNotifications;
         // The mine under construction first, then the reminders of a player away for days.
         Assert.Equal(4, reminders.Count);
-        Assert.Contains("Construction completed", reminders[0].Message);
+        Assert.Equal("Land Mine is built.", reminders[0].Message);
         Assert.InRange(reminders[0].Seconds, 1, 5);
-        Assert.All(reminders.Skip(1), x => Assert.Contains("inactivity", x.Message));
+        Assert.Equal(new[] { "Your base awaits your orders.", "Your mines have been busy. Come back and collect!", "Your base misses its commander. Come back!" },
+            reminders.Skip(1).Select(x => x.Message));
         Assert.True(reminders[1].Seconds >= 86400 - 1);
         GameRun.Boot(device);
         GameRun.Frames(2);

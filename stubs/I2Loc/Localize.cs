@@ -1,5 +1,5 @@
 // Stand-in for I2 Localization's Localize component (I2.Loc.Localize): shows its term's translation in the Text
-// on the same object when enabled and whenever the language changes.
+// on the same object when first enabled and whenever the language changes.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,6 +11,7 @@ namespace I2.Loc
         public string mTermSecondary = string.Empty;
         public string FinalTerm;
         public string FinalSecondaryTerm;
+        public string LastLocalizedLanguage;
 
         public string Term
         {
@@ -27,7 +28,7 @@ namespace I2.Loc
         void OnEnable()
         {
             LocalizationManager.OnLocalizeEvent += onLocalizeEvent;
-            OnLocalize(true);
+            OnLocalize();
         }
 
         void OnDisable()
@@ -61,6 +62,9 @@ namespace I2.Loc
         {
             if (!Force && !isActiveAndEnabled)
                 return;
+            if (!Force && LastLocalizedLanguage == LocalizationManager.CurrentLanguage)
+                return;
+            LastLocalizedLanguage = LocalizationManager.CurrentLanguage;
             Text text = GetComponent<Text>();
             if (string.IsNullOrEmpty(mTerm) && text != null)
                 FinalTerm = mTerm = text.text;
