@@ -5,7 +5,8 @@
 //   tap PATH      tap the on-screen button or object at PATH (as GameObject.Find takes it), or the GUI button so labelled
 //   touch PATH    a finger tap on the playfield where the object at PATH (a building) is seen, the view panned there
 //                 first when it is off the screen; or touch X Y (screen pixels)
-//   drag PATH X Z a finger from the object at PATH to the ground point (X, Z), in steps
+//   drag PATH X Z a finger from the object at PATH to the ground point (X, Z), in steps (pieces across the screen, the view
+//                 panned between them, when the way is longer than the screen)
 //   drag X1 Y1 X2 Y2   a finger from screen point (X1, Y1) to (X2, Y2) (pixels), in steps
 //   pinch X Y D1 D2    two fingers about screen point (X, Y), from D1 to D2 pixels apart, in steps
 //   screen        print the shown screens (the loading screen too) and their texts, the galaxy map's overlays, the GUI buttons, the buildings (level, place, their popup's
@@ -187,22 +188,44 @@ public static class Program
         Frame();
     }
 
+    static bool OnScreen(Vector2 p)
+    {
+        return p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
+    }
+
+    // The player pans the view by `move` (pixels): a finger down near the middle and dragged by `move`, then a moment to
+    // settle. The game lifts the selected building when it is seen under the finger's first point on a move, and the
+    // ground seen there goes by as the view follows the finger: the finger goes down where the building won't pass.
+    static void Pan(Vector2 move)
+    {
+        Vector2 middle = new Vector2(Screen.width, Screen.height) * 0.5f;
+        Building selected = PlayfieldPlayerController.isCreated() ? PlayfieldPlayerController.instance.selectedBuilding : null;
+        Func<Vector2, Vector2> ground = s => PlayfieldCameraController.instance.getWorldPoint(s);
+        Func<Vector2, bool> clear = s => Enumerable.Range(0, 13).All(i => Playfield.instance.findBuildingOnGrid(ground(s) + (ground(s) - ground(s + move)) * (i / 10f)) != selected);
+        Vector2 from = Enumerable.Range(0, 16 * 9).Select(i => new Vector2((i % 16 + 0.5f) * Screen.width / 16, (i / 16 + 0.5f) * Screen.height / 9))
+            .Where(s => OnScreen(s + move) && (selected == null || clear(s)))
+            .OrderBy(s => (s + move * 0.5f - middle).sqrMagnitude).DefaultIfEmpty(middle).First();
+        Finger(Enumerable.Range(0, 21).Select(i => Vector2.Lerp(from, from + move, i / 20f)).Append(from + move).Append(from + move).ToArray());
+        RunFrames(30);
+    }
+
     // A tap on what is seen at PATH (or X Y); an object off the screen is brought to the middle first, as the player
-    // would pan the view there: a drag from the middle, once for each screen's width it is away, then a moment to settle.
+    // would pan the view there, once for each screen's width it is away.
     public static void Touch(string arg)
     {
         Vector2 middle = new Vector2(Screen.width, Screen.height) * 0.5f;
         Vector2? p = ScreenPointOf(arg);
         for (int pans = 0; p != null && pans < 5 && (Mathf.Abs(p.Value.x - middle.x) > middle.x * 0.8f || Mathf.Abs(p.Value.y - middle.y) > middle.y * 0.8f); pans++)
         {
-            Vector2 to = middle + Vector2.ClampMagnitude(middle - p.Value, middle.y * 0.9f);
-            Finger(Enumerable.Range(0, 21).Select(i => Vector2.Lerp(middle, to, i / 20f)).Append(to).Append(to).ToArray());
-            RunFrames(30);
+            Pan(Vector2.ClampMagnitude(middle - p.Value, middle.y * 0.9f));
             p = ScreenPointOf(arg);
         }
         if (p != null) Finger(p.Value, p.Value);
     }
 
+    // A finger from the building to the ground point; a way longer than the screen goes in pieces, as the player's
+    // would: the view is panned so that the building is seen where a piece across the screen begins, the finger takes
+    // it along that piece to a place where it fits and is lifted, and so on.
     public static void Drag(string arg)
     {
         string[] w = arg.Split(' ');
@@ -212,10 +235,28 @@ public static class Program
             Finger(Enumerable.Range(0, 11).Select(i => Vector2.Lerp(new Vector2(v[0], v[1]), new Vector2(v[2], v[3]), i / 10f)).Prepend(new Vector2(v[0], v[1])).ToArray());
             return;
         }
-        Vector2? from = w.Length == 3 ? ScreenPointOf(w[0]) : null;
-        Vector2? to = w.Length == 3 ? ScreenPoint(new Vector3(float.Parse(w[1]), 0f, float.Parse(w[2]))) : null;
-        if (from == null || to == null) { Console.WriteLine("host: drag PATH X Z"); return; }
-        Finger(Enumerable.Range(0, 11).Select(i => Vector2.Lerp(from.Value, to.Value, i / 10f)).Prepend(from.Value).ToArray());
+        Vector2 middle = new Vector2(Screen.width, Screen.height) * 0.5f;
+        for (int steps = 0; steps < 20; steps++)
+        {
+            Vector2? from = w.Length == 3 ? ScreenPointOf(w[0]) : null;
+            Vector2? to = w.Length == 3 ? ScreenPoint(new Vector3(float.Parse(w[1]), 0f, float.Parse(w[2]))) : null;
+            if (from == null || to == null) { Console.WriteLine("host: drag PATH X Z"); return; }
+            Vector2 piece = Vector2.ClampMagnitude(to.Value - from.Value, middle.y * 1.6f);
+            if (!(OnScreen(from.Value) && OnScreen(to.Value)) && Vector2.Distance(from.Value, middle - piece * 0.5f) > middle.y * 0.2f)
+            {
+                Pan(Vector2.ClampMagnitude(middle - piece * 0.5f - from.Value, middle.y * 0.9f));
+                continue;
+            }
+            Building b = PlayfieldPlayerController.isCreated() ? PlayfieldPlayerController.instance.selectedBuilding : null;
+            if (piece != to.Value - from.Value && b != null)
+            {
+                Func<Vector2, Vector2> ground = s => PlayfieldCameraController.instance.getWorldPoint(s);
+                Vector2 whole = piece, offset = b.position - ground(from.Value);
+                piece = Enumerable.Range(0, 8).Select(i => whole * (1f - i * 0.1f)).FirstOrDefault(p => Playfield.instance.isBuildingPosValid(b, Playfield.instance.snapPosition(b, ground(from.Value + p) + offset)), whole);
+            }
+            Finger(Enumerable.Range(0, 11).Select(i => Vector2.Lerp(from.Value, from.Value + piece, i / 10f)).Prepend(from.Value).ToArray());
+            if (piece == to.Value - from.Value) return;
+        }
     }
 
     // Two fingers (ids 0 and 1) for a frame each: down, moved apart or together about the centre, then up.

@@ -227,6 +227,8 @@ public class GalaxyMapTests
         Assert.True(GameRun.FramesUntil(() => GameRun.ScreenText().Contains("/PlanetPopup/DailySummary/Scouts: 1")));
         Vector3 home = P("HomeBase").transform.position;
         Assert.True(Vector2.Distance(MapCamera.transform.position, home) < 15f, "the camera did not pan to the home planet");
+        // It goes where the journal's PopupTarget is seen (0.27 of the screen's width), beside the list (from 0.55).
+        Assert.True(GameRun.FramesUntil(() => Mathf.Abs(MapCamera.WorldToScreenPoint(home).x - 0.27f * Screen.width) < 50f), "the home planet is not beside the journal's list: " + MapCamera.WorldToScreenPoint(home));
     }
 
     [Fact]

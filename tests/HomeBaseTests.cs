@@ -300,6 +300,18 @@ public class HomeBaseTests
     }
 
     [Fact]
+    public void TouchesPanTheViewPastTheSelectedHqWithoutMovingItAndALongDragLandsWhereTold()
+    {
+        GameRun.BootToHomeBase();
+        Program.Touch("T_HQ");
+        Program.Touch("T_Miner_Iridium");
+        Assert.Equal(Vector2.zero, building("T_HQ").position);
+        Program.Touch("T_HQ");
+        Program.Drag("T_HQ 10 -20");
+        Assert.Equal(new Vector2(10, -20), building("T_HQ").position);
+    }
+
+    [Fact]
     public void CancellingAConstructionGivesHalfItsCostBackAndTakesTheBuildingAway()
     {
         GameRun.BootToHomeBase();

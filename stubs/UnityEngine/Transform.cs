@@ -118,6 +118,8 @@ namespace UnityEngine
             if (p == this || p == m_parent) return;
             for (var t = p; t != null; t = t.m_parent) if (t == this) return;   // would make a cycle
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
+            // A UI object keeps its place relative to its anchors in the new parent's rect.
+            Vector2? ap = !worldPositionStays && this is RectTransform rt ? rt.anchoredPosition : null;
             bool wasActive = m_gameObject.activeInHierarchy;
             var oldRootScene = root.m_gameObject.m_scene;
             m_parent?.m_children.Remove(this);
@@ -130,6 +132,7 @@ namespace UnityEngine
                 var ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(ps.x == 0 ? ws.x : ws.x / ps.x, ps.y == 0 ? ws.y : ws.y / ps.y, ps.z == 0 ? ws.z : ws.z / ps.z);
             }
+            else if (ap != null) ((RectTransform)this).anchoredPosition = ap.Value;
             Changed();
             OnParentChanged();
             bool nowActive = m_gameObject.activeInHierarchy;
