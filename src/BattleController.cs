@@ -528,6 +528,8 @@ public class BattleController : PrefabSingleton<BattleController>
 		m_replayStream = new MemoryStream();
 		gc.gcp.endProcessing(m_replayStream, timestamp);
 		uploadBattle(planet, timestamp);
+		if (m_victory && planet != null && planet.isResourceBase())
+			PrefabSingleton<CWPlayer>.instance.OnResourcebaseConquered(planet);
 		gc.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
 
 		if (GUIController.instance != null)
@@ -570,7 +572,8 @@ public class BattleController : PrefabSingleton<BattleController>
 	/// The replay is stored under the attacker's id and the battle's time, which both players'
 	/// HomebaseAttacked events name: the attacker's own (attack set, filed in his log at once)
 	/// and, on another player's home base, the raid in that player's log, whose cost
-	/// (AttackedInfoUpload) he works out when he processes it.
+	/// (AttackedInfoUpload) he works out when he processes it; another player's resource base that
+	/// was won reaches him as ResourceBaseAttacked, which gives it to the attacker.
 	/// </summary>
 	void uploadBattle(Planet planet, uint timestamp)
 	{
@@ -584,6 +587,11 @@ public class BattleController : PrefabSingleton<BattleController>
 		{
 			OfflineEventTools.UploadEvent(opponentId, new HomebaseAttacked { timestamp = timestamp, attack = false, attackerID = me, opponentID = me,
 				opponentName = PrefabSingleton<CWPlayer>.instance.m_playerProfile.name });
+		}
+		else if (opponentId != 0 && m_victory)
+		{
+			OfflineEventTools.UploadEvent(opponentId, new ResourceBaseAttacked { timestamp = timestamp, attack = false, attackerID = me, opponentID = me,
+				opponentName = PrefabSingleton<CWPlayer>.instance.m_playerProfile.name, planetID = planet.planetid, opponentPlayfabId = Singleton<CWPlayFab>.instance.PlayFabId });
 		}
 	}
 

@@ -59,12 +59,13 @@ public partial class CWPlayer
     }
 
     /// <summary>
-    /// Puts an opponent on every empty colony of the area, one after the other, then calls cb.
+    /// Puts an opponent on every empty colony and resource base of the area, one after the other,
+    /// then calls cb.
     /// </summary>
     public void populatePlanets(int areaIndex, Action cb)
     {
         List<Planet> planets = Singleton<PlanetController>.instance.Planets
-            .Where(x => x != null && x.areaIndex == areaIndex && x.isColony() && x.GetOpponent() == null).ToList();
+            .Where(x => x != null && x.areaIndex == areaIndex && !x.isHomeBase() && x.GetOpponent() == null).ToList();
         populateNext(planets, 0, cb);
     }
 
@@ -83,8 +84,8 @@ public partial class CWPlayer
 
     /// <summary>
     /// Replaces the planet's opponent: a player found by matchmaking (for a resource base one
-    /// holding that base), else for a colony a scavenger layout of the player's strength. In the
-    /// tutorial only scavengers are used. cb gets the planet's id.
+    /// holding that base), else a scavenger layout of the player's strength. In the tutorial only
+    /// scavengers are used. cb gets the planet's id.
     /// </summary>
     public void findNewOpponent(Planet planet, Action<short> cb)
     {
@@ -121,7 +122,7 @@ public partial class CWPlayer
         {
             if (answer == null || answer.err != 0 || answer.uid == 0 || answer.uid == m_playerid || string.IsNullOrEmpty(answer.pfid))
             {
-                done(resourceBase ? null : createScavenger(planetId));
+                done(createScavenger(planetId));
                 return;
             }
 
@@ -251,6 +252,21 @@ public partial class CWPlayer
         setLastCollected(type, now - Math.Min(now, left));
 
         Singleton<GameController>.instance.SavePlayerData(GameController.SaveFlags.Profile, System.Reflection.MethodBase.GetCurrentMethod().Name);
+    }
+
+    /// <summary>
+    /// The player won the resource base: it is his (no opponent), it makes its resource from now
+    /// on while what his other bases made so far stays on the ship, and other players' matchmaking
+    /// finds him holding it.
+    /// </summary>
+    public void OnResourcebaseConquered(Planet planet)
+    {
+        uint now = TimeUtil.UtcNowInUnix();
+        int made = GetUncollectedResourceFromBases(planet.resourceType, now);
+        galaxyData.enemyPlanets.Remove(planet.GetOpponent());
+        uint left = (uint)Mathf.CeilToInt(made / GetResourcePerHour(planet.resourceType) * 3600f);
+        setLastCollected(planet.resourceType, now - Math.Min(now, left));
+        Singleton<CWPlayFab>.instance.IHaveConqueredAResourcebaseFromScavenger(planet.planetid, m_playerProfile.medals);
     }
 
     private bool getLastCollected(eResourceType type, out uint last)

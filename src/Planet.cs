@@ -83,8 +83,8 @@ public class Planet : MonoBehaviour
 
     /// <summary>
     /// The home base is the player's; an opponent holds the planet for a player or the scavengers.
-    /// A resource base no one holds in a discovered area is the player's (conquering it clears its
-    /// opponent); any other planet without an opponent has no owner.
+    /// A resource base of a discovered area without an opponent is the player's (winning it clears
+    /// its opponent); any other planet without an opponent has no owner.
     /// </summary>
     public ePlanetOwnerType GetPlanetOwnerType()
     {

@@ -14,7 +14,13 @@ public class BattleTests
     // the race's weaponries, a radar of level 2 the weekly events) attacks Brontes from the map.
     static void Attack(bool factory, params string[] troops)
     {
-        GameRun.BootToHomeBase();
+        Attack("Brontes", factory, troops);
+    }
+
+    // The same player attacks the planet of that name; his device folder is returned.
+    static string Attack(string planet, bool factory, params string[] troops)
+    {
+        string device = GameRun.BootToHomeBase();
         string race = troops[0].Substring(0, 2);
         CWPlayer.instance.m_playerProfile.race = (byte)(race == "A_" ? CWPlayer.eRaceType.Alterian : CWPlayer.eRaceType.Terran);
         if (factory)
@@ -29,10 +35,11 @@ public class BattleTests
         GameRun.Tap("GUIController/homebase/Map");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
         GameRun.Frames(30);
-        GameRun.Tap("GalaxyMapRoot/Planets/Brontes/PlanetOverlay(Clone)/Icon");
+        GameRun.Tap("GalaxyMapRoot/Planets/" + planet + "/PlanetOverlay(Clone)/Icon");
         GameRun.Tap("GUIController/map/PlanetPopup/Planet/Attack");
         Assert.True(GameRun.FramesUntil(() => Battle.currentState == BattleController.StateID.Prepare, 600));
         GameRun.Frames(2);
+        return device;
     }
 
     // A troop's button, then the south drop zone on the playfield (panned to it).
@@ -237,6 +244,53 @@ public class BattleTests
         GameRun.Tap("GUIController/replay/Map");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
         Assert.Equal(troops, roster());
+    }
+
+    // A scavenger's resource base won in battle is the player's, making its carbon from then on;
+    // another player's matchmaking finds him holding it, and that player's win on it reaches him as
+    // a raid in his journal.
+    [Fact]
+    public void AResourceBaseWonFromItsScavengerIsHeldAndAnotherPlayersWinOnItReachesTheHolder()
+    {
+        Func<Planet> cydonia = () => PlanetController.instance.getPlanet("Cydonia");
+        Action win = () =>
+        {
+            Deploy("Unit Button 0 T_Marine");
+            Assert.True(GameRun.FramesUntil(() => Battle.activeUnitCount == 4, 120));
+            foreach (Building b in Playfield.instance.buildings.ToList()) b.selfDestroy();
+            Assert.True(GameRun.FramesUntil(Ended, 300) && Battle.m_victory);
+        };
+        string holder = Attack("Cydonia", false, "T_Marine 4");
+        uint holderId = CWPlayer.m_playerid;
+        CWPlayer.instance.m_playerProfile.GetPlayerProfileTable().carbonLastCollected -= 10 * 3600;
+        win();
+        Assert.Equal(ePlanetOwnerType.Me, cydonia().GetPlanetOwnerType());
+        Assert.Equal(60, CWPlayer.instance.GetUncollectedResourceFromBases(eResourceType.Carbon, TimeUtil.UtcNowInUnix() + 3600));
+        GameRun.Tap("GUIController/evaluate/Continue");
+        Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
+        GameRun.Frames(30);
+
+        // The other player attacks as the map's attack button does once the holder's online claim is past.
+        GameRun.BootToHomeBase();
+        CWPlayer.instance.m_playerProfile.race = (byte)CWPlayer.eRaceType.Terran;
+        CWPlayer.instance.addTroop("T_Marine", 4, 1);
+        GameRun.Tap("GUIController/homebase/Map");
+        Assert.True(GameRun.FramesUntil(() => cydonia() != null && cydonia().GetOpponent() != null, 600));
+        Assert.Equal(holderId, cydonia().GetOpponent().opponentId);
+        GameController.instance.attackPlanet(cydonia());
+        Assert.True(GameRun.FramesUntil(() => Battle.currentState == BattleController.StateID.Prepare, 600));
+        GameRun.Frames(2);
+        win();
+        uint attackerId = CWPlayer.m_playerid;
+        GameRun.Frames(30);
+
+        GameRun.BootToHomeBase(holder);
+        Assert.True(GameRun.FramesUntil(() => MailSystem.instance.events.OfType<ResourceBaseAttacked>().Any(), 300));
+        Assert.Equal(attackerId, cydonia().GetOpponent().opponentId);
+        GameRun.Tap("GUIController/homebase/Map");
+        Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
+        GameRun.Tap("GUIController/map/Journal");
+        Assert.Contains("JournalDayElement(Clone)/Raids: 1", GameRun.ScreenText());
     }
 
     // Shots as the views make them: the walker's stuns, the Alterian turret's slows, the tank's

@@ -129,7 +129,7 @@ public class GalaxyMapTests
         Assert.Equal(iridium - 300, Profile.iridium);
         Assert.True(CWPlayer.instance.IsAreaDiscovered(2));
         Assert.Equal(ePlanetOwnerType.Scavenger, P("Dravik").GetPlanetOwnerType());
-        Assert.Equal(ePlanetOwnerType.Me, P("Eos").GetPlanetOwnerType());
+        Assert.Equal(ePlanetOwnerType.Scavenger, P("Eos").GetPlanetOwnerType());
         string screen = GameRun.ScreenText();
         Assert.Contains("overlay GalaxyMapRoot/Planets/Eos/PlanetOverlay(Clone)", screen);
         Assert.DoesNotContain("Rim popup", screen);
@@ -199,6 +199,8 @@ public class GalaxyMapTests
     public void TheOwnResourceBaseShowsWhatItMakesAndLeadsBackToTheMap()
     {
         OpenMap();
+        Assert.True(GameRun.FramesUntil(() => P("Cydonia").GetOpponent() != null));
+        CWPlayer.instance.OnResourcebaseConquered(P("Cydonia"));   // as a battle won on it does
         TapPlanet("Cydonia");
         GameRun.Tap("GUIController/map/PlanetPopup/Planet/GoHere");
         Assert.True(GameRun.FramesUntil(() => GUIController.instance.isActive(ScreenType.visit)));
@@ -273,7 +275,7 @@ public class GalaxyMapTests
         CWPlayer.instance.galaxyData.enemyPlanets.Remove(brontes.GetOpponent());
         Assert.True(brontes.canFindNewOpponent());
         Assert.False(P("Dravik").canFindNewOpponent());   // undiscovered area
-        Assert.False(P("Cydonia").canFindNewOpponent());  // the player's own resource base
+        Assert.False(P("Cydonia").canFindNewOpponent());  // a resource base's scavenger of today
     }
 
     [Fact]

@@ -247,7 +247,8 @@ public class HomeBaseTests
     {
         GameRun.BootToHomeBase();
         GalaxyMapController.instance.discoverArea(GalaxyMapAreaEditor.instance.getArea(1));     // with Cydonia, a carbon base
-        GameRun.FramesUntil(() => CWPlayer.instance.GetResourcePerHour(eResourceType.Carbon) > 0);
+        GameRun.FramesUntil(() => CWPlayer.instance.IsAreaDiscovered(1));
+        CWPlayer.instance.OnResourcebaseConquered(PlanetController.instance.getPlanet("Cydonia"));   // as a battle won on it does
         profile.GetPlayerProfileTable().carbonLastCollected -= 3600;
         int carbon = profile.carbon;
         int made = CWPlayer.instance.GetUncollectedResourceFromBases(eResourceType.Carbon, TimeUtil.UtcNowInUnix());
