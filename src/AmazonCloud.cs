@@ -98,8 +98,8 @@ public class AmazonCloud : Singleton<AmazonCloud>
 
     /// <summary>
     /// Object persistence for the [DynamoDBTable] classes. Lists are stored as lists (not sets), so
-    /// order and repeats survive, e.g. the queued offline events. Classes that mark no key (such as
-    /// OfflineEventQueue) take their keys from the table's description.
+    /// order and repeats survive, e.g. the queued offline events. Each class marks its keys: the SDK
+    /// fetches a table's description with a blocking wait on a pool thread, which stalls loads made at once.
     /// </summary>
     private DynamoDBContext context
     {
@@ -112,7 +112,7 @@ public class AmazonCloud : Singleton<AmazonCloud>
                     .ConfigureContext(c =>
                     {
                         c.Conversion = DynamoDBEntryConversion.V2;
-                        c.DisableFetchingTableMetadata = false;
+                        c.DisableFetchingTableMetadata = true;
                     })
                     .Build();
             }

@@ -516,6 +516,7 @@ public class GameController : Singleton<GameController>
         AmazonCloud.instance.getIdentityId(); //start fetching identity
 
 		Scheduler scheduler = Scheduler.instance;
+		AppsFlyerController appsFlyer = AppsFlyerController.instance;
         
         PSLog.Log(PSLog.FileFlag.Common, PSLog.Level.Normal, "Device: " + SystemInfo.deviceModel + ", DeviceName: " + SystemInfo.deviceName + ", DeviceType: " + SystemInfo.deviceType);
         var sysmem = SystemInfo.systemMemorySize;
@@ -923,7 +924,9 @@ public class GameController : Singleton<GameController>
 				if (CWPlayer.instance.CheckUidConsistency())
 				{
 					LoginUser.instance.RegisterOnConversionTable();
-					m_stateMachine.changeState(StateID.InitialLoading);
+					// Loading goes on once the player has accepted the privacy and terms (at once if they did before).
+					PrivacyAndTermsDialog.sm_doneAction = () => m_stateMachine.changeState(StateID.InitialLoading);
+					LoadingScreen.instance.m_privacyAndTerms.showIfNecessary();
     
 				}
 			}

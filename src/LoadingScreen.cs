@@ -220,10 +220,6 @@ public class LoadingScreen : MonoBehaviour
 
         hideMessageWindow();
 
-        // The privacy and terms dialog shows until the player has accepted them once.
-        if (m_privacyAndTerms)
-            m_privacyAndTerms.showIfNecessary();
-
         // Set last, so show and hide act on whichever instance finished Awake most recently.
         m_root = gameObject;
     }

@@ -20,7 +20,7 @@ public class OfflineEventQueue : IAmazonFunctions, ICloneable
 		events = new List<MemoryStream>();
 	}
 
-	[DynamoDBProperty]
+	[DynamoDBHashKey]
 	public uint playerid { get; set; }
 	[DynamoDBProperty]
 	public List<MemoryStream> events { get; set; }

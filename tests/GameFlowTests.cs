@@ -75,6 +75,7 @@ public class GameFlowTests : IDisposable
         try
         {
             GameRun.Boot();
+            GameRun.AcceptPrivacyAndTerms();
             Assert.True(GameRun.FramesUntil(() => game.state == GameController.StateID.InitialLoading));
             GameRun.Frames(60);
         }
@@ -123,6 +124,23 @@ public class GameFlowTests : IDisposable
         Assert.Equal(playerId, CWPlayer.m_playerid);
         Assert.Equal(layout, baseLayout());
         Assert.Equal(stock, resources());
+    }
+
+    [Fact]
+    public void ThePrivacyAndTermsAcceptedOnceStayAccepted()
+    {
+        // A new player is asked once logged in, and the loading waits for the answer.
+        string device = GameRun.Boot();
+        Assert.True(GameRun.FramesUntil(() => CWPlayer.m_playerid != 0 && GameObject.Find("LoadingScreen/PrivacyAndTerms") != null));
+        GameRun.Frames(30);
+        Assert.Equal(GameController.StateID.Login, game.state);
+        GameRun.Tap("LoadingScreen/PrivacyAndTerms/OK");
+        Assert.True(GameRun.FramesUntil(GameRun.AtHomeBase));
+
+        // The next start of the device comes to the home base without asking.
+        GameRun.Boot(device);
+        Assert.True(GameRun.FramesUntil(() => GameRun.AtHomeBase() || GameObject.Find("LoadingScreen/PrivacyAndTerms") != null));
+        Assert.True(GameRun.AtHomeBase());
     }
 
     [Fact]
@@ -175,6 +193,7 @@ public class GameFlowTests : IDisposable
 
         GameRun.SetSetting("dynamodb.url", null);
         GameRun.Tap("GUIController/networkError/Window/Restart");
+        GameRun.AcceptPrivacyAndTerms();
         Assert.True(GameRun.FramesUntil(GameRun.AtHomeBase));
     }
 

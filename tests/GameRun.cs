@@ -67,6 +67,8 @@ public static class GameRun
         Input.SetTouches(null);
         TouchScreenKeyboard.visibleKeyboard?.HostCancel();
         FreshStatics.Restore();
+        // The AWS SDK's own caches (the tables' descriptions) start empty too.
+        Amazon.Runtime.Internal.Util.SdkCache.Clear();
 
         deviceFolder = deviceFolder ?? Path.Combine(Path.GetTempPath(), "gamerun", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(deviceFolder);
@@ -92,8 +94,23 @@ public static class GameRun
     public static string BootToHomeBase(string deviceFolder = null)
     {
         deviceFolder = Boot(deviceFolder);
+        // A new player accepts the privacy and terms on the loading screen first.
+        FramesUntil(() => AtHomeBase() || GameObject.Find(PrivacyAndTerms) != null);
+        if (GameObject.Find(PrivacyAndTerms) != null) AcceptPrivacyAndTerms();
         Assert.True(FramesUntil(AtHomeBase), "the game did not reach the home base; it is in " + GameController.instance.state);
         return deviceFolder;
+    }
+
+    const string PrivacyAndTerms = "LoadingScreen/PrivacyAndTerms";
+
+    /// <summary>
+    /// A new player's first start: runs until the loading screen asks for the privacy and terms (once
+    /// the player is logged in), and accepts them.
+    /// </summary>
+    public static void AcceptPrivacyAndTerms()
+    {
+        Assert.True(FramesUntil(() => GameObject.Find(PrivacyAndTerms) != null), "no privacy and terms dialog; state " + GameController.instance.state);
+        Tap(PrivacyAndTerms + "/OK");
     }
 
     public static bool AtHomeBase()

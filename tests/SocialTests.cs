@@ -21,6 +21,7 @@ public class SocialTests : IDisposable
 
     readonly uint m_allid = (uint)new System.Random().Next(1000, int.MaxValue);
     readonly string m_name;
+    int m_moreAlliances;
 
     public SocialTests()
     {
@@ -39,7 +40,8 @@ public class SocialTests : IDisposable
         GameRun.SetSetting("chat.state.path", null);
         GameRun.SetSetting("playfab.state.path", null);
         var db = new AmazonDynamoDBClient(new Amazon.Runtime.BasicAWSCredentials("local", "local"), new AmazonDynamoDBConfig { ServiceURL = HostSettings.Get("dynamodb.url", null) });
-        db.DeleteItemAsync("alliance", new Dictionary<string, Amazon.DynamoDBv2.Model.AttributeValue> { { "allid", new Amazon.DynamoDBv2.Model.AttributeValue { N = m_allid.ToString() } } }).Wait();
+        for (uint allid = m_allid; allid <= m_allid + m_moreAlliances; allid++)
+            db.DeleteItemAsync("alliance", new Dictionary<string, Amazon.DynamoDBv2.Model.AttributeValue> { { "allid", new Amazon.DynamoDBv2.Model.AttributeValue { N = allid.ToString() } } }).Wait();
     }
 
     [Fact]
@@ -102,6 +104,35 @@ public class SocialTests : IDisposable
         Until("/Info/MemberCount: 2 / 50");
         Assert.Equal("Leader", Text(MemberRow(aName), "Role"));
         Assert.Equal("Member", Text(MemberRow(bName), "Role"));
+    }
+
+    [Fact]
+    public void TenAlliancesAreListedWithinASecond()
+    {
+        // The test's alliance and nine more; the list reads each row at once. (Within a second; 3 s for a busy machine.)
+        while (m_moreAlliances < 9)
+        {
+            AllianceData more = Pioneers();
+            more.allid += (uint)++m_moreAlliances;
+            more.name += "/" + m_moreAlliances;
+            SaveAlliance(more);
+        }
+        StartPlayer();
+        GameRun.Tap(Chat + "Tabs/Alliance");
+        // A phone's thread pool, no more threads than cores: a load that holds one while it waits stalls the others.
+        System.Threading.ThreadPool.GetMaxThreads(out int threads, out int ports);
+        System.Threading.ThreadPool.SetMaxThreads(Environment.ProcessorCount, ports);
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        try
+        {
+            GameRun.Tap(Chat + "NotAMember/FindAlliance");
+            GameRun.FramesUntil(() => Rows(AllianceRows).Count(r => Text(r, "Name").StartsWith(m_name)) == 10 || clock.Elapsed.TotalSeconds > 3);
+        }
+        finally
+        {
+            System.Threading.ThreadPool.SetMaxThreads(threads, ports);
+        }
+        Assert.InRange(clock.Elapsed.TotalSeconds, 0, 3);
     }
 
     [Fact]

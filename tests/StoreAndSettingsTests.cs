@@ -234,17 +234,4 @@ public class StoreAndSettingsTests
         Assert.False(GameObject.Find("GUIController/settings/Music").GetComponent<SlidingToggle>().isOn);
         Assert.True(GameObject.Find("GUIController/settings/Sound").GetComponent<SlidingToggle>().isOn);
     }
-
-    [Fact]
-    public void ThePrivacyDialogShowsUntilAccepted()
-    {
-        string device = GameRun.Boot();
-        Assert.True(GameRun.FramesUntil(() => GameObject.Find("LoadingScreen/PrivacyAndTerms") != null));
-        GameRun.Tap("LoadingScreen/PrivacyAndTerms/OK");
-        Assert.Null(GameObject.Find("LoadingScreen/PrivacyAndTerms"));
-
-        GameRun.Boot(device);
-        Assert.True(GameRun.FramesUntil(() => GameObject.Find("LoadingScreen") != null));
-        Assert.Null(GameObject.Find("LoadingScreen/PrivacyAndTerms"));
-    }
 }

@@ -21,6 +21,7 @@ public class TutorialTests
         GameRun.Tap("LoginDialog/Options/" + toggle);
         GameObject.Find("LoginDialog/Name").GetComponent<UnityEngine.UI.InputField>().text = "Rookie" + Guid.NewGuid().ToString("N").Substring(0, 8);
         GameRun.Tap("LoginDialog/Login");
+        GameRun.AcceptPrivacyAndTerms();
         return device;
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for the AppsFlyer Unity SDK's static AppsFlyer class (global namespace): sends nothing; keeps the
-// keys, customer id, currency and tracked events with their values in lists anyone can read.
+// keys, customer id, currency and tracked events with their values in lists anyone can read; in debug mode
+// (setIsDebug) it logs the launches it tracks, as the SDK's debug log does.
 using System;
 using System.Collections.Generic;
 
@@ -28,7 +29,7 @@ public static class AppsFlyer
     public static void setCurrencyCode(string currencyCode) { CurrencyCode = currencyCode; }
     public static void setIsDebug(bool isDebug) { IsDebug = isDebug; }
     public static void setIsSandbox(bool isSandbox) { IsSandbox = isSandbox; }
-    public static void trackAppLaunch() { AppLaunches++; }
+    public static void trackAppLaunch() { AppLaunches++; if (IsDebug) UnityEngine.Debug.Log("AppsFlyer: app launch tracked (" + AppLaunches + ")"); }
     public static string getAppsFlyerId() { return s_appsFlyerId; }
 
     // Forgets what this process recorded (for tests: a new process).
