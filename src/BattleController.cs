@@ -141,6 +141,8 @@ public class BattleController : PrefabSingleton<BattleController>
 			BattleTroop bt = new BattleTroop();
 			bt.initialize(troop);
 			m_troops.Add(bt);
+			if (bt.m_autoDeployTutorial != null)
+				gc.gcp.deployTroop(m_troops.Count - 1, bt.m_autoDeployTutorial.m_groundPos);
 		}
 
 		int nWeaponries = player.nAvailableWeaponries();
@@ -488,6 +490,8 @@ public class BattleController : PrefabSingleton<BattleController>
 
 		foreach (BattleTroop troop in m_troops)
 			troop.commitChanges();
+		if (m_victory)
+			Singleton<StoryController>.instance.onBattleWon();
 
 		Loot loot = null;
 		Planet planet = gc.activePlanet;

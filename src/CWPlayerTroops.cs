@@ -224,8 +224,8 @@ public partial class CWPlayer
     }
 
     /// <summary>
-    /// Adds a troop of a recorded battle (replays); its level is the recorded one, not the
-    /// player's.
+    /// Adds a troop of a recorded battle (replays) or of the tutorial's attack; its level is the
+    /// given one, not the player's.
     /// </summary>
     public void addTroop(string unitType, int unitCount, int level)
     {

@@ -20,10 +20,11 @@ public class StoryController : Singleton<StoryController>
     }
 
     /// <summary>
-    /// How the tutorial deploys a troop by itself; the tutorial steps here deploy nothing.
+    /// How the tutorial deploys a troop by itself: the battle lands it at this ground point as it starts.
     /// </summary>
     public class AutoDeployParams
     {
+        public Vector2 m_groundPos;
     }
 
     /// <summary>
@@ -70,6 +71,7 @@ public class StoryController : Singleton<StoryController>
         PlanetAttack,
         WeaponryUsed,
         RaceChosen,
+        BattleWon,
     }
 
     private class StoryStep
@@ -94,6 +96,7 @@ public class StoryController : Singleton<StoryController>
         new StoryStep(10, null, ScreenType.tutorialNameInputDialog, eTrigger.Manual),
         new StoryStep(20, "Tutorial 2", ScreenType.INVALID, eTrigger.PlanetAttack),
         new StoryStep(30, "Tutorial 3", ScreenType.INVALID, eTrigger.WeaponryUsed),
+        new StoryStep(31, null, ScreenType.INVALID, eTrigger.BattleWon),
         new StoryStep(36, "Tutorial 4", ScreenType.INVALID, eTrigger.StoryFinished),
         new StoryStep(57, null, ScreenType.tutorialRaceSelect, eTrigger.RaceChosen),
     };
@@ -187,6 +190,12 @@ public class StoryController : Singleton<StoryController>
 
     public void onPlanetAttack()
     {
+        // The tutorial's attack brings its own marines, which land by themselves at the south drop zone.
+        if (isInTutorialMode() && m_step >= 0 && s_steps[m_step].m_advanceOn == eTrigger.PlanetAttack)
+        {
+            PrefabSingleton<CWPlayer>.instance.addTroop("T_Marine", 5, 1);
+            PrefabSingleton<CWPlayer>.instance.getTroops().Last().m_autoDeployTutorial = new AutoDeployParams { m_groundPos = new Vector2(0f, -42f) };
+        }
         advance(eTrigger.PlanetAttack);
     }
 
@@ -208,6 +217,11 @@ public class StoryController : Singleton<StoryController>
     public void onPulseCannonShot()
     {
         advance(eTrigger.WeaponryUsed);
+    }
+
+    public void onBattleWon()
+    {
+        advance(eTrigger.BattleWon);
     }
 
     public void onResoureFlyerArrived()
@@ -310,6 +324,7 @@ public class StoryController : Singleton<StoryController>
         MyPlayerProfileTable table = player.m_playerProfile.GetPlayerProfileTable();
         table.tutorialState = (byte)eTutorialStates.NotShowingStartupPopup;
         table.galaxyData = new GalaxyData();
+        player.clearTroops();
 
         m_step = -1;
         m_stepPending = false;

@@ -131,6 +131,7 @@ public class BattleTests
         Deploy("Unit Button 0 " + t);
         Deploy("Unit Button 1 " + hero);
         GameRun.Frames(300);
+        Battle.m_calculatedActionPoints = 100; // enough for every weaponry in turn
         int raged = 0;
         foreach (Unit u in Battle.Units) u.m_onStartRage += () => raged++;
         CWPlayer player = CWPlayer.instance;
@@ -175,6 +176,19 @@ public class BattleTests
             Assert.True(GameRun.FramesUntil(done, 360), name);
         }
         Assert.Equal(t == "A_Trooper" ? 7 : 6, player.nAvailableWeaponries());
+    }
+
+    [Fact]
+    public void AnAbilitysEnergyCostIsTakenFromTheBar()
+    {
+        Attack(true, "T_Marine 4");
+        Deploy("Unit Button 0 T_Marine");
+        Assert.Contains("Ability Button 1 T_Photon_torpedoes/Cost/Energy Text: 4", GameRun.ScreenText());
+
+        GameRun.Tap("GUIController/battle/Abilities Layout Group/Ability Button 1 T_Photon_torpedoes");
+        Program.Touch("T_HQ");
+
+        Assert.True(GameRun.FramesUntil(() => GameRun.ScreenText().Contains("/Energy Amount/Text: 2"), 30));
     }
 
     [Fact]

@@ -86,10 +86,14 @@ public class TutorialTests
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.Planet && GUIController.instance.isActive(ScreenType.battle)));
         Assert.Equal(1, GameController.instance.activePlanet.planetid);
         TapStory();
+        // The attack's own marines land by themselves.
+        Assert.True(GameRun.FramesUntil(() => BattleController.instance.activeUnitCount == 5, 300));
 
-        // The flare (the tutorial base's factory unlocks it) dropped on the enemy's miner, then the last story.
+        // The flare (the tutorial base's factory unlocks it) dropped on the enemy's miner; the battle is won, then the last story.
         GameRun.Tap("GUIController/battle/Abilities Layout Group/Ability Button 3 T_Homing_beacon");
         Program.Touch("PlanetRoot/PlayfieldRoot/Buildings/A_Miner_Carbon");
+        Assert.True(GameRun.FramesUntil(() => GUIController.instance.isActive(ScreenType.evaluate), 6000));
+        Assert.True(BattleController.instance.m_victory);
         Assert.True(StoryShows("Choose your side"));
         TapStory();
         ChooseRace("Terrans");
