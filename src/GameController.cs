@@ -1093,7 +1093,7 @@ public class GameController : Singleton<GameController>
 
 	private void onLeavePlanet()
 	{
-		if (m_activePlanet == null)
+		if (m_activePlanet == null || m_restart)
 		{
 			return;
 		}

@@ -1,22 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // The tutorial (issue 10): a new account made in the login scene with the Tutorial toggle starts on the
 // tutorial's home base; StoryController's steps show the stories "Tutorial 1".."Tutorial 4", the name
-// dialog, the attack on planet 1 and the choice of race, which gives the race's home base. The skip
-// button goes straight to the choice of race.
+// dialog, the attack on planet 1 (its own marines land by themselves and win it) and the choice of race,
+// which gives the race's home base. The skip button goes straight to the choice of race. Neither end
+// logs an error.
 public class TutorialTests
 {
     static StoryController Story => StoryController.instance;
     static MyPlayerProfileTable Table => CWPlayer.instance.m_playerProfile.GetPlayerProfileTable();
+    static readonly List<string> Errors = new List<string>(); // errors and exceptions logged since the login
 
     // A new account made with the login dialog's toggle (Tutorial, or Tutorial Intro).
     static string Login(string toggle)
     {
         // The login scene on a new device: the game waits there for the login dialog.
         string device = GameRun.Boot(scene: "login");
+        Application.logMessageReceived += (line, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Errors.Add(line); };
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.Login));
         GameRun.Tap("LoginDialog/Options/" + toggle);
         GameObject.Find("LoginDialog/Name").GetComponent<UnityEngine.UI.InputField>().text = "Rookie" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -53,6 +57,8 @@ public class TutorialTests
         GameRun.Tap("GUIController/tutorialRaceConfirmDialog/Confirm");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.WarmingUp));
         Assert.True(GameRun.FramesUntil(GameRun.AtHomeBase, 2000), "no home base after the tutorial; state " + GameController.instance.state);
+        GameRun.Frames(30);
+        Assert.Empty(Errors);
     }
 
     [Fact]
