@@ -119,7 +119,7 @@ public class BattleController : PrefabSingleton<BattleController>
 
 	/// <summary>
 	/// Starts a battle on the playfield that is already built: the player's battle troops are made
-	/// (their units wait hidden), the destroyable buildings are counted, command recording (or a
+	/// (their units wait hidden), the buildings they can attack are counted, command recording (or a
 	/// replay's playback) starts and the battle GUI is shown. Nothing fights until the first
 	/// deploy or the end of the prepare time.
 	/// </summary>
@@ -154,7 +154,7 @@ public class BattleController : PrefabSingleton<BattleController>
 		{
 			foreach (Building b in BasicSingleton<Playfield>.instance.buildings)
 			{
-				if (b != null && b.isAlive && b.m_destroyable)
+				if (b != null && b.isAlive && b.m_destroyable && b.m_attackable)
 				{
 					m_targets.Add(b);
 					b.m_onKilled += onBuildingKilled;

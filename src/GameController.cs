@@ -1204,7 +1204,6 @@ public class GameController : Singleton<GameController>
 		// genLoot hasn't been called already. Generate new one.
 		if (activePlanet != null &&
             activePlanet.GetOpponent() != null &&
-            LootController.GenerateLoot(activePlanet) &&
             LootController.GenerateLoot(activePlanet))
 		{
 			PSLog.Log(PSLog.FileFlag.Game, PSLog.Level.Normal, "  loot generated: " + activePlanet.GetPlanetLoot());

@@ -1109,7 +1109,12 @@ public class Playfield : BasicSingleton<Playfield>
         {
             addObstacles(b);
         }
-        refreshPathfinder();
+        // Built now, even while the planet is hidden (loaded from the map or the journal): a graph
+        // left from the base shown before would steer the units of a battle and of its replay.
+        if (walkable != null)
+        {
+            pathfinder.initialize();
+        }
     }
 
     /// <summary>

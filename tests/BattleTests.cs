@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Amazon.DynamoDBv2.Model;
+using PlayFab.ClientModels;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +16,11 @@ public class BattleTests
     // A new player of the troops' race at home with these troops ("type count"; a factory unlocks
     // the race's weaponries, a radar of level 2 the weekly events) attacks Brontes from the map.
     static void Attack(bool factory, params string[] troops)
+    {
+        AttackPlanet("Brontes", factory, troops);
+    }
+
+    static void AttackPlanet(string planet, bool factory, params string[] troops)
     {
         GameRun.BootToHomeBase();
         string race = troops[0].Substring(0, 2);
@@ -29,7 +37,7 @@ public class BattleTests
         GameRun.Tap("GUIController/homebase/Map");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
         GameRun.Frames(30);
-        GameRun.Tap("GalaxyMapRoot/Planets/Brontes/PlanetOverlay(Clone)/Icon");
+        GameRun.Tap("GalaxyMapRoot/Planets/" + planet + "/PlanetOverlay(Clone)/Icon");
         GameRun.Tap("GUIController/map/PlanetPopup/Planet/Attack");
         Assert.True(GameRun.FramesUntil(() => Battle.currentState == BattleController.StateID.Prepare, 600));
         GameRun.Frames(2);
@@ -40,6 +48,23 @@ public class BattleTests
     {
         GameRun.Tap("GUIController/battle/Ship Units Layout Group/" + button);
         Program.Touch("DropzoneSouth");
+    }
+
+    // Another player, new (his base has rocks), with a radar under construction, whom matchmaking
+    // for colonies (his "pdr" statistic) puts on Aurelia; away for longer than the 90 seconds an
+    // online player is shielded from attacks (CWPlayer.checkSetUserState). Returns his device.
+    static string OtherPlayer()
+    {
+        string device = GameRun.BootToHomeBase();
+        GameRun.Tap("GUIController/homebase/Build");
+        GameRun.Tap("GUIController/economy/List/Viewport/Content/T_Radar/Buy");
+        GameRun.Tap("T_Radar/Popup/Buy");
+        bool done = false, away = false;
+        PlayfabCall.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest { Statistics = new List<StatisticUpdate> { new StatisticUpdate { StatisticName = "pdr", Value = 0 } } }, r => done = true, e => Assert.Fail(e.ErrorMessage));
+        var key = new Dictionary<string, AttributeValue> { { "playerid", new AttributeValue { N = CWPlayer.m_playerid.ToString() } } };
+        AmazonCloud.instance.updateItem(new UpdateItemRequest { TableName = "profile", Key = key, UpdateExpression = "REMOVE ustatets" }, r => away = r.Exception == null);
+        Assert.True(GameRun.FramesUntil(() => done && away && !AmazonCloud.instance.hasCallsInFlight));
+        return device;
     }
 
     static bool Ended()
@@ -324,5 +349,66 @@ public class BattleTests
         Assert.Equal(Playfield.instance.buildings.Count(b => !b.isAlive), tasks[1].Cntr);
         ushort eventId = CWPlayer.instance.GetCalendarEventId();
         Assert.Equal(won, profile.GetPlayerProfileTable().GetCompEvList().EventList.Where(e => e.eid == eventId).Sum(e => e.vp));
+    }
+
+    // A new player's base has rocks, which units can't attack: the battle is won and over once
+    // the rest has fallen, long before its 3 minutes (5400 frames) are up.
+    [Fact]
+    public void ABattleOnABaseWithRocksEndsWhenItsAttackableBuildingsHaveFallen()
+    {
+        OtherPlayer();
+        AttackPlanet("Aurelia", false, "T_Marine 10");
+        Deploy("Unit Button 0 T_Marine");
+
+        Assert.True(GameRun.FramesUntil(Ended, 3000));
+        Assert.True(Battle.m_victory);
+        Assert.All(Playfield.instance.buildings, b => Assert.Equal(b.m_attackable, !b.isAlive));
+        Assert.Contains(Playfield.instance.buildings, b => b.typeName == "Nature_Rock");
+    }
+
+    // The replay in the defender's journal, on his device (where his own base was shown last),
+    // plays the battle as it was fought.
+    [Fact]
+    public void TheDefendersJournalReplaysABattleBetweenTwoPlayersToTheSameEnd()
+    {
+        string defender = OtherPlayer();
+        AttackPlanet("Aurelia", false, "T_Marine 10");
+        Deploy("Unit Button 0 T_Marine");
+        Assert.True(GameRun.FramesUntil(Ended, 3000));
+        string end = EndState();
+        GameRun.Tap("GUIController/evaluate/Continue");
+        Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
+
+        GameRun.BootToHomeBase(defender);
+        Assert.True(GameRun.FramesUntil(() => MailSystem.instance.events.OfType<HomebaseAttacked>().Any()));
+        GameRun.Tap("GUIController/homebase/Map");
+        Assert.True(GameRun.FramesUntil(() => GUIController.instance.isActive(ScreenType.map)));
+        GameRun.Tap("GUIController/map/Journal");
+        Assert.Contains("JournalElement(Clone)/Title: Your base was attacked", GameRun.ScreenText());
+        GameRun.Tap("GUIController/journal/List/Viewport/Content/JournalElement(Clone)/Replay");
+        Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.Replay, 300));
+        Assert.True(GameRun.FramesUntil(Ended, 3000));
+        Assert.Equal(end, EndState());
+    }
+
+    // Scouting another player's base from the map reaches his journal on his next start.
+    [Fact]
+    public void AScoutedPlayerFindsTheScoutInHisJournal()
+    {
+        string scouted = OtherPlayer();
+        GameRun.BootToHomeBase();
+        GameRun.Tap("GUIController/homebase/Map");
+        Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
+        GameRun.Frames(30);
+        GameRun.Tap("GalaxyMapRoot/Planets/Aurelia/PlanetOverlay(Clone)/Icon");
+        GameRun.Tap("GUIController/map/PlanetPopup/Planet/Scout");
+        Assert.True(GameRun.FramesUntil(() => GUIController.instance.isActive(ScreenType.scout) && !AmazonCloud.instance.hasCallsInFlight));
+
+        GameRun.BootToHomeBase(scouted);
+        Assert.True(GameRun.FramesUntil(() => MailSystem.instance.events.OfType<HomebaseScouted>().Any()));
+        GameRun.Tap("GUIController/homebase/Map");
+        Assert.True(GameRun.FramesUntil(() => GUIController.instance.isActive(ScreenType.map)));
+        GameRun.Tap("GUIController/map/Journal");
+        Assert.Contains("JournalElement(Clone)/Title: Your base was scouted", GameRun.ScreenText());
     }
 }
