@@ -422,7 +422,8 @@ public class BuildingUpgradeDialog : CWScreen, IOnCWScreenDisable
 		
 		// Upgrade is just through normal acquisition system now
 		PendingEconomyOperation operation = new PendingEconomyOperation();
-		operation.m_economyData = m_upgradeEconomy;
+		// The operation's own copy: buying what is missing lowers it, not the type's cost.
+		operation.m_economyData = m_upgradeEconomy.clampToZero();
 		operation.m_prefabTypeName = m_typeName;
 		operation.m_targetBuilding = m_currentBuilding;
 		operation.m_timedUpgrade = true;

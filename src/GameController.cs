@@ -1288,6 +1288,8 @@ public class GameController : Singleton<GameController>
 		
 		PlayfieldDataController.instance.playfieldData.m_playfieldSaveLoadData = playfieldSaveLoadData;
 
+	    // The base is built awake (as on the first start), so that its pads find their markers and troops.
+	    CWScene<PlanetRoot>.instance.show();
 	    Playfield.instance.initialize(playfieldSaveLoadData);
 
 		m_stateMachine.changeState(StateID.Planet);

@@ -243,7 +243,7 @@ public class HomeBaseTests
     }
 
     [Fact]
-    public void ACargoShipBringsWhatThePlayersResourceBaseMade()
+    public void ACargoShipBringsWhatThePlayersResourceBaseMadeToTheHud()
     {
         GameRun.BootToHomeBase();
         GalaxyMapController.instance.discoverArea(GalaxyMapAreaEditor.instance.getArea(1));     // with Cydonia, a carbon base
@@ -254,6 +254,8 @@ public class HomeBaseTests
         Assert.True(GameRun.FramesUntil(() => GameObject.Find("T_Flyer_Cargoship_Carbon/FlyerCargoPopup(Clone)/Collect") != null, 300));
         GameRun.Tap("T_Flyer_Cargoship_Carbon/FlyerCargoPopup(Clone)/Collect");
         Assert.InRange(profile.carbon - carbon, made, made + 1);
+        GameRun.Frames(200);
+        Assert.Contains("/Carbon/Frame/Carbon Bar/Amount: " + profile.carbon, screen);
     }
 
     [Fact]
@@ -273,6 +275,43 @@ public class HomeBaseTests
         GameRun.Frames(3);
         Assert.Equal(1, building("T_Warehouse").m_level);
         Assert.Equal(xp + 5, profile.xp);
+    }
+
+    [Fact]
+    public void AWonBattlesSurvivorsStandOnTheirPadBackHomeWithItsLoadAndRefill()
+    {
+        GameRun.BootToHomeBase();
+        built("T_Landing_pad");
+        built("T_Barracks");
+        Program.Touch("T_Landing_pad");
+        tapIn("T_Landing_pad", "Load");
+        GameRun.Tap("GUIController/landingPad/List/Viewport/Content/T_Marine/Buy");
+        GameRun.Tap("GUIController/homebase/Troops/RushAll");
+        confirm();
+        GameRun.Tap("GUIController/homebase/Map");
+        Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
+        GameRun.Frames(30);
+        GameRun.Tap("GalaxyMapRoot/Planets/Brontes/PlanetOverlay(Clone)/Icon");
+        GameRun.Tap("GUIController/map/PlanetPopup/Planet/Attack");
+        Assert.True(GameRun.FramesUntil(() => BattleController.instance.currentState == BattleController.StateID.Prepare, 600));
+        GameRun.Frames(2);
+        GameRun.Tap("GUIController/battle/Ship Units Layout Group/Unit Button 0 T_Marine");
+        Program.Touch("DropzoneSouth");
+        Assert.True(GameRun.FramesUntil(() => BattleController.instance.activeUnitCount == 10, 120));
+        foreach (Unit u in BattleController.instance.Units.Take(4)) u.onHit(u.curHP);
+        foreach (Building b in Playfield.instance.buildings) b.selfDestroy();
+        Assert.True(GameRun.FramesUntil(() => GameRun.ScreenText().Contains("/Victory/Title: Victory"), 600));
+        GameRun.Tap("GUIController/evaluate/Continue");
+        Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
+        GameRun.Frames(30);
+        GameRun.Tap("GUIController/map/Home");
+        Assert.True(GameRun.FramesUntil(GameRun.AtHomeBase, 300));
+        GameRun.Frames(3);
+        Assert.Equal(6, screen.Split('\n').Count(l => l.StartsWith("unit ") && l.Contains("/LandingPad1/T_Marine/")));
+        Program.Touch("T_Landing_pad");
+        tapIn("T_Landing_pad", "Load");
+        Assert.Contains("/Amount: 6x", screen);
+        Assert.Contains("/Refill/Amount: 4x", screen);
     }
 
     // ---- the rules the jobs rest on ----
@@ -441,6 +480,26 @@ public class HomeBaseTests
         Assert.False(marine.isUpgrading());
         Assert.Equal(carbon + 200, profile.carbon);
         Assert.Equal(1, marine.m_level);
+    }
+
+    [Fact]
+    public void CancellingAUnitUpgradeWhoseUraniumWasBoughtGivesHalfItsRealCostBack()
+    {
+        GameRun.BootToHomeBase();
+        built("T_Barracks");
+        built("T_Research_center");
+        Program.Touch("T_Research_center");
+        tapIn("T_Research_center", "Research");
+        GameRun.Tap("GUIController/researchCenter/List/Viewport/Content/T_Marine/Info");
+        GameRun.Tap("GUIController/buildingUpgrade/ToUpgrade");
+        GameRun.Tap("GUIController/buildingUpgrade/Upgrade/Start");
+        confirm();
+        int carbon = profile.carbon, iridium = profile.iridium, quanta = profile.quanta;
+        GameRun.Frames(3);
+        Program.Touch("T_Research_center");
+        tapIn("T_Research_center", "Cancel");
+        confirm("Stop");
+        Assert.Equal(new[] { carbon + 200, iridium + 200, 25, quanta }, new[] { profile.carbon, profile.iridium, profile.uranium, profile.quanta });
     }
 
     [Fact]
