@@ -27,6 +27,16 @@ public class HomeBaseTests
         GameRun.Tap("GUIController/confirmDialog/" + button);
     }
 
+    // A landing pad and barracks built, and the pad loaded with marines from its Load button.
+    static void marinesOrdered()
+    {
+        built("T_Landing_pad");
+        built("T_Barracks");
+        Program.Touch("T_Landing_pad");
+        tapIn("T_Landing_pad", "Load");
+        GameRun.Tap("GUIController/landingPad/List/Viewport/Content/T_Marine/Buy");
+    }
+
     // From the build screen: the type is placed where it fits, then bought with its popup's button.
     static Building build(string type)
     {
@@ -293,11 +303,7 @@ public class HomeBaseTests
     public void AWonBattlesSurvivorsStandOnTheirPadBackHomeWithItsLoadAndRefill()
     {
         GameRun.BootToHomeBase();
-        built("T_Landing_pad");
-        built("T_Barracks");
-        Program.Touch("T_Landing_pad");
-        tapIn("T_Landing_pad", "Load");
-        GameRun.Tap("GUIController/landingPad/List/Viewport/Content/T_Marine/Buy");
+        marinesOrdered();
         GameRun.Tap("GUIController/homebase/Troops/RushAll");
         confirm();
         GameRun.Tap("GUIController/homebase/Map");
@@ -446,11 +452,7 @@ public class HomeBaseTests
     public void TrainingIsRushedRefilledAndCancelledFromTheHomeBase()
     {
         GameRun.BootToHomeBase();
-        built("T_Landing_pad");
-        built("T_Barracks");
-        Program.Touch("T_Landing_pad");
-        tapIn("T_Landing_pad", "Load");
-        GameRun.Tap("GUIController/landingPad/List/Viewport/Content/T_Marine/Buy");
+        marinesOrdered();
         CWPlayer.Troop troop = CWPlayer.instance.getTroop(0);
         int quanta = profile.quanta;
         GameRun.Tap("GUIController/homebase/Troops/RushAll");
