@@ -27,6 +27,17 @@ public class HomeBaseTests
         GameRun.Tap("GUIController/confirmDialog/" + button);
     }
 
+    // Barracks and a research center built, and the marine's upgrade page opened from its research list.
+    static void marineUpgradeOpened()
+    {
+        built("T_Barracks");
+        built("T_Research_center");
+        Program.Touch("T_Research_center");
+        tapIn("T_Research_center", "Research");
+        GameRun.Tap("GUIController/researchCenter/List/Viewport/Content/T_Marine/Info");
+        GameRun.Tap("GUIController/buildingUpgrade/ToUpgrade");
+    }
+
     // A landing pad and barracks built, and the pad loaded with marines from its Load button.
     static void marinesOrdered()
     {
@@ -217,12 +228,7 @@ public class HomeBaseTests
     public void TheResearchCenterUpgradesAUnitTypeAndItsXpRaisesThePlayer()
     {
         string device = GameRun.BootToHomeBase();
-        built("T_Barracks");
-        built("T_Research_center");
-        Program.Touch("T_Research_center");
-        tapIn("T_Research_center", "Research");
-        GameRun.Tap("GUIController/researchCenter/List/Viewport/Content/T_Marine/Info");
-        GameRun.Tap("GUIController/buildingUpgrade/ToUpgrade");
+        marineUpgradeOpened();
         Assert.Contains("/Upgrade/Uranium/Amount: 50", screen);
         Assert.Contains("/Level: Marine: level 2", screen);
         GameRun.Tap("GUIController/buildingUpgrade/Upgrade/Start");
@@ -513,12 +519,7 @@ public class HomeBaseTests
     public void CancellingAUnitUpgradeWhoseUraniumWasBoughtGivesHalfItsRealCostBack()
     {
         GameRun.BootToHomeBase();
-        built("T_Barracks");
-        built("T_Research_center");
-        Program.Touch("T_Research_center");
-        tapIn("T_Research_center", "Research");
-        GameRun.Tap("GUIController/researchCenter/List/Viewport/Content/T_Marine/Info");
-        GameRun.Tap("GUIController/buildingUpgrade/ToUpgrade");
+        marineUpgradeOpened();
         GameRun.Tap("GUIController/buildingUpgrade/Upgrade/Start");
         confirm();
         int carbon = profile.carbon, iridium = profile.iridium, quanta = profile.quanta;
