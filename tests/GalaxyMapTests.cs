@@ -153,6 +153,7 @@ public class GalaxyMapTests
         Assert.DoesNotContain("FindNewOpponent", GameRun.ScreenText());
 
         MyPlayerProfileTable saved = null;
+        GameRun.FramesUntil(() => !AmazonCloud.instance.hasCallsInFlight);   // the save has landed before it is read
         AmazonCloud.instance.loadAsync<MyPlayerProfileTable, uint>(CWPlayer.m_playerid, (r, id) => saved = r.Result);
         Assert.True(GameRun.FramesUntil(() => saved != null && saved.galaxyData.enemyPlanets.Any(o => o.planetId == found.planetId && o.discoverTime == found.discoverTime)), "the new opponent was not saved");
     }
