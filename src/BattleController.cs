@@ -210,7 +210,7 @@ public class BattleController : PrefabSingleton<BattleController>
 	/// A replay applies the recorded deploys whatever the points: the viewer's own spaceport may
 	/// differ from the attacker's.
 	/// </summary>
-	bool canAfford(int cost)
+	public bool canAfford(int cost)
 	{
 		return cost <= m_calculatedActionPoints || Singleton<GameController>.instance.m_playMode == GameCommandProcessor.Mode.Replay;
 	}

@@ -322,15 +322,20 @@ public class PlayfieldPlayerController : BasicSingleton<PlayfieldPlayerControlle
             return;
         }
         GameCommandProcessor gcp = Singleton<GameController>.instance.gcp;
+        // Only a deploy that the energy pays for is recorded: a replay lets every recorded one through.
+        BattleController battle = PrefabSingleton<BattleController>.instance;
         if (m_selectedWeaponryIndex >= 0)
         {
             Vector3 startPos = BasicSingleton<PlayfieldCameraController>.instance.getCamera().transform.position;
-            gcp.deployWeaponry(m_selectedWeaponryIndex, point, startPos);
+            if (battle.canAfford(battle.getWeaponryDeployCost(m_selectedWeaponryIndex)))
+                gcp.deployWeaponry(m_selectedWeaponryIndex, point, startPos);
             m_selectedWeaponryIndex = -1;
         }
         else if (m_selectedTroopIndex >= 0)
         {
-            gcp.deployTroop(m_selectedTroopIndex, point);
+            BattleTroop troop = battle.getTroop(m_selectedTroopIndex);
+            if (troop != null && battle.canAfford(troop.getDeployCost()))
+                gcp.deployTroop(m_selectedTroopIndex, point);
         }
     }
 

@@ -218,6 +218,33 @@ public class BattleTests
         Assert.True(GameRun.FramesUntil(() => GameRun.ScreenText().Contains("/Energy Amount/Text: 2"), 30));
     }
 
+    // Ten marines take all ten energy: a torpedo tapped then is refused, and left out of the replay.
+    [Fact]
+    public void AnAbilityTappedWithoutTheEnergyForItIsNotRecorded()
+    {
+        Attack(true, "T_Marine 10");
+        Deploy("Unit Button 0 T_Marine");
+        GameRun.Tap("GUIController/battle/Abilities Layout Group/Ability Button 1 T_Photon_torpedoes");
+        Program.Touch("T_HQ");
+        GameRun.Frames(2);
+
+        Assert.Equal(new[] { "DeployTroopCommandData" }, GameController.instance.gcp.replayData.m_commandData.Select(c => c.GetType().Name));
+    }
+
+    // A fallen building's energy goes to the bar, and pays for the beacon.
+    [Fact]
+    public void ADestroyedBuildingsEnergyPaysForAnAbility()
+    {
+        Attack(true, "T_Marine 10");
+        Deploy("Unit Button 0 T_Marine");
+        Assert.True(GameRun.FramesUntil(() => Battle.m_calculatedActionPoints > 0, 3000));
+
+        GameRun.Tap("GUIController/battle/Abilities Layout Group/Ability Button 3 T_Homing_beacon");
+        Program.Touch("T_Turret");
+
+        Assert.True(GameRun.FramesUntil(Battle.hasFlare, 300));
+    }
+
     [Fact]
     public void EndButtonRetreatsTheTroopsToTheirCarriersBackToTheRosterAndHome()
     {
