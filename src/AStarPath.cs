@@ -47,7 +47,10 @@ internal static class AStarPath
                         if (!openList.contains(neighbour))
                         {
                             openList.add(neighbour);
-                            // A node already in the open list whose cost drops is not reordered in
+                        }
+                        else
+                        {
+                            // A node already in the open list whose cost drops is reordered in
                             // the queue.
                             openList.updateItem(neighbour);
                         }
