@@ -74,8 +74,8 @@ public class AlterianHeroSkill : Skill {
 		Vector2 relative = (m_targetPos - m_unit.position).normalized;
 		Vehicle vehicleRef = m_unit.gameObject.GetComponent<Vehicle>();
 		// Heading in degrees: Atan2 times 180 divided by pi, with the vehicle's rotation offset
-		// added before the division.
-		m_targetRot = ((Mathf.Atan2(relative.x, relative.y) * 180f) + vehicleRef.m_rotationOffset) / Mathf.PI;
+		// added after the conversion.
+		m_targetRot = (Mathf.Atan2(relative.x, relative.y) * 180f / Mathf.PI) + vehicleRef.m_rotationOffset;
 		CWInvoke(onShootEnd, getAnimDuration());
 		playAnim(m_skillAnimCtrl , false, false);
 	}
@@ -103,7 +103,7 @@ public class AlterianHeroSkill : Skill {
 		dist += delta * speed;
 		// Rescales the per-frame damping to the frame time, assuming 0.98 is meant per 1/30 s
 		// step.
-		float damp = Mathf.Pow(m_ShockWaveSpeedDamp,1/(delta*30f));
+		float damp = Mathf.Pow(m_ShockWaveSpeedDamp,delta*30f);
 		speed = speed + (1 - damp) * (m_ShockWaveEndSpeed - speed);
 
 		// Converts the shock wave angle to radians and takes its cosine for the cone test.
