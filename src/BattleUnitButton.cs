@@ -116,6 +116,8 @@ public class BattleUnitButton : MonoBehaviour
         if (troop != null)
         {
             deployCost = troop.getDeployCost();
+            flashNewlyActivatedButton = false;
+            displayDisabledSFX = false;
             if (amountText)
             {
                 amountText.text = "x" + troop.getActiveUnitCount();
