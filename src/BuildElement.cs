@@ -507,16 +507,15 @@ public class BuildElement : MonoBehaviour, IOnCWScreenEnable, IOnCWScreenDisable
 		bool isValid1 	= ( be1 != null && be1.m_isValid && be1.m_economyData != null && !string.IsNullOrEmpty( be1.m_prefabTypeName ) );
 		bool isValid2 	= ( be2 != null && be2.m_isValid && be2.m_economyData != null && !string.IsNullOrEmpty( be2.m_prefabTypeName ) );
 
-		// Invalid elements sort after valid ones; the second argument is checked first, so two
-		// invalid elements return 1.
+		// Invalid elements sort after valid ones; two invalid elements compare as equal.
 		if( !isValid2 )
 		{
-			return 1;
+			return isValid1 ? -1 : 0;
 		}
 
 		if( !isValid1 )
 		{
-			return -1;
+			return 1;
 		}
 
 		// Order: totally maxed last, then unfulfilled, then maxed for this HQ level, then second
