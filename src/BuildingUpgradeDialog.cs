@@ -114,6 +114,7 @@ public class BuildingUpgradeDialog : CWScreen, IOnCWScreenDisable
 	{
 		m_unitTypeDescriptor = unitTypeDescriptor;
 		m_currentBuilding = null;
+		m_upgradeEconomy = null;
 
 		m_mode = mode;
 		if (m_unitTypeDescriptor == null || m_unitTypeDescriptor.m_upgradeEconomy == null)
@@ -137,6 +138,7 @@ public class BuildingUpgradeDialog : CWScreen, IOnCWScreenDisable
 	{
 		m_currentBuilding = currentBuilding;
 		m_unitTypeDescriptor = null;
+		m_upgradeEconomy = null;
 
 		m_mode = mode;
 		if(m_currentBuilding == null || m_currentBuilding.m_upgradeEconomy == null)
