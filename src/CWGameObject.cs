@@ -51,9 +51,9 @@ public abstract class CWGameObject : CWUpdatable {
         for (int i = 0; i < m_objectsToUpdate.Count; i++) {
             if (m_objectsToUpdate[i] is CWGameObject) {
                 CWGameObject go = (CWGameObject)m_objectsToUpdate[i];
-                // The default level of -1 only matches objects whose m_level was set to -1;
+                // The default level of -1 matches objects of any level.
                 // m_level starts at 1.
-                if (go.typeName == typeName && go.m_level == level) {
+                if (go.typeName == typeName && (level == -1 || go.m_level == level)) {
                     return go;
                 }
             }
