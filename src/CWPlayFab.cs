@@ -146,13 +146,15 @@ public class CWPlayFab : Singleton<CWPlayFab>
     public void LinkUnitySocialID(string unitySocialID, Action<PlayFabError> callback)
     {
         var request = new LinkCustomIDRequest() { CustomId = unitySocialID };
-        // The callback is never called.
+        // The callback receives null on success or the error on failure.
         PlayfabCall.LinkCustomID(request, result =>
             {
                 Debug.Log("Linking completed succesfully with Unity Social ID: " + unitySocialID);
+                callback(null);
             }, error => 
             {
                 Debug.LogError("Linking Failed with Unity Social ID: " + unitySocialID + " - " + error.ErrorMessage );
+                callback(error);
             });
     }
     #endregion
@@ -230,8 +232,8 @@ public class CWPlayFab : Singleton<CWPlayFab>
     #region LINK CUSTOM ID
     public void LinkCustomID(string customID, bool forceLink, Action<PlayFabError> callback)
     {
-        // ForceLink is always sent as false; the forceLink argument is not used.
-        var request = new LinkCustomIDRequest() { CustomId = customID, ForceLink = false };
+        // ForceLink is sent as given by the forceLink argument.
+        var request = new LinkCustomIDRequest() { CustomId = customID, ForceLink = forceLink };
         PlayfabCall.LinkCustomID(request, result =>
         {
             callback(null);
