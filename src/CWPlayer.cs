@@ -277,9 +277,8 @@ public partial class CWPlayer : PrefabSingleton<CWPlayer>
             // before the refresh.
             PrefabSingleton<CWPlayer>.instance.updateUnitTypeDescriptors();
 
-            // This checks the pad's current type, not unitBaseType, so a hero pad reports 1 for
-            // any type asked about.
-            if (isHero())
+            // A hero type can hold only one unit, whatever the pad currently holds.
+            if (unitBaseType.Contains("Hero"))
                 return 1;
 
             if(unitType.m_slotsNeeded != 0)
@@ -563,7 +562,16 @@ public partial class CWPlayer : PrefabSingleton<CWPlayer>
             System.DateTime alreadyCalculatedFinishTime = m_loadingEnds;
             // Ending the run now makes checkBuildCount move every remaining unit into m_unitCount.
             m_loadingEnds = System.DateTime.UtcNow;
-            checkBuildCount();
+            if (alreadyCalculatedFinishTime.Ticks == 0 && !isLoading() && m_buildAmount > 0 && m_unitTypeDescriptor != null && m_unitTypeDescriptor.m_buildEconomy != null)
+            {
+                // An untimed load has no run to count from, so the whole build amount completes now.
+                m_unitCount += m_buildAmount;
+                PrefabSingleton<CWPlayer>.instance.countDailyTask(GameData.DailyTaskInfo.Type.Train_Units, m_buildAmount);
+                m_cachedXpReward = m_buildAmount * m_unitTypeDescriptor.m_buildEconomy.m_xpReward;
+                alreadyCalculatedFinishTime = m_loadingEnds;
+            }
+            else
+                checkBuildCount();
 
             if (isHero()) //Up to one hero, do that safety check
                 m_unitCount = 1;
