@@ -46,7 +46,7 @@ public abstract class CWScene<TObject> : MonoBehaviour where TObject : MonoBehav
 
     public virtual void hide()
     {
-        if (!m_isShown)
+        if (!m_isShown && !m_rootNode.gameObject.activeSelf)
             return;
 
         m_isShown = false;
