@@ -70,7 +70,7 @@ public class CWSpriteCatalog : MonoBehaviour
         }
 
         // find sprite size fit name
-        string foundName = getSpriteNames(spriteSize, false).FirstOrDefault(x => x.StartsWith(spriteName));
+        string foundName = getSpriteNames(spriteSize, false).FirstOrDefault(x => x.Split(new char[] { ',' })[0].TrimEnd('\r') == spriteName);
         if (string.IsNullOrEmpty(foundName) == true)
         {
             return spriteToReturn;
