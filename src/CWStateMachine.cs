@@ -90,11 +90,14 @@ public class CWStateMachine<TLabel>
     {
         // Throws KeyNotFoundException for an unregistered label before any leave action runs.
         m_nextState = m_stateDictionary[newState];
+        if (m_currentState != null)
+        {
+            // Pending invokes are cancelled on every leave.
+            cancelAllInvokes();
+        }
         if (m_currentState != null && m_currentState.m_onLeave != null)
         {
-            // Pending invokes are cancelled and prevState recorded only when the old state has a
-            // leave action.
-            cancelAllInvokes();
+            // prevState is recorded only when the old state has a leave action.
             m_prevState = m_currentState;
             m_currentState.m_onLeave();
         }
