@@ -70,8 +70,16 @@ public class CWTerrain : BasicSingleton<CWTerrain>
 		if (m_delayedFaunas.Count >= m_maxFaunaPathAtOnce)
 			return;
 
-		// Picks by weight and may choose a group already running.
-		CWTerrainFaune newFaune=WeightedRandom.From(m_weightList).takeOne();
+		// Picks by weight among the groups not already running.
+		Dictionary<CWTerrainFaune,int> available=new Dictionary<CWTerrainFaune, int>();
+		foreach(KeyValuePair<CWTerrainFaune,int> kv in m_weightList)
+		{
+			if(kv.Value > 0 && !m_delayedFaunas.Contains(kv.Key))
+				available.Add(kv.Key,kv.Value);
+		}
+		if (available.Count == 0)
+			return;
+		CWTerrainFaune newFaune=WeightedRandom.From(available).takeOne();
 		m_delayedFaunas.Add(newFaune);
 		newFaune.start();
 	}
