@@ -72,7 +72,7 @@ public class CameraLerpedFov : MonoBehaviour
                 {
                     // With matchWidthOrHeight at 0 this equals the unlerped result; at 1 the
                     // screen aspect no longer has any effect.
-                    m_camera.fieldOfView = m_horizontalFov * Mathf.Lerp(referenceAspectRatio / aspectRatio, referenceAspectRatio, m_canvasScaler.matchWidthOrHeight);
+                    m_camera.fieldOfView = m_horizontalFov * Mathf.Lerp(referenceAspectRatio / aspectRatio, 1f, m_canvasScaler.matchWidthOrHeight);
                 }
                 else
                 {
