@@ -114,7 +114,7 @@ public class CircleMesh : MonoBehaviour
         m_mesh.vertices = m_vertices;
         m_mesh.uv = m_uvs;
         m_mesh.triangles = m_triangles;
-        m_mesh.bounds = new Bounds(Vector3.zero, new Vector3(m_radius * 2, 0.1f, m_radius * 2));
+        m_mesh.bounds = new Bounds(Vector3.zero, new Vector3(m_radius * 2, m_radius * 2, 0.1f));
         m_busy = false;
     }
 
