@@ -80,7 +80,7 @@ public class DecalManager : MeshCollector
             var meshVertices = new Vector3[decal_mesh.vertexCount];
             for (int i = 0; i < decal_mesh.vertexCount; ++i)
             {
-                Vector3 v = m.MultiplyPoint3x4(decal_mesh.vertices[i]);
+                Vector3 v = decal_mesh.vertices[i];
                 meshVertices[i] = m.MultiplyPoint3x4(v);
             }
             decal_mesh.vertices = meshVertices;
