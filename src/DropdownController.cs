@@ -59,7 +59,7 @@ public class DropdownController : ScreenGuiPopup
         }
 
         // Clean up the holder first.
-        foreach (Transform child in m_optionsHolder)
+        foreach (Transform child in m_optionsHolder.Cast<Transform>().ToList())
         {
             if (child.gameObject)
             {
