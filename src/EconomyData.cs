@@ -86,8 +86,8 @@ public class EconomyData
 	}
 
 	/// <summary>
-	/// Charges the per-unit cost times amount. Note that isFulfilled compares stock against a
-	/// single unit's cost, not against the multiplied total.
+	/// Charges the per-unit cost times amount. isFulfilled compares stock against the multiplied
+	/// total.
 	/// </summary>
 	public bool purchase( int amount, CWPlayer.Resource_Origination resourceOrigination )
 	{
@@ -208,8 +208,8 @@ public class EconomyData
 	}
 
 	/// <summary>
-	/// Nonpositive requirements always pass. For resources, amount only changes the outcome through
-	/// its sign, so with amount 0 every resource check passes.
+	/// Nonpositive requirements always pass. Resources are compared against the per-unit cost times
+	/// amount, so with amount 0 every resource check passes.
 	/// </summary>
 	public bool isFulfilled( int amount = 1 )
 	{
@@ -227,10 +227,10 @@ public class EconomyData
 			(m_barracksLevel <=  0 || profileBarracksLevel >= m_barracksLevel) &&
 			(m_radarLevel <=  0 || profileRadarLevel >= m_radarLevel) &&
 			(m_researchCenterLevel <=  0 || profileResearchCenterLevel >= m_researchCenterLevel) &&
-			(m_carbon * amount <= 0 || playerData.carbon >= m_carbon) &&
-			(m_uranium * amount <= 0 || playerData.uranium >= m_uranium ) &&
-			(m_iridium * amount <= 0 || playerData.iridium >= m_iridium) &&
-			(m_quanta * amount <= 0 || playerData.quanta >= m_quanta);
+			(m_carbon * amount <= 0 || playerData.carbon >= m_carbon * amount) &&
+			(m_uranium * amount <= 0 || playerData.uranium >= m_uranium * amount ) &&
+			(m_iridium * amount <= 0 || playerData.iridium >= m_iridium * amount) &&
+			(m_quanta * amount <= 0 || playerData.quanta >= m_quanta * amount);
 	}
 
 	public override string ToString()
@@ -412,10 +412,10 @@ public class EconomyData
 				(m_barracksLevel <=  0 || theoreticalState.m_barracksLevel >= m_barracksLevel) &&
 				(m_radarLevel <=  0 || theoreticalState.m_radarLevel >= m_radarLevel) &&
 				(m_researchCenterLevel <=  0 || theoreticalState.m_researchCenterLevel >= m_researchCenterLevel) &&
-				(m_carbon * amount <= 0 || theoreticalState.m_carbon >= m_carbon) &&
-				(m_uranium * amount <= 0 || theoreticalState.m_uranium >= m_uranium ) &&
-				(m_iridium * amount <= 0 || theoreticalState.m_iridium >= m_iridium) &&
-				(m_quanta * amount <= 0 || theoreticalState.m_quanta >= m_quanta);
+				(m_carbon * amount <= 0 || theoreticalState.m_carbon >= m_carbon * amount) &&
+				(m_uranium * amount <= 0 || theoreticalState.m_uranium >= m_uranium * amount ) &&
+				(m_iridium * amount <= 0 || theoreticalState.m_iridium >= m_iridium * amount) &&
+				(m_quanta * amount <= 0 || theoreticalState.m_quanta >= m_quanta * amount);
 	}
 
 	public static EconomyData getPlayerEconomy()
