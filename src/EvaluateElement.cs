@@ -50,10 +50,11 @@ public class EvaluateElement : MonoBehaviour
         targetAmount = targetValue;
 
         lerpingAmount = startValue;
-        // Equal start and target skip the animation, but the started message is still sent.
+        // Equal start and target skip the animation; the stopped message follows the started one at once.
         animateAmountEnabled = startValue == targetValue ? false : true;
 
         MessageDispatcher.sendMessage(c_lerpingStartedMessage, 0);
+        if (!animateAmountEnabled) { MessageDispatcher.sendMessage(c_lerpingStoppedMessage, 0); }
     }
 
     // Update is called once per frame
