@@ -164,6 +164,7 @@ public abstract class Killable : CWGameObject, ISheetLoadable {
 					// Resetting the mod to 1 keeps an expired slot from still scaling damage in
 					// getDamageMod.
 					timedDamage.m_damageMod = 1.0f;
+					timedDamage.m_damage = 0.0f;
 					if (m_onImpactEnd != null) {
 						m_onImpactEnd((Projectile.ImpactType)i);
 					}
@@ -454,11 +455,12 @@ public abstract class Killable : CWGameObject, ISheetLoadable {
 			}
 			Material[] temp = m.renderer.sharedMaterials;
 			
+			int queueIndex = 0;
 			for (int i = 0; i < temp.Length; i++) {
 				if(m.matlist[i]==null)
 					continue;
 				temp[i] = m.matlist[i];
-				temp[i].renderQueue = m.renderQueuelist[i];
+				temp[i].renderQueue = m.renderQueuelist[queueIndex++];
 			}
 			m.renderer.sharedMaterials = temp;
 		}
@@ -491,7 +493,9 @@ public abstract class Killable : CWGameObject, ISheetLoadable {
 			m_isAlive = false;
 			foreach (Killable attacker in m_attackers) {
 				if (attacker != null && attacker.isAlive && attacker.isActive) {
-					attacker.m_weapon.m_target = null;
+					if (attacker.m_weapon != null) {
+						attacker.m_weapon.m_target = null;
+					}
 					if (attacker.m_onTargetKilled != null) {
 						attacker.m_onTargetKilled();
 					}
