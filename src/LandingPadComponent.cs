@@ -556,6 +556,7 @@ public class LandingPadComponent : MonoBehaviour
                 Object.DestroyImmediate(k.gameObject);
             }
         }
+        currentKillables.Clear();
 
         if (m_troop != null)
         {
