@@ -242,7 +242,7 @@ public static class LootController
         // Indexes 1 to 3 hold iridium, carbon and uranium; 0, 4 and 5 are unused.
         int[] bunkerLimits = new int[6] { 0, 0, 0, 0, 0, 0 };
         // Protection adds up across living bunkers, so with several bunkers it can reach 1 or
-        // more. A total of 1 zeroes the loot, and more than 1 makes it negative.
+        // more. It is capped at 1, and a total of 1 zeroes the loot.
         float bunkerProtectP = 0.0f;
         //calculate bunker limit and protection percentages.
         foreach (Building b in buildings)
@@ -262,6 +262,8 @@ public static class LootController
                 }
             }
         }
+
+        bunkerProtectP = Mathf.Min(1.0f, bunkerProtectP);
 
         //protection is a percentage value,
         //so player = (playerHas - bunkerLimit)*(1 - protectionPercentage)
