@@ -17,6 +17,7 @@ public class MeshImage : MonoBehaviour
 
     private Mesh m_actualMesh;
     private Vector3[] m_savedVertices;
+    private Vector2 m_savedBoundsSize;
 
     [Header("Common")]
     public bool m_preserveAspect = true;
@@ -44,6 +45,7 @@ public class MeshImage : MonoBehaviour
                 // The original vertices are stored once, so every frame scales from the unscaled
                 // shape instead of compounding.
                 m_savedVertices = m_actualMesh.vertices;
+                m_savedBoundsSize = m_actualMesh.bounds.size;
             }
         }
 
@@ -52,7 +54,7 @@ public class MeshImage : MonoBehaviour
 
         // x and y always are max for the right plane
         // z is always 0 (from our limited knowledge)
-        Vector2 boundsSize = m_actualMesh.bounds.size;
+        Vector2 boundsSize = m_savedBoundsSize;
 
         // calculate
         Vector3 scale = Vector3.forward;
@@ -90,7 +92,7 @@ public class MeshImage : MonoBehaviour
         }
 
         // The bounds change after the vertices are set, but boundsSize comes from the bounds
-        // before the new vertices, so the scaling is computed from the previous frame's bounds.
+        // of the original vertices, so the scaling is always computed from the unscaled shape.
         m_actualMesh.vertices = vertices;
 
         m_canvasRenderer.SetMesh( m_actualMesh );
@@ -98,7 +100,7 @@ public class MeshImage : MonoBehaviour
 
         // Without explicit materials the mesh renderer's shared materials are used, which needs a
         // MeshRenderer.
-        if( m_materials.Length == 0 )
+        if( m_materials.Length == 0 && m_meshRenderer != null )
         {
             // set the shared materials
             var materials = m_meshRenderer.sharedMaterials;
