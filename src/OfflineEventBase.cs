@@ -217,7 +217,7 @@ public class ResourceBaseAttacked : HomebaseAttacked
 	public override void serialize(BinaryWriter bw) {
 		base.serialize(bw);
 		bw.Write(planetID);
-		bw.Write(opponentPlayfabId);
+		bw.Write(opponentPlayfabId ?? string.Empty);
 	}
 
 	public override void deserialize(BinaryReader br) {
