@@ -85,28 +85,28 @@ public class OfflineEventQueue : IAmazonFunctions, ICloneable
 		};
 		
 		// WriteTo copies the whole buffer whatever the source's Position is. The copy is left
-		// positioned at its end, so rewind it before reading. A null source blob makes this throw.
-		clone.inf0 = new MemoryStream(); inf0.WriteTo(clone.inf0);
-		clone.inf1 = new MemoryStream(); inf1.WriteTo(clone.inf1);
-		clone.inf2 = new MemoryStream(); inf2.WriteTo(clone.inf2);
-		clone.inf3 = new MemoryStream(); inf3.WriteTo(clone.inf3);
-		clone.inf4 = new MemoryStream(); inf4.WriteTo(clone.inf4);
-		clone.inf5 = new MemoryStream(); inf5.WriteTo(clone.inf5);
-		clone.inf6 = new MemoryStream(); inf6.WriteTo(clone.inf6);
-		clone.inf7 = new MemoryStream(); inf7.WriteTo(clone.inf7);
-		clone.inf8 = new MemoryStream(); inf8.WriteTo(clone.inf8);
-		clone.inf9 = new MemoryStream(); inf9.WriteTo(clone.inf9);
-		clone.inf10 = new MemoryStream(); inf10.WriteTo(clone.inf10);
-		clone.inf11 = new MemoryStream(); inf11.WriteTo(clone.inf11);
-		clone.inf12 = new MemoryStream(); inf12.WriteTo(clone.inf12);
-		clone.inf13 = new MemoryStream(); inf13.WriteTo(clone.inf13);
-		clone.inf14 = new MemoryStream(); inf14.WriteTo(clone.inf14);
-		clone.inf15 = new MemoryStream(); inf15.WriteTo(clone.inf15);
-		clone.inf16 = new MemoryStream(); inf16.WriteTo(clone.inf16);
-		clone.inf17 = new MemoryStream(); inf17.WriteTo(clone.inf17);
-		clone.inf18 = new MemoryStream(); inf18.WriteTo(clone.inf18);
-		clone.inf19 = new MemoryStream(); inf19.WriteTo(clone.inf19);
-		clone.inf20 = new MemoryStream(); inf20.WriteTo(clone.inf20);
+		// positioned at its end, so rewind it before reading. A null source blob leaves the copy null.
+		if (inf0 != null) { clone.inf0 = new MemoryStream(); inf0.WriteTo(clone.inf0); }
+		if (inf1 != null) { clone.inf1 = new MemoryStream(); inf1.WriteTo(clone.inf1); }
+		if (inf2 != null) { clone.inf2 = new MemoryStream(); inf2.WriteTo(clone.inf2); }
+		if (inf3 != null) { clone.inf3 = new MemoryStream(); inf3.WriteTo(clone.inf3); }
+		if (inf4 != null) { clone.inf4 = new MemoryStream(); inf4.WriteTo(clone.inf4); }
+		if (inf5 != null) { clone.inf5 = new MemoryStream(); inf5.WriteTo(clone.inf5); }
+		if (inf6 != null) { clone.inf6 = new MemoryStream(); inf6.WriteTo(clone.inf6); }
+		if (inf7 != null) { clone.inf7 = new MemoryStream(); inf7.WriteTo(clone.inf7); }
+		if (inf8 != null) { clone.inf8 = new MemoryStream(); inf8.WriteTo(clone.inf8); }
+		if (inf9 != null) { clone.inf9 = new MemoryStream(); inf9.WriteTo(clone.inf9); }
+		if (inf10 != null) { clone.inf10 = new MemoryStream(); inf10.WriteTo(clone.inf10); }
+		if (inf11 != null) { clone.inf11 = new MemoryStream(); inf11.WriteTo(clone.inf11); }
+		if (inf12 != null) { clone.inf12 = new MemoryStream(); inf12.WriteTo(clone.inf12); }
+		if (inf13 != null) { clone.inf13 = new MemoryStream(); inf13.WriteTo(clone.inf13); }
+		if (inf14 != null) { clone.inf14 = new MemoryStream(); inf14.WriteTo(clone.inf14); }
+		if (inf15 != null) { clone.inf15 = new MemoryStream(); inf15.WriteTo(clone.inf15); }
+		if (inf16 != null) { clone.inf16 = new MemoryStream(); inf16.WriteTo(clone.inf16); }
+		if (inf17 != null) { clone.inf17 = new MemoryStream(); inf17.WriteTo(clone.inf17); }
+		if (inf18 != null) { clone.inf18 = new MemoryStream(); inf18.WriteTo(clone.inf18); }
+		if (inf19 != null) { clone.inf19 = new MemoryStream(); inf19.WriteTo(clone.inf19); }
+		if (inf20 != null) { clone.inf20 = new MemoryStream(); inf20.WriteTo(clone.inf20); }
 		
 		return clone;
 	}
