@@ -292,6 +292,7 @@ public class PathObjectBase : MonoBehaviour
 
         int startIndex = Mathf.FloorToInt(pos);
         float perc = pos - startIndex;
+        startIndex %= m_mainPoints.Count;
         // The modulo makes the last segment of a looping path end at the first waypoint.
         int endIndex = (startIndex + 1) % m_mainPoints.Count;
         
@@ -307,6 +308,7 @@ public class PathObjectBase : MonoBehaviour
 
         int startIndex = (int)Mathf.Floor(pos);
         float perc = pos - startIndex;
+        startIndex %= m_mainPoints.Count;
         int endIndex = (startIndex + 1) % m_mainPoints.Count;
         return MathUtil.getHermiteRot(m_mainPoints[startIndex], m_mainPoints[endIndex], m_controlsIn[endIndex], m_controlsOut[startIndex], perc);
     }
