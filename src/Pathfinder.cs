@@ -195,7 +195,12 @@ public class Pathfinder : BasicSingleton<Pathfinder>
             // Only in Free and Replay modes does the obstacle stay in m_obstacles while its
             // polygon is disabled, so the obstacle and polygon indices used by the edge lists stay
             // where they were.
-            polygonlist[m_obstacles.IndexOf(obstacle)].enabled = false;
+            int pi = m_obstacles.IndexOf(obstacle);
+            pi = pi < m_obstaclePolygonIndex.Count ? m_obstaclePolygonIndex[pi] : -1;
+            if (pi >= 0)
+            {
+                polygonlist[pi].enabled = false;
+            }
             PathfinderObstacle po = obstacle;
             for (int k = 0; k < po.crossededges.Count; k++)
             {
@@ -235,6 +240,7 @@ public class Pathfinder : BasicSingleton<Pathfinder>
         }
     }
     List<Polygon> polygonlist = new List<Polygon>();
+    List<int> m_obstaclePolygonIndex = new List<int>();
     public List<Polygon> Polygons
     {
         get
@@ -247,6 +253,7 @@ public class Pathfinder : BasicSingleton<Pathfinder>
         
         m_nodes.Clear();
         polygonlist.Clear();
+        m_obstaclePolygonIndex.Clear();
         obstaclepolygoncount = m_obstacles.Count;
         for (int i = 0; i < m_obstacles.Count; ++i)
         {
@@ -259,6 +266,7 @@ public class Pathfinder : BasicSingleton<Pathfinder>
             if (po.m_obstacleCollider == null)
             {
                 obstaclepolygoncount--;
+                m_obstaclePolygonIndex.Add(-1);
                 continue;
             }
             // This equals the number of nodes added below, since extrusion keeps one point per
@@ -280,6 +288,7 @@ public class Pathfinder : BasicSingleton<Pathfinder>
             {
                 m_nodes.Add(new PathNode(extruded[j], normals[j]));
             }
+            m_obstaclePolygonIndex.Add(polygonlist.Count);
             polygonlist.Add(new Polygon(normalpolygon, normals));
         }
         //add outer walkable nodes
@@ -341,16 +350,16 @@ public class Pathfinder : BasicSingleton<Pathfinder>
                             if (!checkLOS(m_nodes[k].m_pos, m_nodes[l].m_pos, polygonlist[m]))
                             {
                                 // Edges through the obstacles at either end are rejected outright.
-                                // Edges through index m_obstacles.Count or above (the walkable
+                                // Edges through index obstaclepolygoncount or above (the walkable
                                 // border) are also rejected, because the border is never disabled.
                                 // Edges through any other obstacle are kept and counted in
                                 // passingpolygons.
-                                if (m == i || m == j || m >= m_obstacles.Count)
+                                if (m == m_obstaclePolygonIndex[i] || m == m_obstaclePolygonIndex[j] || m >= obstaclepolygoncount)
                                 {
                                     ok = false;
                                     break; //not allowed, or its a wall that should not be disabled
                                 }
-                                passingpolygons.Add(m);
+                                passingpolygons.Add(m_obstaclePolygonIndex.IndexOf(m));
                             }
                         }
                         if (!ok)
@@ -404,12 +413,12 @@ public class Pathfinder : BasicSingleton<Pathfinder>
                     {
                         if (!checkLOS(m_nodes[k].m_pos, m_nodes[l].m_pos, polygonlist[m]))
                         {
-                            if (m == i || m >= m_obstacles.Count)
+                            if (m == m_obstaclePolygonIndex[i] || m >= obstaclepolygoncount)
                             {
                                 ok = false;
                                 break; //not allowed, or its a wall that should not be disabled
                             }
-                            passingpolygons.Add(m);
+                            passingpolygons.Add(m_obstaclePolygonIndex.IndexOf(m));
                         }
                     }
                     if (!ok)
@@ -753,7 +762,7 @@ public class Pathfinder : BasicSingleton<Pathfinder>
     public bool isPointInWalkable(Vector2 point)
     {
        
-        bool iswithin = MathUtil.isPointInPoly(m_WalkableCollider.m_Points, point);
+        bool iswithin = MathUtil.isPointInPoly(transformPointsXZ(m_WalkableCollider.m_Points.ToArray(), m_WalkableCollider.transform), point);
         return iswithin;
     }
     public bool isPointValid(Vector2 point, float radius)
