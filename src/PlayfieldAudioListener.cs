@@ -41,8 +41,12 @@ public class PlayfieldAudioListener : MonoBehaviour
     private void Update()
     {
         // Re-read every frame so the listener follows whichever controller is the current
-        // singleton instance.
-        playfieldCameraController = BasicSingleton<PlayfieldCameraController>.instance;
+        // singleton instance, keeping the one found in Awake when none is registered.
+        PlayfieldCameraController singletonController = BasicSingleton<PlayfieldCameraController>.instance;
+        if (singletonController != null)
+        {
+            playfieldCameraController = singletonController;
+        }
 
         childAudioListener.transform.position = playfieldCameraController.transform.position;
         // Step along the camera's own forward axis by its ground distance, so the listener sits
