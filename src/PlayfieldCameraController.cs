@@ -241,8 +241,8 @@ public class PlayfieldCameraController : BasicSingleton<PlayfieldCameraControlle
         m_shaker = GetComponent<Shaker>();
         m_scoutFX = GetComponent<ScoutPostFX>();
 
-        // Integer division: 1920/1080 gives 1, not 1.78, and the pinch formula uses this value.
-        m_aspectRatio = Screen.width/Screen.height;
+        // Float division: 1920/1080 gives 1.78, and the pinch formula uses this value.
+        m_aspectRatio = (float)Screen.width/Screen.height;
 
         m_groundPlane = new Plane(new Vector3(0f, 1f, 0f), m_groundPlaneY);
 
