@@ -89,9 +89,9 @@ public class PlayfieldDataController : Singleton<PlayfieldDataController> {
             }
             else
             {
-                // On failure the data becomes null, so later calls such as save, setName or
-                // getName throw until clear or another load succeeds.
-                m_playfieldData = null;
+                // On failure the data is cleared again, so later calls such as save, setName or
+                // getName work on empty data until another load succeeds.
+                clear();
                 Debug.Log ("!!! PlayfieldDataController.load( string fileName): load error !!!");
             }
         }
