@@ -48,9 +48,9 @@ public class PlayfieldObstacle : MonoBehaviour
         if (Vector2.SqrMagnitude(m_center - center) <= sqrRadius)
             return true;
 
-        // The box half-extents passed here are twice the cell counts, which matches
+        // The box half-extents passed here equal the cell counts, which matches
         // refreshCellBound's bound at two world units per cell.
-        return MathUtil.circlevsAABBIntersection(m_center, new Vector2(m_cellWidth * 2, m_cellHeight * 2), center, radius);
+        return MathUtil.circlevsAABBIntersection(m_center, new Vector2(m_cellWidth, m_cellHeight), center, radius);
     }
 
     public float distanceFrom(Vector2 p)
