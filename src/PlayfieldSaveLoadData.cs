@@ -49,9 +49,9 @@ public class PlayfieldSaveLoadData
     }
 
     /// <summary>
-    /// Has no Serializable attribute, unlike the sibling structs, so Unity and BinaryFormatter do
-    /// not serialize troop entries.
+    /// Serializable like the sibling structs, so Unity and BinaryFormatter serialize troop entries.
     /// </summary>
+    [Serializable]
     public struct sTroopData
     {
         public string PrefabName;
