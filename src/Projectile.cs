@@ -775,6 +775,16 @@ public class Projectile : CWGameObject
 	{
 		m_destroyed = true;
 		
+		if(m_owner != null)
+		{
+			m_owner.m_onNewTarget -= onNewTarget;
+			
+			if(m_owner.mountedOn != null)
+			{
+				m_owner.mountedOn.m_onKilled -= onOwnerKilled;
+			}
+		}
+		
 		if(m_traceState != null)
 		{
 			m_traceState.killFX();
@@ -1013,6 +1023,16 @@ public class Projectile : CWGameObject
 	
 	public void onOwnerKilled(Killable k)
 	{
+		if(m_owner != null)
+		{
+			m_owner.m_onNewTarget -= onNewTarget;
+		}
+		
+		if(k != null)
+		{
+			k.m_onKilled -= onOwnerKilled;
+		}
+		
 		m_owner = null;
 		
 		if(m_destroyed == true)
@@ -1020,16 +1040,8 @@ public class Projectile : CWGameObject
 			return;
 		}
 		
-		// Trace shots die with their owner; other shots are only marked destroyed and stop
-		// updating.
-		if(m_type == Type.Trace)
-		{
-			kill();
-		}
-		else
-		{
-			m_destroyed = true;
-		}
+		// Shots die with their owner.
+		kill();
 	}
 		
 	
