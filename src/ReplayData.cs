@@ -164,7 +164,7 @@ public class ReplayData
 	/// <summary>
 	/// Stores the frame rate as a byte. For example, dt = 0.02 gives 50, and the returned delta is
 	/// 0.02. A dt below 0.016 is clamped to 60, so the returned delta is 1/60. A very large dt
-	/// gives 0, and 1/0 then returns infinity.
+	/// is clamped to 1, so the returned delta is 1.
 	/// </summary>
 	public float AddDeltaTime(float dt)
 	{
@@ -175,7 +175,7 @@ public class ReplayData
 		
 		byte val = 0;
 		if (dt >= 0.016)
-			val = (byte)(1.0f / dt);
+			val = (byte)Mathf.Max(1f, 1.0f / dt);
 		else
 			val = 60;
 		
