@@ -302,7 +302,7 @@ public class ResourceHUDScreenController : CWScreen, IOnCWScreenEnable
 		}
 
 		public bool needsRefresh(bool checkRealMaxStorage){
-			return Mathf.RoundToInt(m_currentAmount) != m_targetAmount || (!checkRealMaxStorage && !(Mathf.RoundToInt(m_currentMaxAmount) == m_realMaxStorage) );
+			return Mathf.RoundToInt(m_currentAmount) != m_targetAmount || (checkRealMaxStorage && !(Mathf.RoundToInt(m_currentMaxAmount) == m_realMaxStorage) );
 		}
 		
 		public void setInstant(){
