@@ -54,6 +54,11 @@ public class ResourceShipFollower : MonoBehaviour
 			return;
 		}
 
+		if(!m_graphicsHolder.activeSelf)
+		{
+			m_graphicsHolder.SetActive(true);
+		}
+
 		if(BasicSingleton<PlayfieldCameraController>.isCreated())
 		{
 			m_resourcePopupController.followNew3DTransform(m_follow3dObject,
