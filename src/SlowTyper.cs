@@ -150,6 +150,7 @@ public class SlowTyper : MonoBehaviour {
 			if(m_typeRate == 0) {
 				m_text.text = m_fullText;
 				CWUtil.changeCaseIfNeeded(m_text);
+				m_fCursor = m_fullText.Length;
 				m_progressPercent = 1;
 			} else {
 				m_text.text = m_alwaysShowFullText ? m_fullText : string.Empty;
