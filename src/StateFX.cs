@@ -211,7 +211,11 @@ public class StateFX : CWUpdatable
                     resetAnimEvents();
                 }
                 else if (m_loopAnims)
+                {
                     setNewRandomAnimClip();
+                    collectAnimEvents();
+                    resetAnimEvents();
+                }
                 else
                 {
                     m_isAnimPlaying = false;
@@ -443,6 +447,8 @@ public class StateFX : CWUpdatable
     public void stopAnim(Animation animCtrl, bool loopOnly = false, bool immediately = false )
     {
         paused = false;
+        // A restart scheduled after a finished clip is cancelled too.
+        CWCancelInvoke(restart);
         if (m_isAnimPlaying == false)
             return;
 
@@ -577,7 +583,8 @@ public class StateFX : CWUpdatable
         {
             for (int i = 0; i < m_instancedFXs.Length; ++i)
             {
-                m_instancedFXs[i].transform.eulerAngles = rot;
+                if (m_instancedFXs[i] != null)
+                    m_instancedFXs[i].transform.eulerAngles = rot;
             }
         }
     }
@@ -591,6 +598,8 @@ public class StateFX : CWUpdatable
             {
                 for (int i = 0; i < m_instancedFXs.Length; ++i)
                 {
+                    if (m_instancedFXs[i] == null)
+                        continue;
                     DemoFX[] demofxes = m_instancedFXs[i].GetComponentsInChildren<DemoFX>();
                     if (demofxes != null)
                     {
@@ -686,8 +695,9 @@ public class StateFX : CWUpdatable
     }
 
     /// <summary>
-    /// Particle systems stop emitting and their existing particles remain until the timed destroy
-    /// from playFX. DemoFXBase instances are destroyed at once. Every slot is cleared either way.
+    /// Particle systems stop emitting. Instances with a timed destroy from playFX keep their
+    /// particles until it runs; the others are destroyed once their longest particle lifetime has
+    /// passed. DemoFXBase instances are destroyed at once. Every slot is cleared either way.
     /// </summary>
     public void stopFX()
     {
@@ -708,6 +718,13 @@ public class StateFX : CWUpdatable
                 if (demoFX != null)
                 {
                     GameObject.Destroy(m_instancedFXs[i]);
+                }
+                else if (m_fxLifeSpan <= 0)
+                {
+                    float fade = 0f;
+                    foreach (ParticleSystem p in pss)
+                        fade = Mathf.Max(fade, p.startLifetime);
+                    GameObject.Destroy(m_instancedFXs[i], fade);
                 }
 
                 m_instancedFXs[i] = null;
