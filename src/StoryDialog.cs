@@ -503,7 +503,7 @@ public class StoryDialog : CWScreen,IOnCWScreenEnable
     void updateTextField(StoryElement element)
     {
         // The previous voice is faded out and the voice bus stopped, so two lines never overlap.
-        if (m_playSoundResult != null)
+        if (m_playSoundResult != null && m_playSoundResult.ActingVariation != null)
         {
             m_playSoundResult.ActingVariation.FadeOutNow(0.1f);
         }
@@ -559,7 +559,8 @@ public class StoryDialog : CWScreen,IOnCWScreenEnable
 
         if (m_playSoundResult != null)
         {
-            m_playSoundResult.ActingVariation.FadeOutNow(0.1f);
+            if (m_playSoundResult.ActingVariation != null)
+                m_playSoundResult.ActingVariation.FadeOutNow(0.1f);
             m_playSoundResult = null;
         }
 
@@ -702,8 +703,11 @@ public class StoryDialog : CWScreen,IOnCWScreenEnable
         {
             GUIController.instance.getScreenByType(ScreenType.story, delegate (CWScreen screen) 
             {
-                (screen as StoryDialog).StopAllCoroutines(); //prevents auto advance to check the element to continue
-                (screen as StoryDialog).storyFinished(); // avoids callback interaction from StoryComplete to avoid infinite loop
+                if ((screen as StoryDialog).isStoryInProgress())
+                {
+                    (screen as StoryDialog).StopAllCoroutines(); //prevents auto advance to check the element to continue
+                    (screen as StoryDialog).storyFinished(); // avoids callback interaction from StoryComplete to avoid infinite loop
+                }
 
                 if (callback != null)
                 {
