@@ -97,7 +97,7 @@ public class TroopInstantUpgrade : MonoBehaviour, IOnCWScreenEnable, IOnCWScreen
         {
             //Update only the instant-upgrade button
 
-            m_quantaAmountToDisplay = PrefabSingleton<CWPlayer>.instance.getTroops().Sum(x => x.isLoading() ? (int)x.calculateRemainingRushQuanta(-999.0f) : 0);
+            m_quantaAmountToDisplay = PrefabSingleton<CWPlayer>.instance.getTroops().Sum(x => (x != null && !x.hasNoType() && x.m_unitCount < x.getMaxUnitCount() && !x.m_isLandingPadUpgrading && x.isLoading()) ? (int)x.calculateRemainingRushQuanta(-999.0f) : 0);
 
             // A zero cost means every loading troop has finished, so a full refresh is requested
             // to hide the instant button.
