@@ -154,7 +154,7 @@ public class Unit : Killable
 	}
 
 	/// <summary>
-	/// Releases the occupiable but keeps the reference, so a later setOcc will call free on it
+	/// Releases the occupiable and drops the reference, so a later setOcc will not call free on it
 	/// again.
 	/// </summary>
 	public void freeOcc ()
@@ -162,6 +162,7 @@ public class Unit : Killable
 		if (m_targetOccupiable != null)
 		{
 			m_targetOccupiable.free ();
+			m_targetOccupiable = null;
 		}
 	}
 
