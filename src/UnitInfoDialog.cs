@@ -409,9 +409,8 @@ public class UnitInfoDialog : MonoBehaviour
             // cannot occur because of the clamp to 1.
             int[] radarExploreSteps = new int[] { 0, 6, 11, 16, 21, 27, 33, 39, 45, 51, 57, 63, 69, 75, 82, 89, 95, 101, 108, 114, 120 };
             value = radarExploreSteps[m_actualLevel];
-            // Uses the original showNextLevel argument, not m_showNextLevel, so this row differs
-            // even without upgrade data.
-            addendum = showNextLevel ? (radarExploreSteps[m_nextLevel] - value) : 0;
+            // Uses m_showNextLevel, so this row shows no gain without upgrade data.
+            addendum = m_showNextLevel ? (radarExploreSteps[m_nextLevel] - value) : 0;
             UnitInfoRow.create(m_infoHolder, "Explorable sectors", "radar", value, addendum);
         }
 
