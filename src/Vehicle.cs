@@ -101,7 +101,7 @@ public class Vehicle : PathfinderAgent
 
                         // Retreat changes both movement and turning speed, e.g. a multiplier of 2
                         // doubles each.
-                        m_curMaxSpeed = m_maxSpeed * m_retreatSpeedMultiplier;
+                        m_curMaxSpeed = m_isSlowed ? getCurSpeed() : m_maxSpeed * m_retreatSpeedMultiplier;
                         m_curRotationSpeed = m_rotationSpeed * m_retreatSpeedMultiplier;
                         break;
                     }

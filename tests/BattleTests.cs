@@ -251,10 +251,15 @@ public class BattleTests
         Attack(false, "T_Marine 4");
         Deploy("Unit Button 0 T_Marine");
         GameRun.Frames(150);
+        Vehicle slowed = Battle.Units.First().vehicle;
+        slowed.GetComponent<Unit>().onHit(Shot("A_Turret_projectile"));
 
         GameRun.Tap("GUIController/battle/End");
 
         Assert.Equal(BattleController.StateID.Retreat, Battle.currentState);
+        // A slowed unit retreats at the retreat speed, slowed.
+        Assert.True(GameRun.FramesUntil(() => slowed.mode == Vehicle.Mode.Retreat, 30));
+        Assert.Equal(slowed.m_maxSpeed * slowed.m_retreatSpeedMultiplier * 0.5f, slowed.m_curMaxSpeed);
         Assert.True(GameRun.FramesUntil(Ended, 900));
         Assert.All(Battle.Units, u => Assert.False(u.gameObject.activeSelf));
         Assert.Equal(4, CWPlayer.instance.getTroops().Single().m_unitCount);
