@@ -82,6 +82,7 @@ public class WardancerSkill : Skill {
 
 	public void onEnterCharging() {
 		resetCounter();
+		startChargeTimer();
 	}
 
 	public void onUpdateCharging() {
