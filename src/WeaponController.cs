@@ -334,6 +334,7 @@ public class WeaponController : KillableController
 				if (PrefabSingleton<BattleController>.instance.currentState == BattleController.StateID.Eval ||
 				    PrefabSingleton<BattleController>.instance.currentState == BattleController.StateID.CloseBattle) {
 					m_stateMachine.changeState(StateID.EndBattle);
+					return;
 				}
 			}
 
@@ -535,7 +536,7 @@ public class WeaponController : KillableController
 			// interval. For example, 4 shots per second waits 0.25 s, and rage uses its own rate.
 			if (m_weapon.m_clipReloadTime == 0 || m_ammoInClip > 0) {
 					CWInvoke (endReload, 1 / (m_isInRageRange ? m_weapon.m_shotPerSecRage : m_weapon.m_shotPerSec));
-			} else if (m_weapon.m_clipReloadTime > 0 && m_ammoInClip == 0) {
+			} else if (m_weapon.m_clipReloadTime > 0 && m_ammoInClip <= 0) {
 				CWInvoke (endReloadClip, m_weapon.m_clipReloadTime);
 			} else {
 				CWInvoke (endReload, 1 / (m_isInRageRange ? m_weapon.m_shotPerSecRage : m_weapon.m_shotPerSec));
@@ -811,7 +812,9 @@ public class WeaponController : KillableController
 		if (!m_weapon.isMountedOnBuilding) {
 			m_shotPlaying = false;
 			// Leaving Shot on a unit refills the event-driven clip.
-			m_ammoInClip = m_shotWS.animEvents.Count;
+			if (m_weapon.m_useShotAnimEvents) {
+				m_ammoInClip = m_shotWS.animEvents.Count;
+			}
 		}
 
 		if (m_actshotWS.isAnimLooped() ||
