@@ -17,6 +17,7 @@ public abstract class Weaponry : CWGameObject, ISheetLoadable
     [HideInInspector] public bool m_isActive = false;
 
     protected GameObject m_vfx;
+    private GameObject m_aimVfx;
 
     private Vector2 m_targetPos;
 
@@ -92,6 +93,7 @@ public abstract class Weaponry : CWGameObject, ISheetLoadable
         if (hasGeneralFx())
         {
             GameObject aimVfx = Singleton<CWFactory>.instance.create(getFxDir() + "_aim");
+            m_aimVfx = aimVfx;
             if (aimVfx != null)
             {
                 var t = aimVfx.transform;
@@ -130,6 +132,12 @@ public abstract class Weaponry : CWGameObject, ISheetLoadable
         Transform position = null;
         transform.position = new Vector3(targetPos.x, 0, targetPos.y);
 
+        if (m_aimVfx != null)
+        {
+            GameObject.Destroy(m_aimVfx);
+            m_aimVfx = null;
+        }
+
         if (hasGeneralFx())
         {
             m_vfx = Singleton<CWFactory>.instance.create(getFxDir() + "_fx");
@@ -163,6 +171,12 @@ public abstract class Weaponry : CWGameObject, ISheetLoadable
             // The effect is a separate object and would otherwise outlive the weapon.
             GameObject.Destroy(m_vfx);
             m_vfx = null;
+        }
+
+        if (m_aimVfx != null)
+        {
+            GameObject.Destroy(m_aimVfx);
+            m_aimVfx = null;
         }
 
         CWDestroy();
