@@ -865,10 +865,10 @@ public class WeeklyEventGuiController : CWScreen, IOnCWScreenEnable
         }
 
         List<List<int>> rewards = Singleton<GameData>.instance.m_allianceRewards;
-        for (int i = 0; i < rewards.Count; i++)
+        for (int i = 0; rewards.Count > 0 && i < rewards[eid % rewards.Count].Count && i < m_allianceRankRewardTexts.Length; i++)
         {
-            // This loops over the number of reward tables but indexes the entries of the selected
-            // table, so both counts must match m_allianceRankRewardTexts.
+            // This loops over the entries of the selected table, limited to the number of
+            // m_allianceRankRewardTexts.
             if (m_allianceRankRewardTexts[i])
             {
                 m_allianceRankRewardTexts[i].text = rewards[eid % rewards.Count][i].ToString();
