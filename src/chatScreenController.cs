@@ -362,6 +362,6 @@ public class ChatScreenController : CWScreen, IOnCWScreenDisable, IOnCWScreenEna
 
     void onAlliancePlayerStateChanged(IMessage message)
     {
-        if (ChatController.isCreated() && ChatController.instance.m_allianceMode) onTabClicked("Alliance");
+        if (m_visible && ChatController.isCreated() && ChatController.instance.m_allianceMode) onTabClicked("Alliance");
     }
 }
