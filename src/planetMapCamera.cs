@@ -174,6 +174,7 @@ public class planetMapCamera : MonoBehaviour
             transform.Translate(-translate, Space.Self);
             
 
+            prePan = pan;
             float pan_distance = Vector3.Distance(pan, new Vector3(0, 0, 0));
 
             if (pan_distance < 0.001f)
@@ -212,6 +213,7 @@ public class planetMapCamera : MonoBehaviour
 
             transform.Translate(translate, Space.World);
 
+            preZoom = zoom;
             float zoom_distance = Vector3.Distance(zoom, new Vector3(0, 0, 0));
 
             if (zoom_distance < 0.001f)
