@@ -297,10 +297,13 @@ public class BuildingSelector : MonoBehaviour
 
 			Material[] mlist=item.matlist.ToArray();
 			// kind of ugly to change and replace all materials just to change one
+			int queueIndex=0;
 			for(int i=0;i<mlist.Length;++i)
 			{
 				if(mlist[i]==null)
 					continue;
+				// renderQueuelist skips empty slots, so it is counted apart from mlist.
+				int renderQueue=item.renderQueuelist[queueIndex++];
 				// A copy is made so the shared original material is left untouched for later
 				// restoring.
 				Material mat=new Material(mlist[i]);
@@ -312,7 +315,7 @@ public class BuildingSelector : MonoBehaviour
 				if(shaderSelectionAdapted!=null)
 				{
 					mat.shader=shaderSelectionAdapted;
-					mat.renderQueue=item.renderQueuelist[i]+queueOffset;
+					mat.renderQueue=renderQueue+queueOffset;
 					mat.SetFloat("_SelectionHeight",0.0f);
 					mat.SetTexture("_SelectionTex",m_selectionTexture);
 					mat.SetColor("_SelectionColor",m_selectionColor);
