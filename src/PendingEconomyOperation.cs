@@ -248,7 +248,7 @@ public class PendingEconomyOperation
                 }
                 foreach (CWPlayer.Troop troop in PrefabSingleton<CWPlayer>.instance.getTroops())
                 {
-                    if (troop != null && troop.isLoading())
+                    if (troop != null && troop.isLoading() && !troop.m_isLandingPadUpgrading)
                     {
                         troop.finishLoading(true);
                         if (troop.m_landingPadComponent != null)
