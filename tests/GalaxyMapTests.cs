@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The galaxy map (issue 6): a new player goes from the home base to the map, whose first area beside
+// The galaxy map: a new player goes from the home base to the map, whose first area beside
 // the home area (Outer: Aurelia, Brontes, Cydonia) is discovered as he leaves the base. Rim (Dravik,
 // Eos) costs 300 iridium, Core needs radar level 3 (scenes/galaxymap.view).
 // Each test has PlayFab players of its own (GameRun's TestOnItsOwn), so matchmaking finds only the players it makes.

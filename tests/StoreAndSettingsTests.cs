@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using VideoAds;
 using Xunit;
 
-// The quanta store and its offers, video ads and the settings (issue 10). The offers are those of
+// The quanta store and its offers, video ads and the settings. The offers are those of
 // resources/data/offers.json; the billing stand-in answers unpaid unless the test pays
 // (StandInStore.PayNextPurchase); no video ad is ready unless the test makes one (VideoAdNetwork).
 public class StoreAndSettingsTests

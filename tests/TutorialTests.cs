@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The tutorial (issue 10): a new account made in the login scene with the Tutorial toggle starts on the
+// The tutorial: a new account made in the login scene with the Tutorial toggle starts on the
 // tutorial's home base; StoryController's steps show the stories "Tutorial 1".."Tutorial 4", the name
 // dialog, the attack on planet 1 (its own marines land by themselves and win it) and the choice of race,
 // which gives the race's home base. The skip button goes straight to the choice of race. Neither end
