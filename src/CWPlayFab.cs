@@ -364,7 +364,7 @@ public class CWPlayFab : Singleton<CWPlayFab>
             UpdatePlayerStats (new List<StatisticUpdate> {
                 new StatisticUpdate {
                     StatisticName = "rvp",
-                    Value = (int)0
+                    Value = 0
                 },
                 new StatisticUpdate {
                     StatisticName = "uid",

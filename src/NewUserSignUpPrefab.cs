@@ -106,11 +106,11 @@ public class NewUserSetup
 
 		if (Singleton<StoryController>.instance.InTutorialHack != StoryController.eTutorialStates.NotInTutorial)
 		{
-			Homebase = Matchmaking.SavePlanetFromTxtToAWS(playerid, (short)0, "900_a1_01_jt", (uint)0, (int)0, SaveResult, true);
+			Homebase = Matchmaking.SavePlanetFromTxtToAWS(playerid, 0, "900_a1_01_jt", 0, 0, SaveResult, true);
 		}
 		else
 		{
-			Homebase = Matchmaking.SavePlanetFromTxtToAWS(playerid, (short)0, (race == 1) ? NewUserPrefab.instance.TerranScene.name : NewUserPrefab.instance.AlterianScene.name, (uint)0, (int)0, SaveResult, true);
+			Homebase = Matchmaking.SavePlanetFromTxtToAWS(playerid, 0, (race == 1) ? NewUserPrefab.instance.TerranScene.name : NewUserPrefab.instance.AlterianScene.name, 0, 0, SaveResult, true);
 		}
 	}
 
