@@ -268,12 +268,8 @@ public class PendingEconomyOperation
                 {
                     if (troop != null && !troop.hasNoType() && !troop.isLoading() && !troop.m_isLandingPadUpgrading && troop.isPartial())
                     {
-                        // The missing units are there at once: their training starts and ends now (an
-                        // untimed load counts only units whose training ran).
-                        if (troop.load(null, true) && troop.isLoading())
-                        {
-                            troop.finishLoading(true);
-                        }
+                        // The missing units are there at once: an untimed load completes them now.
+                        troop.load(null, false);
                         if (troop.m_landingPadComponent != null)
                         {
                             troop.m_landingPadComponent.updateDisplay();
