@@ -37,7 +37,7 @@ public class BattleTests
         }
         GameRun.Tap("GUIController/homebase/Map");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
-        GameRun.Frames(30);
+        Assert.True(GameRun.FramesUntil(() => GameObject.Find("GalaxyMapRoot/Planets/" + planet + "/PlanetOverlay(Clone)/Icon")));
         GameRun.Tap("GalaxyMapRoot/Planets/" + planet + "/PlanetOverlay(Clone)/Icon");
         GameRun.Tap("GUIController/map/PlanetPopup/Planet/Attack");
         Assert.True(GameRun.FramesUntil(() => Battle.currentState == BattleController.StateID.Prepare, 600));
@@ -494,7 +494,7 @@ public class BattleTests
         GameRun.BootToHomeBase();
         GameRun.Tap("GUIController/homebase/Map");
         Assert.True(GameRun.FramesUntil(() => GameController.instance.state == GameController.StateID.GalaxyMap, 300));
-        GameRun.Frames(30);
+        Assert.True(GameRun.FramesUntil(() => GameObject.Find("GalaxyMapRoot/Planets/Aurelia/PlanetOverlay(Clone)/Icon")));
         GameRun.Tap("GalaxyMapRoot/Planets/Aurelia/PlanetOverlay(Clone)/Icon");
         GameRun.Tap("GUIController/map/PlanetPopup/Planet/Scout");
         Assert.True(GameRun.FramesUntil(() => GUIController.instance.isActive(ScreenType.scout) && !AmazonCloud.instance.hasCallsInFlight));
