@@ -197,13 +197,10 @@ public class LoadingScreen : MonoBehaviour
 
     private void Awake()
     {
-        // A second copy destroys the older instance and keeps itself, but returns before becoming
-        // the instance, so m_instance is left pointing at a destroyed object until OnDestroy
-        // clears it.
+        // A second copy destroys the older instance and becomes the instance itself.
         if (m_instance != null && m_instance != this)
         {
             DestroyImmediate(m_instance.gameObject);
-            return;
         }
 
         m_instance = this;
