@@ -259,8 +259,8 @@ public class Projectile : CWGameObject
 	public float getHPDamage(bool onMech)
 	{
 		// Damage grows by m_damagePercentageMult for each hit after the first: with damage 10,
-		// mult 0.5 and hit count 3 this gives 10 * 1.5^2 = 22.5. A hit count of 0 gives 10 / 1.5.
-		float dmg = m_damage * Mathf.Pow((1 + m_damagePercentageMult), m_hitCount - 1);
+		// mult 0.5 and two hits before this one this gives 10 * 1.5^2 = 22.5. The first hit gives 10.
+		float dmg = m_damage * Mathf.Pow((1 + m_damagePercentageMult), m_hitCount);
 		
 		if(onMech == true)
 		{
