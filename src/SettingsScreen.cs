@@ -55,8 +55,8 @@ public class SettingsScreen : CWScreen, IOnCWScreenDisable, IOnCWScreenEnable
 
         foreach (string language in LocalizationManager.GetAllLanguages())
         {
-            // Every language is offered, in the order of GetAllLanguages (onLanguageChanged relies on
-            // it), each labelled in its own language.
+            // Every language is offered, in the order of GetAllLanguages, each labelled in its own
+            // language.
             m_localizationLanguageOptions[ShowLanguageConfirm.getTermInSpecificLanguage("Settings/Language selector/Language name/" + language, language)] = language;
         }
 
@@ -174,10 +174,8 @@ public class SettingsScreen : CWScreen, IOnCWScreenDisable, IOnCWScreenEnable
 
     private void onLanguageChanged(DropdownElement element)
     {
-        // The clicked element's sibling index indexes GetAllLanguages: the dropdown lists them all, in
-        // that order.
-        int clickedLanguageSiblingIndex = element.transform.GetSiblingIndex();
-        string newLanguage = LocalizationManager.GetAllLanguages()[clickedLanguageSiblingIndex];
+        // The clicked element's term is the language's name, the key of its option.
+        string newLanguage = m_localizationLanguageOptions[element.Term];
 
         // The language confirm screen asks in the new language and switches to it.
         GUIController.instance.getScreenByType(ScreenType.languageConfirm, screen => screen.GetComponent<ShowLanguageConfirm>().prepareScreenAndShow(newLanguage));
