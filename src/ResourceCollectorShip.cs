@@ -32,8 +32,7 @@ public class ResourceCollectorShip : MonoBehaviour {
         GameObject popup = Instantiate<GameObject>(m_popupPrefab);
         if (popup)
         {
-            // Parents to the ship when no popup parent is set, but collecting still uses
-            // m_popupParent directly.
+            // Parents to the ship when no popup parent is set, as collecting does.
             popup.transform.SetParent(m_popupParent == null ? transform : m_popupParent, false);
             popup.transform.localPosition = m_popupOffset;
             popup.transform.localScale = Vector3.one;
@@ -58,8 +57,9 @@ public class ResourceCollectorShip : MonoBehaviour {
         PrefabSingleton<CWPlayer>.instance.CollectResourceFromBases(m_resourceType, out collectedAmount, out currentLoad);
         if (collectedAmount != 0)
         {
-            CollectResourceSpawner.spawnCollectResource(m_resourceType, m_popupParent.gameObject, collectedAmount);
-            FlyerCargoAmountDisplay.create(m_popupParent.transform, m_resourceType, collectedAmount, false, true);
+            Transform popupParent = m_popupParent == null ? transform : m_popupParent;
+            CollectResourceSpawner.spawnCollectResource(m_resourceType, popupParent.gameObject, collectedAmount);
+            FlyerCargoAmountDisplay.create(popupParent, m_resourceType, collectedAmount, false, true);
         }
 
         if (currentLoad == 0)
