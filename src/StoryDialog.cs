@@ -596,9 +596,9 @@ public class StoryDialog : CWScreen,IOnCWScreenEnable
     {
         // the current element can't skipped
         var currentElement = m_storyElements[m_currentIndex];
-        // Taps are ignored for unskippable elements and during the first m_unskippableTime
-        // seconds. With the default of 0.5 s, a tap at 0.3 s does nothing.
-        if (m_storyElements[m_currentIndex].m_unskippable || m_storyElements[m_currentIndex].LifeTime < m_unskippableTime)
+        // Taps are ignored for unskippable elements, in skip mode None and during the first
+        // m_unskippableTime seconds. With the default of 0.5 s, a tap at 0.3 s does nothing.
+        if (m_storyElements[m_currentIndex].m_unskippable || m_skipMode == SkipMode.None || m_storyElements[m_currentIndex].LifeTime < m_unskippableTime)
             return;
 
         if (!currentElement.m_unskippable && m_skipMode != SkipMode.None)
